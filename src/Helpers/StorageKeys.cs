@@ -1,0 +1,34 @@
+namespace BrivoNex.Helpers
+{
+    /// <summary>
+    /// Storage key names; every constant must stay unchanged or values saved under the old name are
+    /// no longer found.
+    /// </summary>
+    public class StorageKeys
+    {
+        public const string DeviceAPIKey = "DeviceAPIKey";
+        public const string DeviceMAC = "DeviceMAC";
+        public const string LegacySettingsAlreadyLoaded = "LegacySettingsAlreadyLoaded";
+        public const string UserAPIKey = "UserAPIKey";
+        public const string UserAPIKeyExpiration = "UserAPIKeyExpiration";
+        public const string AppMode = "UserChosenAppMode";
+        public const string UserManagementPIN = "UserManagementPIN";
+        public const string TamperProtectionStatus = "TamperProtectionStatus";
+        public const string VPNStatus = "VPNStatus";
+        /// <summary>
+        /// The key is "User", not the constant's name.
+        /// </summary>
+        public const string UserInfo = "User";
+        public const string PerftestSettings = "PerftestSettings";
+        public const string RouterSettings = "RouterSettings";
+        public const string BandwidthMonitoringStatus = "BandwidthMonitoringStatus";
+        public const string AppLockingDisabled = "AppLockingDisabled";
+        public const string SpeedTestData = "SpeedTestData";
+        /// <summary>
+        /// These two share the value "SpeedTestData" with SpeedTestData, so all three read and
+        /// write the same entry.
+        /// </summary>
+        public const string AllowBandwidthPage = "SpeedTestData";
+        public const string AllowSpeedTestPage = "SpeedTestData";
+    }
+}

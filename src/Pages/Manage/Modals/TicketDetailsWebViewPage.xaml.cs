@@ -1,0 +1,16 @@
+using BrivoNex.Pages.Manage.Modals.Models;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace BrivoNex.Pages.Manage.Modals {
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class TicketDetailsWebViewPage : ContentPage {
+
+        public TicketDetailsWebViewPage () {
+            // The WebView shows BindingContext.Message.HTMLsource, so callers must set
+            // BindingContext.
+            InitializeComponent();  
+        }
+
+    }
+}

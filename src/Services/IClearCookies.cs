@@ -1,0 +1,10 @@
+namespace BrivoNex.Services
+{
+    /// <summary>
+    /// Lets shared code clear web cookies through a platform service.
+    /// </summary>
+    public interface IClearCookies
+    {
+        void ClearAllCookies();
+    }
+}

@@ -1,0 +1,10 @@
+namespace BrivoNex.Services
+{
+    /// <summary>
+    /// Platform source of the hardware MAC address.
+    /// </summary>
+    public interface IDeviceSetup
+    {
+        string GetMac();
+    }
+}
