@@ -5,7 +5,6 @@ using BrivoNex.Helpers;
 using BrivoNex.Models.Ingress;
 using BrivoNex.Models.Manage;
 using BrivoNex.Navigation;
-using BrivoNex.Pages.PageModels.Manage;
 using BrivoNex.Services;
 using Xamarin.Forms;
 using Acr.UserDialogs;
@@ -53,8 +52,8 @@ namespace BrivoNex
                 _session = FreshMvvm.FreshIOC.Container.Resolve<ISessionService>();
                 _dataFactory = FreshMvvm.FreshIOC.Container.Resolve<IDataFactory>();
 
-                _ingressStack = RLNavigation.Ingress();
-                _protectStack = RLNavigation.Protect();
+                _ingressStack = RLNavigation.Ingress(false);
+                _protectStack = RLNavigation.Protect(true);
                 _manageStack = RLNavigation.ManageDashboard();
 
                 // Blocks the constructor until MainPage is set. Manage access is checked first,

@@ -5,7 +5,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using IO.Swagger.Model;
 using FFImageLoading.Forms;
-using BrivoNex.CustomRenderers;
+using BrivoNex.CustomClasses;
 using BrivoNex.Helpers;
 using BrivoNex.Models;
 
@@ -87,17 +87,9 @@ namespace BrivoNex.Controls
                                 _CreateDateEntry(control, visit);
                             }
 
-                            // Without this fallback, a visit with no domain name would leave the
-                            // favicon query without a domain.
-                            var favIcon = "www.google.com";
-                            if (!string.IsNullOrEmpty(visit.DomainName))
-                            {
-                                favIcon = visit.DomainName;
-                            }
-
                             // Noise visits get a fixed local icon instead of the site's favicon,
-                            // so every noise row looks the same.
-                            var noiseImage = ((Tools.ParseBool(visit.Noise)) ? $"{LocalSettings.StaticURL}/icons/noisy.png" : $"https://www.google.com/s2/favicons?domain={favIcon}");
+                            // so every noise row looks the same (HistoryVisit.FavIcon).
+                            var noiseImage = new HistoryVisit(visit).FavIcon;
 
                             // The 16x16 icon is kept in the FFImageLoading cache for 30 days. A
                             // failed load is retried once, after 250 ms.
@@ -280,13 +272,13 @@ namespace BrivoNex.Controls
 		{
 			// CreatedAt is a Unix time held as a string. long.Parse throws if it is null or not
 			// numeric, which aborts the whole rebuild.
-			DateTime visitDate = EpochTools.FromUnixTime (long.Parse (visit.CreatedAt)).ToLocalTime ();
-			_lastDate = visitDate;
+			var historyVisit = new HistoryVisit (visit);
+			_lastDate = historyVisit.Date;
 
 			// Full weekday and month names, two-digit day, then a 12-hour clock with an AM/PM
 			// designator. The names follow the current culture.
-			string dateString = visitDate.ToString ("dddd, MMMM dd, yyyy");
-			string timeString = visitDate.ToString ("h:mm tt");
+			string dateString = historyVisit.DateString;
+			string timeString = historyVisit.TimeString;
 
 			var historyDateLabel = new Label {
 				Text = dateString,

@@ -202,7 +202,7 @@ namespace BrivoNex.Helpers
                 await RLNavigation.SwitchSelectedTab(1);
 
             // Replacing the root page also drops any modals pushed on the old one.
-            Application.Current.MainPage = RLNavigation.Ingress();
+            Application.Current.MainPage = RLNavigation.Ingress(true);
         }
 
 
@@ -230,9 +230,9 @@ namespace BrivoNex.Helpers
             {
                 try
                 {
-                    // realTime false lets a cached user answer. Any failure of the fetch counts as
+                    // forceTryForNewData false lets a cached user answer. Any failure of the fetch counts as
                     // not authorized instead of propagating.
-                    await _session.GetCachedAsync("User", _dataFactory.GetAuthenticatedUser(CredType.USER), realTime: false);
+                    await _session.GetCachedAsync("User", _dataFactory.GetAuthenticatedUser(CredType.USER), forceTryForNewData: false);
                     return true;
                 }
                 catch (Exception)
@@ -319,7 +319,7 @@ namespace BrivoNex.Helpers
         /// </summary>
         void _RouteToIngressMode(IPageModelCoreMethods currentCoreMethods)
         {
-            RLNavigation.Ingress();
+            RLNavigation.Ingress(true);
             currentCoreMethods.SwitchOutRootNavigation("IngressStack");
         }
 

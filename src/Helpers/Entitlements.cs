@@ -17,9 +17,9 @@ namespace BrivoNex.Helpers
         /// </summary>
         public static async Task<bool> EvaluateEntitlementAsync(string entitlement)
         {
-            var _session = FreshIOC.Container.Resolve<SessionService>();
-            var _dataFactory = FreshIOC.Container.Resolve<DataFactory>();
-            var _authHelper = FreshIOC.Container.Resolve<AuthHelper>();
+            var _session = FreshIOC.Container.Resolve<ISessionService>();
+            var _dataFactory = FreshIOC.Container.Resolve<IDataFactory>();
+            var _authHelper = FreshIOC.Container.Resolve<IAuthHelper>();
             CommonUserReturn currentUser;
             AccountsListResponse account;
 

@@ -25,10 +25,10 @@ namespace BrivoNex.Helpers
         public const string AppLockingDisabled = "AppLockingDisabled";
         public const string SpeedTestData = "SpeedTestData";
         /// <summary>
-        /// These two share the value "SpeedTestData" with SpeedTestData, so all three read and
-        /// write the same entry.
+        /// The session flags ("True") of the More tab's Bandwidth and Speed Test entries. The speed
+        /// test flag keeps the name "SpeedTestData", under which it has always been stored.
         /// </summary>
-        public const string AllowBandwidthPage = "SpeedTestData";
+        public const string AllowBandwidthPage = "AllowBandwidthPage";
         public const string AllowSpeedTestPage = "SpeedTestData";
     }
 }

@@ -202,12 +202,8 @@ namespace BrivoNex.Helpers
                             }
 
 
-                            // Once we get no last evaluated key that means we're at the "end" of the list
-                            if (results.LastEvaluatedKey == null)
-                                break;
-
-                            //Otherwise, We're at the beginning of the paginated list and we now need to start traversing the query
-                            // from the point we left off at on the last page we retrieved
+                            // The next request continues from the point we left off at on this page. A null
+                            // key (the end of the list) clears it, so HasPrevious turns false.
                             _startKey = results.LastEvaluatedKey;
 
                             // Unset the first load since this will get changed from now on...
@@ -247,6 +243,11 @@ namespace BrivoNex.Helpers
                                 }
                                 
                             }
+
+                            // Once we get no last evaluated key that means we're at the "end" of the list,
+                            // after this response's visits are added.
+                            if (results.LastEvaluatedKey == null)
+                                break;
                         }
                         // Cleared here, so a cancel affects only the fetch in progress.
                         this._cancelFetchingVisits = false;

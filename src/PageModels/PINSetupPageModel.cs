@@ -6,7 +6,7 @@ using BrivoNex.Helpers;
 using BrivoNex.Services;
 using Xamarin.Forms;
 
-namespace BrivoNex.PageModels
+namespace BrivoNex.PageModels.Ingress
 {
 	public class PINSetupPageModel : FreshBasePageModel
 	{

@@ -120,7 +120,7 @@ namespace BrivoNex.Services
             }
             catch (Exception e)
             {
-                if (e.GetType().Equals("ApiException"))
+                if (e is ApiException)
                 {
                     e = (ApiException)e;
                     throw new ApiException(500, "Could not get Groups.");

@@ -14,13 +14,13 @@ namespace BrivoNex.Services
 
         void RemoveOtherCredentials(bool forceResetManage);
 
-        void SetCache<T>(string key, T data, int? secondsTilExpiration);
+        void SetCache<T>(string key, T data, int? secondsTilExpiration = null);
 
         /// <summary>
         /// A task that is already running is passed in, not a factory, so the fetch has begun
         /// whether or not the cache is hit.
         /// </summary>
-        Task<T> GetCachedAsync<T>(string key, Task<T> getDataAsync, int? secondsTilExpiration, bool? forceTryForNewData);
+        Task<T> GetCachedAsync<T>(string key, Task<T> getDataAsync, int? secondsTilExpiration = null, bool? forceTryForNewData = null);
 
         /// <summary>
         /// Account fetch read through the cache.

@@ -77,7 +77,7 @@ namespace BrivoNex.Services
         /// <summary>
         /// With no lifetime given, the entry lasts LocalSettings.DefaultCacheTimeSeconds.
         /// </summary>
-        public void SetCache<T>(string key, T data, int? secondsTilExpiration)
+        public void SetCache<T>(string key, T data, int? secondsTilExpiration = null)
         {
             if (secondsTilExpiration != null)
             {
@@ -95,7 +95,7 @@ namespace BrivoNex.Services
         /// task and caches the result. If that fails, it falls back to any cached copy, even an
         /// expired one.
         /// </summary>
-        public async Task<T> GetCachedAsync<T>(string key, Task<T> getDataAsync, int? secondsTilExpiration, bool? forceTryForNewData)
+        public async Task<T> GetCachedAsync<T>(string key, Task<T> getDataAsync, int? secondsTilExpiration = null, bool? forceTryForNewData = null)
         {
             if (!(forceTryForNewData ?? false) && Barrel.Current.Exists(key) && !Barrel.Current.IsExpired(key))
             {

@@ -91,39 +91,6 @@ namespace BrivoNex.PageModels.Manage
 
             this.Groups = new ObservableCollection<AllDevicesGroup>();
             this.DisplayedDevices = new ObservableCollection<DeviceWithGroup>();
-
-            // Index 0 shows connected, 1 disconnected, 2 hidden. Other indexes change no flags but
-            // still rebuild the list.
-            MessagingService.Current.Subscribe<int>("DevicesFilterChanged", (x, index) =>
-            {
-                if (index == 2)
-                {
-                    ShowAll = false;
-                    // ShowConnectedOnly keeps its earlier value here; hidden filtering ignores it.
-                    ShowHidden = true;
-                }
-                else if (index == 0)
-                {
-                    ShowAll = false;
-                    ShowConnectedOnly = true;
-                    ShowHidden = false;
-                }
-                else if (index == 1)
-                {
-                    ShowAll = false;
-                    ShowConnectedOnly = false;
-                    ShowHidden = false;
-                }
-
-                // The setters only raise on change, so these force the bindings to refresh
-                // regardless.
-                RaisePropertyChanged("ShowConnectedOnly");
-                RaisePropertyChanged("ShowAll");
-                RaisePropertyChanged("ShowHidden");
-
-                // The rebuild uses the cached Groups, with no new server call.
-                DisplayedDevices = _buildDisplayedDevices(Groups);
-            });
         }
 
         void _SetIsLoading(bool isLoading)
@@ -204,6 +171,40 @@ namespace BrivoNex.PageModels.Manage
 
         protected async override void ViewIsAppearing(object sender, EventArgs e)
         {
+            // Index 0 shows connected, 1 disconnected, 2 hidden. Other indexes change no flags but
+            // still rebuild the list. Made on every appearance and removed on every
+            // disappearance, so one handler listens while the page shows.
+            MessagingService.Current.Subscribe<int>("DevicesFilterChanged", (x, index) =>
+            {
+                if (index == 2)
+                {
+                    ShowAll = false;
+                    // ShowConnectedOnly keeps its earlier value here; hidden filtering ignores it.
+                    ShowHidden = true;
+                }
+                else if (index == 0)
+                {
+                    ShowAll = false;
+                    ShowConnectedOnly = true;
+                    ShowHidden = false;
+                }
+                else if (index == 1)
+                {
+                    ShowAll = false;
+                    ShowConnectedOnly = false;
+                    ShowHidden = false;
+                }
+
+                // The setters only raise on change, so these force the bindings to refresh
+                // regardless.
+                RaisePropertyChanged("ShowConnectedOnly");
+                RaisePropertyChanged("ShowAll");
+                RaisePropertyChanged("ShowHidden");
+
+                // The rebuild uses the cached Groups, with no new server call.
+                DisplayedDevices = _buildDisplayedDevices(Groups);
+            });
+
             _SetIsLoading(true);
             // Each appearance resets to the all-groups view, so the list shows every group again.
             _selectedGroupId = null;
@@ -219,9 +220,8 @@ namespace BrivoNex.PageModels.Manage
 
         protected override void ViewIsDisappearing(object sender, EventArgs e)
         {
-            // The subscription is made in Init but removed on every disappearance, so filter
-            // changes after returning from a pushed page are no longer received.
-            MessagingService.Current.Unsubscribe("DevicesFilterChanged");
+            // The subscription is made again on the next appearance.
+            MessagingService.Current.Unsubscribe<int>("DevicesFilterChanged");
         }
 
         /// <summary>
@@ -278,7 +278,7 @@ namespace BrivoNex.PageModels.Manage
                 // then reloads Groups without forcing, so the cached list may be returned.
                 Action<CommonGroupResponse> ourChangeGroupStep = async (newGroup) =>
                 {
-                    await _dataFactory.UpdateDevice(device.Id, newGroup.Id);
+                    await _dataFactory.UpdateDevice(device.Id, newGroup.Id, null, null, null, null);
                     var newDevices = await _refreshGroupInfo(false);
                     this.Groups = newDevices;
                 };

@@ -13,7 +13,6 @@ using BrivoNex.Services;
 using FreshMvvm;
 using IO.Swagger.Model;
 using BrivoNex.Helpers;
-using BrivoNex.Models.Subscription;
 using System.IO;
 using Xamarin.Forms.Internals;
 
@@ -869,7 +868,7 @@ namespace BrivoNex.PageModels.Manage
             BandwidthDataDisplay _BandwidthDisplay = await _GetAllTheBandwidthDataWeNeed(//Account UserGroup Data 
                 userInfo.AccountId, "detailed",
                 //Before time//After Time/Device/group
-                EpochTools.ToUnixTime(BeforeTime, false).Value, EpochTools.ToUnixTime(AfterTime, false).Value, null, null);
+                (double)EpochTools.ToUnixTime(BeforeTime, false).Value, (double)EpochTools.ToUnixTime(AfterTime, false).Value, null, null);
             // Sets the display for the chart
             BandwidthDisplay = _BandwidthDisplay;
             // Checks to see wether we need to display the download data or not
@@ -958,10 +957,12 @@ namespace BrivoNex.PageModels.Manage
 
                     foreach (var device in allDevicesInDataPoint)
                     {
-                        // Devices missing from the group map keep the "Unknown Device" label.
+                        // Devices missing from the group map keep the "Unknown Device" label and no
+                        // device.
                         string deviceName = "Unknown Device";
-                        if (devices.ContainsKey(device.DeviceId))
-                            deviceName = devices[device.DeviceId].Data.Name;
+                        DeviceWithGroup knownDevice;
+                        if (devices.TryGetValue(device.DeviceId, out knownDevice))
+                            deviceName = knownDevice.Data.Name;
                         // Total upload
                         if (devicesByUpload.ContainsKey(device.DeviceId) && device.UploadConsumed.HasValue)
                         {
@@ -970,7 +971,7 @@ namespace BrivoNex.PageModels.Manage
                         else if (!devicesByUpload.ContainsKey(device.DeviceId) && device.UploadConsumed.HasValue)
                         {
                             devicesByUpload.Add(device.DeviceId, new BandwidthDisplayDataPoint(device.UploadConsumed.Value,
-                                device.DeviceId, devices[device.DeviceId], deviceName, BandwidthDisplayType.Device,
+                                device.DeviceId, knownDevice, deviceName, BandwidthDisplayType.Device,
                                 BandwidthDisplayMetric.Bytes));
                         }
                         // Total download
@@ -981,7 +982,7 @@ namespace BrivoNex.PageModels.Manage
                         else if (!devicesByDownload.ContainsKey(device.DeviceId) && device.DownloadConsumed.HasValue)
                         {
                             devicesByDownload.Add(device.DeviceId, new BandwidthDisplayDataPoint(device.DownloadConsumed.Value,
-                                device.DeviceId, devices[device.DeviceId], deviceName, BandwidthDisplayType.Device,
+                                device.DeviceId, knownDevice, deviceName, BandwidthDisplayType.Device,
                                 BandwidthDisplayMetric.Bytes));
                         }
                     }
@@ -1178,8 +1179,8 @@ namespace BrivoNex.PageModels.Manage
         /// <param name="e"></param>
         protected override void ViewIsDisappearing(object sender, EventArgs e)
         {
-            MessagingService.Current.Unsubscribe("BandwidthIntervalUpdated");
-            MessagingService.Current.Unsubscribe("BandwidthDownUpChanged");
+            MessagingService.Current.Unsubscribe<int>("BandwidthIntervalUpdated");
+            MessagingService.Current.Unsubscribe<int>("BandwidthDownUpChanged");
         }
 
         #endregion

@@ -159,7 +159,7 @@ namespace BrivoNex.PageModels.Manage
 
             // User must be set before _refreshGroupInfo, which reads User.AccountId.
             User = await _session.GetCachedAsync<CommonUserReturn>("User", _dataFactory.GetAuthenticatedUser(CredType.USER),
-                        maxCacheTimeInSeconds: 500, forceRefresh: false);
+                        secondsTilExpiration: 500, forceTryForNewData: false);
 
             Groups = await _refreshGroupInfo();
             // The list is rebuilt from the group data each time, so devices that have disconnected
@@ -230,8 +230,8 @@ namespace BrivoNex.PageModels.Manage
             {
                 // Get devices
                 groups = await _session.GetCachedAsync<Collection<CommonGroupResponse>>("Groups", _dataFactory.GetGroups(User.AccountId, CredType.USER),
-                            maxCacheTimeInSeconds: 84000, //23.3333 hours
-                            forceRefresh: force
+                            secondsTilExpiration: 84000, //23.3333 hours
+                            forceTryForNewData: force
                         );
             }
             catch (Exception ex)

@@ -2,7 +2,6 @@ using FormsToolkit;
 using FreshMvvm;
 using IO.Swagger.Model;
 using Newtonsoft.Json;
-using BrivoNex.Fonts;
 using BrivoNex.Helpers;
 using BrivoNex.Models.Manage;
 using BrivoNex.Models.Manage.Dashboard;
@@ -606,12 +605,12 @@ namespace BrivoNex.PageModels.Manage
             CommonUserReturn userInfo;
             try
             {
-                // loadCached is false, so the user is always fetched again rather than read from
-                // the cache.
+                // forceTryForNewData is true, so the user is always fetched again rather than read
+                // from the cache.
                 userInfo = await _session.GetCachedAsync(
                     "User",
                     _dataFactory.GetAuthenticatedUser(),
-                    loadCached: false);
+                    forceTryForNewData: true);
             }
             catch(Exception ex)
             {
@@ -727,7 +726,7 @@ namespace BrivoNex.PageModels.Manage
                 }
 
                 // Get the router's Bandwidth Monitoring Status. 
-                Task<RouterSettings> getRouterSettings = _session.GetCachedAsync<RouterSettings>("RouterSettings", _dataFactory.GetRouterSettingsAsync(), timeoutInMinutes: 60, loadCached: false);
+                Task<RouterSettings> getRouterSettings = _session.GetCachedAsync<RouterSettings>("RouterSettings", _dataFactory.GetRouterSettingsAsync(), secondsTilExpiration: 60 * 60, forceTryForNewData: true);
 
                 // Get the client's Bandwidth Monitoring Status
                 Task<bool> entitlementCheck = Entitlements.AllowBandwidthSummaryAsync();
@@ -851,7 +850,7 @@ namespace BrivoNex.PageModels.Manage
             // their speed test results.
             if (ShowBandwidthChart)
             {
-                _session.SetStringValueByKey("SpeedTestData", true.ToString());
+                _session.SetStringValueByKey(StorageKeys.AllowBandwidthPage, true.ToString());
             }
         }
 
@@ -930,7 +929,7 @@ namespace BrivoNex.PageModels.Manage
                     AllSpeedTestData = await _session.GetCachedAsync<AccountsPerftestListResponse>(
                         "SpeedTestData",
                         _dataFactory.ListAllSpeedTestsAsync(User.AccountId, CredType.USER),
-                        loadCached: true);
+                        forceTryForNewData: false);
                 }
                 catch(Exception ex)
                 {
@@ -943,7 +942,7 @@ namespace BrivoNex.PageModels.Manage
                 // -greatest download and upload speedtests, then filter them for
                 // a bit of data clean up
                 var _PerfUtils = new PerformanceTestUtilities();
-                var filteredDownloadSpeedTestList = _PerfUtils.FilterPerfTests(AllSpeedTestData.Data, api: "download");
+                var filteredDownloadSpeedTestList = _PerfUtils.FilterPerfTests(AllSpeedTestData.Data, "download", true);
 
                 // With no download tests, both widgets show 1 as the measured value, and the
                 // latest-test lookups below are skipped.
@@ -955,11 +954,11 @@ namespace BrivoNex.PageModels.Manage
                     ShowSpeedTest = true;
                     // Marks the speed test data as shown in the session, as in the normal path
                     // below.
-                    _session.SetStringValueByKey("SpeedTestData", true.ToString());
+                    _session.SetStringValueByKey(StorageKeys.AllowSpeedTestPage, true.ToString());
                     return;
                 }
-                var downloadPerfTest = _PerfUtils.GetLatestTest(AllSpeedTestData.Data, "download");
-                var uploadPerfTest = _PerfUtils.GetLatestTest(AllSpeedTestData.Data, "upload");
+                var downloadPerfTest = _PerfUtils.GetLatestTest(AllSpeedTestData.Data, "download", true);
+                var uploadPerfTest = _PerfUtils.GetLatestTest(AllSpeedTestData.Data, "upload", true);
 
                 // Grab lastest test for both download and upload
                 double downloadPerfTestValue = _PerfUtils.GetSpeed(downloadPerfTest);
@@ -969,7 +968,7 @@ namespace BrivoNex.PageModels.Manage
                 this.Download = new SpeedTestWidgetData(downloadPerfTestValue, Tools.BytesToMegaBits(expDown));
                 this.Upload = new SpeedTestWidgetData(uploadPerfTestValue, Tools.BytesToMegaBits(expUp));
                 ShowSpeedTest = true;
-                _session.SetStringValueByKey("SpeedTestData", true.ToString());
+                _session.SetStringValueByKey(StorageKeys.AllowSpeedTestPage, true.ToString());
             }
             catch (Exception ex)
             {
@@ -994,8 +993,9 @@ namespace BrivoNex.PageModels.Manage
             var bandwidthHistory = await _dataFactory.ListBandwidthAsync(
                 userInfo.AccountId,
                 "summary",
-                EpochTools.ToUnixTime(dateTimeNow),
-                EpochTools.ToUnixTime(dateTimeGraphPeriod));
+                (double?)EpochTools.ToUnixTime(dateTimeNow, false),
+                (double?)EpochTools.ToUnixTime(dateTimeGraphPeriod, false),
+                null, null, null);
             // The graph is restricted to the five most recent points.
             // Each point is about 120 seconds apart, or two minutes.
             // So for every inner response 0-4, add a new data point.
@@ -1087,7 +1087,7 @@ namespace BrivoNex.PageModels.Manage
                 var GroupCollection = await _session.GetCachedAsync(
                     "Groups",
                     _dataFactory.GetGroups(User.AccountId, CredType.USER),
-                    loadCached: true);
+                    forceTryForNewData: false);
                 // Convert the Collection to Observable
                 groups = ConvertToObservableGroups(GroupCollection);
             }

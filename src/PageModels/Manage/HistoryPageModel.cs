@@ -10,7 +10,6 @@ using BrivoNex.Helpers;
 using BrivoNex.Models.Manage;
 using BrivoNex.PageModels.Manage.Modals;
 using BrivoNex.Services;
-using BrivoNex.ViewModels;
 using Syncfusion.ListView.XForms;
 using Xamarin.Forms;
 using Command = Xamarin.Forms.Command;

@@ -12,7 +12,6 @@ namespace BrivoNex.PageModels.Manage
     using IO.Swagger.Model;
     using Xamarin.Forms;
 
-    using BrivoNex.Assets;
     using BrivoNex.Helpers;
     using BrivoNex.Services;
     using BrivoNex.Models.Manage;
@@ -197,7 +196,7 @@ namespace BrivoNex.PageModels.Manage
             switch (selection)
             {
                 case "Logout":
-                    _authHelper.Logout();
+                    _authHelper.Logout(true);
                     break;
 
                 /* App Functions*/
@@ -285,7 +284,7 @@ namespace BrivoNex.PageModels.Manage
                 RedirectUrl = null
             };
 
-            this.CoreMethods.PushPageModel<BrivoNex.PageModels.BrowserPageModel>(settings);
+            this.CoreMethods.PushPageModel<BrowserPageModel>(settings);
         }
 
         void _GotoLimits()
@@ -306,7 +305,7 @@ namespace BrivoNex.PageModels.Manage
                     RedirectUrl = redirectUrl
                 };
 
-                this.CoreMethods.PushPageModel<BrivoNex.PageModels.BrowserPageModel>(settings);
+                this.CoreMethods.PushPageModel<BrowserPageModel>(settings);
             } catch(Exception e)
             {
                 Loaded = true;
@@ -325,7 +324,7 @@ namespace BrivoNex.PageModels.Manage
                 var ssoPairing = await this._dataFactory.GetOrgSSOAsync(_userInfo.AccountId, _userInfo.ParentOrganization.Id, "AppMenu");
                 var billingUrl = ssoPairing.Url;
 
-                await this.CoreMethods.PushPageModel<BrivoNex.PageModels.BrowserPageModel>(new WebSettings
+                await this.CoreMethods.PushPageModel<BrowserPageModel>(new WebSettings
                 {
                     Source = billingUrl,
                     InjectionJS = null,
@@ -374,11 +373,10 @@ namespace BrivoNex.PageModels.Manage
             // checks also cover a failed user load, which leaves _userInfo unset.
             var ssoEnabled = !String.IsNullOrEmpty(this._userInfo?.ParentOrganization?.SsoUrl);
 
-            // Both flags read the same session key, so Speed Test and Bandwidth are always shown
-            // or hidden together. TryParse leaves the flag false when the key is absent, not a
-            // string, or not "true"/"false" (case-insensitive).
-            bool.TryParse((string)this._session.GetValueByKey("SpeedTestData"), out speedTestsEnabled);
-            bool.TryParse((string)this._session.GetValueByKey("SpeedTestData"), out speedTestsWeb);
+            // Each flag has its own session key, written by the Dashboard. TryParse leaves the flag
+            // false when the key is absent, not a string, or not "true"/"false" (case-insensitive).
+            bool.TryParse((string)this._session.GetValueByKey(StorageKeys.AllowSpeedTestPage), out speedTestsEnabled);
+            bool.TryParse((string)this._session.GetValueByKey(StorageKeys.AllowBandwidthPage), out speedTestsWeb);
 
             if (this._userInfo?.ParentOrganization != null && this._userInfo.ParentOrganization.EnabledPluginTypes != null && this._userInfo.ParentOrganization.EnabledPluginTypes.Contains(PluginType.Support))
             {
@@ -440,8 +438,8 @@ namespace BrivoNex.PageModels.Manage
         protected override void ViewIsDisappearing(object sender, EventArgs e)
         {
             // Drops every subscriber to these messages, not only this page's handlers.
-            MessagingService.Current.Unsubscribe("VersionUpdated");
-            MessagingService.Current.Unsubscribe("BuildUpdated");
+            MessagingService.Current.Unsubscribe<string>("VersionUpdated");
+            MessagingService.Current.Unsubscribe<string>("BuildUpdated");
         }
         #endregion
     }

@@ -2,8 +2,6 @@ using System;
 using Acr.UserDialogs;
 using FreshMvvm;
 using IO.Swagger.Model;
-using BrivoNex.PageModels.General;
-using BrivoNex.PageModels.Setup;
 using BrivoNex.Services;
 using Xamarin.Forms;
 
@@ -102,7 +100,7 @@ namespace BrivoNex.PageModels.Manage
             try
             {
                 this._userInfo =
-                    await _session.GetCachedAsync<CommonUserReturn>(nameof(User),
+                    await _session.GetCachedAsync<CommonUserReturn>("User",
                         _dataFactory.GetAuthenticatedUser());
             }
             catch (Exception e)

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
@@ -151,7 +152,7 @@ namespace BrivoNex.PageModels.Manage
 			try
 			{
 				this._userInfo =
-					await _session.GetCachedAsync<CommonUserReturn>(nameof(User),
+					await _session.GetCachedAsync<CommonUserReturn>("User",
 						_dataFactory.GetAuthenticatedUser());
 			}
 			catch (Exception e)
@@ -197,7 +198,7 @@ namespace BrivoNex.PageModels.Manage
             Exception ex = null;
             try
             {
-                var msgResp = await _dataFactory.GetTicketsDetailsAsync(_accountInfo.Id, _ticketId, _lastEvaluatedMessage);
+                var msgResp = await _dataFactory.GetTicketsDetailsAsync(_accountInfo.Id, _ticketId, _lastEvaluatedMessage, null);
                 // Details takes the latest response, so ticket fields always reflect the most
                 // recent page fetched.
                 this.Details = msgResp;
@@ -255,7 +256,7 @@ namespace BrivoNex.PageModels.Manage
             Exception ex = null;
             try
             {
-                var msgResp = await _dataFactory.GetTicketsDetailsAsync(_accountInfo.Id, _ticketId, _lastEvaluatedMessage);
+                var msgResp = await _dataFactory.GetTicketsDetailsAsync(_accountInfo.Id, _ticketId, _lastEvaluatedMessage, null);
                 this.Details = msgResp;
                 var ticketMsgs = msgResp.Messages;
 
@@ -309,8 +310,9 @@ namespace BrivoNex.PageModels.Manage
         private ObservableCollection<TicketingMessageDetails> _orderMessagesByTime(ObservableCollection<TicketingMessageDetails> msgs)
         {
             // Sorts oldest first. CompareMessages returns -1 when x is earlier.
-            msgs.Sort(CompareMessages);
-            return msgs;
+            List<TicketingMessageDetails> list = new List<TicketingMessageDetails>(msgs);
+            list.Sort(CompareMessages);
+            return new ObservableCollection<TicketingMessageDetails>(list);
         }
 
         int CompareMessages(TicketingMessageDetails x, TicketingMessageDetails y)

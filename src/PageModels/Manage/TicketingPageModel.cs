@@ -7,7 +7,6 @@ using IO.Swagger.Model;
 using Acr.UserDialogs;
 using Newtonsoft.Json;
 using BrivoNex.Helpers;
-using BrivoNex.PageModels.General;
 using BrivoNex.Services;
 using System.Collections.ObjectModel;
 
@@ -192,7 +191,7 @@ namespace BrivoNex.PageModels.Manage
             try
             {
                 this._userInfo =
-                    await _session.GetCachedAsync<CommonUserReturn>(nameof(User),
+                    await _session.GetCachedAsync<CommonUserReturn>("User",
                         _dataFactory.GetAuthenticatedUser());
             }
             catch (Exception e)
@@ -307,7 +306,7 @@ namespace BrivoNex.PageModels.Manage
             try
             {
                 var ticketsResult =
-                    await _dataFactory.ListAllTicketsAsync(_accountInfo.Id, _lastEvaluatedTicketPage);
+                    await _dataFactory.ListAllTicketsAsync(_accountInfo.Id, _lastEvaluatedTicketPage, null);
                 for (int i = 0; i < ticketsResult.Data.Count; i++)
                 {
                     copyAllTickets.Add(ticketsResult.Data[i]);

@@ -242,7 +242,7 @@ namespace BrivoNex.PageModels.Protect
                 
                 //register this device and acquire a mac if not in protect mode
                 if (!_protectOnlyMode && ! await _authHelper.IsAuthorizedForProtect())
-                    await DeviceSetupHelper.RegisterMAC(CoreMethods, _session, _authHelper, _dataFactory);
+                    await DeviceSetupHelper.RegisterMAC(CoreMethods, _session, _authHelper, _dataFactory, false);
 
                 _userDialogs.HideLoading();
 
@@ -257,7 +257,7 @@ namespace BrivoNex.PageModels.Protect
                 } catch (Exception e)
                 {
                     var toastConfig = new ToastConfig("There was an error starting Protect mode.");
-                    toastConfig.BackgroundColor = ((System.Drawing.Color)Application.Current.Resources["ErrorColor"]);
+                    toastConfig.BackgroundColor = Tools.ConvertXamarinColorToSystemColor((Color)Application.Current.Resources["ErrorColor"]);
                     _userDialogs.Toast(toastConfig);
                 }
             }
@@ -272,7 +272,7 @@ namespace BrivoNex.PageModels.Protect
                         TunnelManager.Stop();
                 } catch (Exception e) {
                     var toastConfig = new ToastConfig("There was an error stopping Protect mode.");
-                    toastConfig.BackgroundColor = ((System.Drawing.Color)Application.Current.Resources["ErrorColor"]);
+                    toastConfig.BackgroundColor = Tools.ConvertXamarinColorToSystemColor((Color)Application.Current.Resources["ErrorColor"]);
                     _userDialogs.Toast(toastConfig);
                 }
             }

@@ -327,9 +327,8 @@ namespace BrivoNex.PageModels.Manage.Modals
             try {
                 userInfo = await
                 _session.GetCachedAsync<CommonUserReturn>(key: "User",
-                                                          func: _dataFactory.GetAuthenticatedUser(CredType.USER),
-                                                          cacheTimeInMinutes: null,
-                                                          allowExpired: false);
+                                                          getDataAsync: _dataFactory.GetAuthenticatedUser(CredType.USER),
+                                                          secondsTilExpiration: null);
 
             } catch (Exception e) {
                 await CoreMethods.DisplayAlert("User Load Failed", "Error", "OK");

@@ -430,9 +430,8 @@ namespace BrivoNex.PageModels.Manage.Modals
             // Categories are cached for 500 minutes under "AvailableCategories". If Init runs
             // again on this instance, the adds below repeat.
             Categories = await _session.GetCachedAsync<Collection<CategoriesListResponse>>(key: "AvailableCategories",
-                                                                                            func: _dataFactory.GetAvailableCategories(CredType.USER),
-                                                                                            cacheTimeInMinutes: 500,
-                                                                                            allowExpired: false);
+                                                                                            getDataAsync: _dataFactory.GetAvailableCategories(CredType.USER),
+                                                                                            secondsTilExpiration: 500 * 60);
             foreach (CategoriesListResponse category in Categories) {
                 CategoryConverter.Add(category.Name, category.Id);
                 CategoryStrings.Add(category.Name);
