@@ -387,7 +387,7 @@ namespace BrivoNex.Controls
         /// <summary>
         /// Focusing the picker opens its list, so tapping a group lets the user choose another one.
         /// </summary>
-        static EventHandler HandleGroupTapped(BindablePicker groupPicker)
+        static EventHandler HandleGroupTapped(Picker groupPicker)
         {
             return (sender, e) => { groupPicker.Focus(); };
         }

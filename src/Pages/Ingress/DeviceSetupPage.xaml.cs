@@ -1,4 +1,3 @@
-using BrivoNex.Resources;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -15,7 +15,7 @@ namespace BrivoNex.Pages.Manage
         public AllDevicesPage()
         {
             InitializeComponent();
-            NavigationPage.SetHasNavigationBar(this, false);
+            Xamarin.Forms.NavigationPage.SetHasNavigationBar(this, false);
             On<iOS>().SetUseSafeArea(true);
 
             // White from 0.95 to 1 keeps the bottom edge solid.
@@ -31,15 +31,15 @@ namespace BrivoNex.Pages.Manage
                 Rotation = 0
             });
 
-            // Only "online" is handled: it selects index 1 of the segmented control, which by the
-            // XAML items list is "Offline", not "Connected". Any other filter string is ignored.
+            // Only "online" is handled: it selects index 0 of the segmented control, which by the
+            // XAML items list is "Connected". Any other filter string is ignored.
             MessagingService.Current.Subscribe<string>("SetAllDevicesFilter", (x, filter) =>
              {
                  if (filter != null)
                      switch (filter)
                      {
                          case "online":
-                             OnlineStatusButtons.SelectedIndex = 1;
+                             OnlineStatusButtons.SelectedIndex = 0;
                              break;
                      }
              });

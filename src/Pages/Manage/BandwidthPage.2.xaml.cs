@@ -1,26 +1,27 @@
 using Xamarin.Forms;
+using Xamarin.Forms.Internals;
 using Xamarin.Forms.Xaml;
 using Syncfusion.ListView.XForms;
 using FreshMvvm;
 using System.Net.Http;
 using IO.Swagger.Model;
 using BrivoNex.PageModels.Manage;
-using static BrivoNex.Helper.Util;
 using Microsoft.AppCenter.Crashes;
 using DLToolkit.Forms.Controls;
 using IO.Swagger.Client;
-using BrivoNex.Resources;
-using BrivoNex.Config;
 using Lottie.Forms;
 
 namespace BrivoNex.Pages.Manage
 {
 	public partial class BandwidthPage : ContentPage
 	{
-		public BandwidthPage()
-		{
-			InitializeComponent();
-		}
+		BandwidthPage Bandwidth;
+
+		AnimationView AnimationView1;
+
+		AnimationView AnimationView;
+
+		SfListView listView;
 
 		/// <summary>
 		/// Builds the page in code; the upgrade prompt, detail view, loading animation and list
@@ -31,6 +32,10 @@ namespace BrivoNex.Pages.Manage
 			var textColor = (Color)Application.Current.Resources["TextColor"];
 
 			Bandwidth = this;
+			// The rows find the page by this name to reach its BindingContext's OnDeviceSelected.
+			var nameScope = new NameScope();
+			NameScope.SetNameScope(this, nameScope);
+			((INameScope)nameScope).RegisterName("Bandwidth", this);
 
 			var rootLayout = new StackLayout
 			{
@@ -137,13 +142,13 @@ namespace BrivoNex.Pages.Manage
 			listView.SetBinding(IsVisibleProperty, "PageLoaded");
 			listView.SetBinding(SfListView.ItemsSourceProperty, "CurrentDisplayList");
 
-			listView.HeaderTemplate = new DataTemplate(new HeaderTemplateLoader
+			listView.HeaderTemplate = new DataTemplate(new UsageItemTemplate
 			{
 				parentValues = new object[] { null, listView, detailLayout, rootLayout, this },
 				root = this
 			}.LoadDataTemplate);
 
-			listView.ItemTemplate = new DataTemplate(new ItemTemplateLoader
+			listView.ItemTemplate = new DataTemplate(new ck
 			{
 				parentValues = new object[] { null, listView, detailLayout, rootLayout, this },
 				root = this

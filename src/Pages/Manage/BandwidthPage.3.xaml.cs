@@ -3,7 +3,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using BrivoNex.Controls;
 using BrivoNex.Renderers;
-using BrivoNex.ViewModels;
 using Syncfusion.SfChart.XForms;
 using Syncfusion.XForms.Buttons;
 using Syncfusion.XForms.BadgeView;
@@ -14,6 +13,10 @@ namespace BrivoNex.Pages.Manage
     {
 		private sealed partial class UsageItemTemplate
 		{
+			internal object[] parentValues;
+
+			internal BandwidthPage root;
+
 			/// <summary>
 			/// Builds one card per row: a ViewCell holding a ring chart with the total in its
 			/// centre, two segmented switches and the report time. Event handlers go to the

@@ -12,6 +12,10 @@ namespace BrivoNex.Pages.Manage
 	{
 		private sealed partial class ck
 		{
+			internal object[] parentValues;
+
+			internal BandwidthPage root;
+
 			/// <summary>
 			/// Builds one row: a padded frame holding a horizontal stack of spacer, avatar with
 			/// group name, device text with amount and unit, a filler and the arrow.
@@ -51,7 +55,7 @@ namespace BrivoNex.Pages.Manage
 				if (deviceStack.StyleId == null)
 					deviceStack.StyleId = "DeviceStack";
 				frame.SetValue (View.MarginProperty, new Thickness (10d, 5d, 10d, 5d));
-				frame.SetValue (Layout.PaddingProperty, new Thickness (6d));
+				frame.SetValue (Xamarin.Forms.Layout.PaddingProperty, new Thickness (6d));
 				// The command comes from the page element registered as "Bandwidth", not from the
 				// row, because the row's BindingContext is the device item; if no scope holds that
 				// name the source is null and tapping does nothing.
@@ -69,7 +73,7 @@ namespace BrivoNex.Pages.Manage
 				leftSpacer.SetValue (VisualElement.WidthRequestProperty, 5d);
 				leftSpacer.SetValue (VisualElement.HeightRequestProperty, 70d);
 				rowStack.Children.Add (leftSpacer);
-				imageStack.SetValue (Layout.PaddingProperty, new Thickness (0d));
+				imageStack.SetValue (Xamarin.Forms.Layout.PaddingProperty, new Thickness (0d));
 				imageStack.SetValue (VisualElement.WidthRequestProperty, 60d);
 				imageStack.SetValue (VisualElement.HeightRequestProperty, 55d);
 				imageStack.SetValue (View.HorizontalOptionsProperty, LayoutOptions.Start);
@@ -105,7 +109,7 @@ namespace BrivoNex.Pages.Manage
 				middleSpacer.SetValue (VisualElement.WidthRequestProperty, 5d);
 				middleSpacer.SetValue (VisualElement.HeightRequestProperty, 70d);
 				rowStack.Children.Add (middleSpacer);
-				deviceStack.SetValue (Layout.PaddingProperty, new Thickness (2d));
+				deviceStack.SetValue (Xamarin.Forms.Layout.PaddingProperty, new Thickness (2d));
 				deviceStack.SetValue (View.HorizontalOptionsProperty, LayoutOptions.StartAndExpand);
 				deviceStack.SetValue (View.VerticalOptionsProperty, LayoutOptions.CenterAndExpand);
 				deviceLabel.SetValue (Label.FontAttributesProperty, new FontAttributesConverter().ConvertFromInvariantString ("Bold"));

@@ -40,7 +40,7 @@ namespace BrivoNex.Pages.Manage
             XFGloss.ContentPageGloss.SetBackgroundGradient(this, background);
         }
 
-        private void Handle_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        private void Handle_SelectionChanged(object sender, Syncfusion.XForms.Buttons.SelectionChangedEventArgs e)
         {
             // Only the first event after construction is skipped; every later one sends the
             // selected index.
@@ -54,7 +54,7 @@ namespace BrivoNex.Pages.Manage
             }
         }
 
-        private void Handle_UploadDownloadSelectionChanged(object sender, SelectionChangedEventArgs e)
+        private void Handle_UploadDownloadSelectionChanged(object sender, Syncfusion.XForms.Buttons.SelectionChangedEventArgs e)
         {
             
             // Upload/download changes have no start-up guard and are always broadcast.

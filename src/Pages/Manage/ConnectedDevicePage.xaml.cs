@@ -14,13 +14,13 @@ namespace BrivoNex.Pages.Manage
 			InitializeComponent ();
             // The page starts without a navigation bar, until the DevicesPageHasNavBar message
             // asks for it.
-            NavigationPage.SetHasNavigationBar(this, false);
+            Xamarin.Forms.NavigationPage.SetHasNavigationBar(this, false);
 
             // Only a true payload turns the navigation bar on; a false one is ignored, so nothing
             // here hides the bar again once shown.
             MessagingService.Current.Subscribe<bool>("DevicesPageHasNavBar", ((x, showNav) => {
                 if(showNav){
-                    NavigationPage.SetHasNavigationBar(this, true);
+                    Xamarin.Forms.NavigationPage.SetHasNavigationBar(this, true);
                 }
             }));
 

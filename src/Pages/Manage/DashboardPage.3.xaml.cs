@@ -18,24 +18,11 @@ using FFImageLoading.Work;
 using Plugin.Iconize;
 
 using BrivoNex.Helpers;
-using BrivoNex.Pages.Base;
-using BrivoNex.Services.DeviceProfile;
-using BrivoNex.Services.Technicolor;
-using BrivoNex.Services.Settings;
-using BrivoNex.Services.DataUsage;
-using BrivoNex.Services.Router;
-using BrivoNex.Services.Translation;
-using BrivoNex.Services.Site;
 using BrivoNex.Controls;
 using BrivoNex.Models;
 
 namespace BrivoNex.Pages.Manage {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DashboardPage : ContentPage, IDisposable {
-        public DashboardPage() {
-            InitializeComponent();
-        }
-
         /// <summary>
         /// Expression-bodied property, so every read builds a new DataTemplate; the returned view
         /// is created when the template is realized, not once per page.

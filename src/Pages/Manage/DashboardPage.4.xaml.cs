@@ -1,11 +1,11 @@
+using Xamarin.Forms;
+
 namespace BrivoNex.Pages.Manage {
     
     
     /// <summary>
     /// DashboardPage
     /// </summary>
-    [global::Xamarin.Forms.Xaml.XamlCompilationAttribute(global::Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
-    [global::Xamarin.Forms.Xaml.XamlFilePathAttribute("Pages\\Manage\\DashboardPage.xaml")]
     public partial class DashboardPage : global::Xamarin.Forms.ContentPage, global::System.IDisposable {
         
         /// <summary>

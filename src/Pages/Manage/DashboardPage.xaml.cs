@@ -1,9 +1,6 @@
 using FormsToolkit;
 using FreshMvvm;
 using Newtonsoft.Json;
-using BrivoNexCore.Models;
-using BrivoNexCore.ViewModels;
-using BrivoNexCore.ViewModels.Manage;
 using System;
 using System.Threading;
 using Syncfusion.SfChart.XForms;
@@ -13,7 +10,6 @@ using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using Xamarin.Forms.Xaml;
 using XFGloss;
-using BrivoNexCore.DataObjects;
 
 namespace BrivoNex.Pages.Manage
 {
@@ -53,6 +49,8 @@ namespace BrivoNex.Pages.Manage
         public DashboardPage()
         {
             InitializeComponent();
+            HomeGroupsListView.ItemTemplate = new DataTemplate(LoadGroupTemplate);
+            HomeGroupsListView.FooterTemplate = AddGroupTemplate;
 
             ticks = 0;
             zoomPan = new ChartZoomPanBehavior()
@@ -60,7 +58,7 @@ namespace BrivoNex.Pages.Manage
                 ZoomMode = ZoomMode.X
             };
 
-            NavigationPage.SetHasNavigationBar(this, false);
+            Xamarin.Forms.NavigationPage.SetHasNavigationBar(this, false);
             On<iOS>().SetUseSafeArea(true);
 
             var endColor = Color.White;

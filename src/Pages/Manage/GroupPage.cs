@@ -42,9 +42,9 @@ namespace BrivoNex.Pages.Manage
         protected override void OnAppearing()
         {
             // Subscribed on each appearance and dropped on disappearance, so only a visible page
-            // reloads its avatar and repeated visits leave no stacked handlers. The URL payload is
-            // ignored; the bound source is reloaded.
-            MessagingService.Current.Subscribe<string>("ReloadAvatar", (s, avatarURL) => 
+            // reloads its avatar and repeated visits leave no stacked handlers. The message has no
+            // payload; the bound source is reloaded.
+            MessagingService.Current.Subscribe("ReloadAvatar", (s) => 
             {
                 AvatarImage.ReloadImage();
             });

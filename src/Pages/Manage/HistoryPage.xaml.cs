@@ -29,7 +29,7 @@ namespace BrivoNex.Pages.Manage
         {
             // Unsubscribing here pairs with the subscribe in OnAppearing, so each appearance holds
             // one handler.
-            MessagingService.Current.Unsubscribe("HistoryLoaded");
+            MessagingService.Current.Unsubscribe<bool>("HistoryLoaded");
         }
     }
 }

@@ -14,7 +14,7 @@ namespace BrivoNex.Pages.Manage
             InitializeComponent();
             // Keeps content clear of the iOS notch and home indicator; other platforms ignore it.
             On<Xamarin.Forms.PlatformConfiguration.iOS>().SetUseSafeArea(true);
-            NavigationPage.SetHasNavigationBar(this, false);
+            Xamarin.Forms.NavigationPage.SetHasNavigationBar(this, false);
 
             // Rotation 0 with steps at 0 and 1 blends from lighter to darker grey.
             Gradient bkgGradient = new Gradient()

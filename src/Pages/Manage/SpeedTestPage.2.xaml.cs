@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using FormsToolkit;
 using Lottie.Forms;
 using Plugin.Iconize;
-using BrivoNex.Model;
+using BrivoNex.PageModels.Manage;
 using BrivoNex.Models;
 using BrivoNex.Renderers;
 using Syncfusion.SfChart.XForms;
@@ -31,42 +31,9 @@ namespace BrivoNex.Pages.Manage
 		StepLineSeries upload_series;
 
 		/// <summary>
-		/// Initializes a new instance of the <see cref="SpeedTestPage" /> class.
-		/// </summary>
-		public SpeedTestPage ()
-		{
-			// The progress bar is created inside InitializeComponent, so this call must come
-			// before the ProgressCompleted subscription below, or LinearProgressBar would still be
-			// null there.
-			InitializeComponent ();
-
-			LinearProgressBar.ProgressCompleted += Handle_ProgressCompleted;
-		}
-
-		/// <summary>
 		/// Gets the speed test view model bound to this page.
 		/// </summary>
-		public SpeedTestViewModel SpeedTestViewModel { get { return (SpeedTestViewModel)BindingContext; } }
-
-		/// <summary>
-		/// Handles the progress completed.
-		/// </summary>
-		/// <param name="sender">Sender.</param>
-		/// <param name="e">Event arguements.</param>
-		void Handle_ProgressCompleted (object sender, EventArgs e)
-		{
-			// When the bar fills, it turns green and is pinned at 100. The view model is then
-			// flagged to need a speed test. Clearing HideSTButton hides both the "Awaiting
-			// Results" button and this progress bar, since both bind their visibility to that
-			// property.
-			LinearProgressBar.ProgressColor = Color.FromHex ("#2AA666");
-
-			LinearProgressBar.Progress = 100;
-
-			SpeedTestViewModel.NeedsSpeedTest = true;
-
-			SpeedTestViewModel.HideSTButton = false;
-		}
+		public SpeedTestPageModel SpeedTestViewModel { get { return (SpeedTestPageModel)BindingContext; } }
 
 		/// <summary>
 		/// Builds the page layout.
@@ -76,7 +43,7 @@ namespace BrivoNex.Pages.Manage
 			// The trackball template must be registered here, before the chart section reads it
 			// back from Resources by key further down.
 			Resources = new ResourceDictionary ();
-			Resources.Add ("trackballTemplate", new DataTemplate (LoadTrackballTemplate));
+			Resources.Add ("trackballTemplate", CreateMeasurementTemplate ());
 			Resources.Add (StyleSheet.FromResource ("style.css", typeof (SpeedTestPage).Assembly));
 
 			// These casts throw if the application resources lack any of these keys or hold a

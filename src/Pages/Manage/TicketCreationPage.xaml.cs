@@ -9,8 +9,6 @@ using IO.Swagger.Client;
 
 using Lottie.Forms;
 
-using BrivoNex.Consts;
-using BrivoNex.Utils;
 
 using Xamarin.Forms;
 

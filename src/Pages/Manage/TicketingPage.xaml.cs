@@ -1,6 +1,5 @@
 using BrivoNex.Models;
 using BrivoNex.PageModels;
-using BrivoNex.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -18,7 +18,7 @@ namespace BrivoNex.Pages.Manage.Modals
         public DeviceSelectionModalPage() 
         {
             InitializeComponent();
-            NavigationPage.SetHasNavigationBar(this, false);
+            Xamarin.Forms.NavigationPage.SetHasNavigationBar(this, false);
             // Keeps content clear of the iOS notch and home indicator, since the navigation bar is
             // hidden.
             On<iOS>().SetUseSafeArea(true);

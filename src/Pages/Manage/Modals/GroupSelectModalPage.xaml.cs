@@ -15,7 +15,7 @@ namespace BrivoNex.Pages.Manage.Modals
 			InitializeComponent();
 
             // Takes effect only when the page sits inside a NavigationPage.
-            NavigationPage.SetHasNavigationBar(this, false);
+            Xamarin.Forms.NavigationPage.SetHasNavigationBar(this, false);
             // Keeps content inside the iOS safe area; other platforms ignore this.
             this.On<Xamarin.Forms.PlatformConfiguration.iOS>().SetUseSafeArea(true);
         }

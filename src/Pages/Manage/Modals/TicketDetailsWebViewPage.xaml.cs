@@ -1,4 +1,3 @@
-using BrivoNex.Pages.Manage.Modals.Models;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

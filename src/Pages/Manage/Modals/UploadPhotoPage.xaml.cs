@@ -20,7 +20,7 @@ namespace BrivoNex.Pages.Manage.Modals
         public UploadPhotoPage()
         {
             InitializeComponent();
-            NavigationPage.SetHasNavigationBar(this, false);
+            Xamarin.Forms.NavigationPage.SetHasNavigationBar(this, false);
             On<Xamarin.Forms.PlatformConfiguration.iOS>().SetUseSafeArea(true);
             SaveButton.Command = new Command(async (arg) =>
             {
