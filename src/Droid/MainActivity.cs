@@ -12,7 +12,6 @@ using Syncfusion.SfProgressBar.XForms.Droid;
 using Syncfusion.Buttons.XForms.Droid;
 using Xamarin.Essentials;
 using DLToolkit.Forms.Controls;
-using BrivoNex.Model;
 using BrivoNex.Services;
 using Xamarin.Forms;
 using ImageCircle.Forms.Plugin.Droid;

@@ -808,6 +808,8 @@ namespace BrivoNex.Droid {
 			
 			public const int tooltip_frame_light=2131165588;
 			
+			public const int new_icon=2131165589;
+			
 			static Drawable() {
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
 			}

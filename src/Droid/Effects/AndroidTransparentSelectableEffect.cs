@@ -2,6 +2,8 @@ using System;
 using Android.App;
 using BrivoNex.Models.Manage;
 
+[assembly: Xamarin.Forms.ResolutionGroupName("BrivoNex")]
+[assembly: Xamarin.Forms.ExportEffect(typeof(BrivoNex.Droid.Effects.AndroidTransparentSelectableEffect), "TransparentSelectableEffect")]
 namespace BrivoNex.Droid.Effects
 {
     /// <summary>

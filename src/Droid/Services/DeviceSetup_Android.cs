@@ -1,5 +1,4 @@
 using System;
-using BrivoNex.Properties;
 using BrivoNex.Services;
 using Plugin.CurrentActivity;
 using Java.Net;
