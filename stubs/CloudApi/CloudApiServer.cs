@@ -39,9 +39,9 @@ namespace CloudApi
         public WebApplication App { get; }
 
         /// <summary>
-        /// The data the endpoints work on.
+        /// The data the endpoints work on; a test may put fresh data in its place.
         /// </summary>
-        public CloudData Data { get; }
+        public CloudData Data { get; set; }
 
         CloudApiServer(WebApplication app, CloudData data)
         {

@@ -1,0 +1,170 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using BrivoNex.AndroidHost;
+using BrivoNex.Droid;
+using BrivoNex.Services;
+using CloudApi;
+using FreshMvvm;
+using Xamarin.Forms;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace BrivoNex.Tests
+{
+    /// <summary>
+    /// One stand-in cloud service for the whole run (the app's API configurations are static), on
+    /// 127.0.0.1 with a free port; each test gets fresh data, a fresh phone and a fresh app.
+    /// </summary>
+    public sealed class AppFixture : IDisposable
+    {
+        public const string Email = "alex@household.test";
+        public const string Password = "Tr0ub4dor-42";
+        public const string UserKey = "ukey-household-alex";
+
+        public static readonly string Seed = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "seed.json"));
+
+        public CloudApiServer Server { get; }
+
+        public AppFixture()
+        {
+            System.Environment.SetEnvironmentVariable("BRIVONEX_DATA", Directory.CreateTempSubdirectory("brivonex-").FullName);
+            Server = CloudApiServer.Build(Seed, "http://127.0.0.1:0");
+            Server.StartAsync().GetAwaiter().GetResult();
+            foreach (var name in new[] { "OverrideAPIBaseURL", "StaticURL", "PortalURL" })
+            {
+                BrivoNex.Helpers.Environment.variables[name] = Server.Address;
+            }
+        }
+
+        public void Dispose()
+        {
+            Server.StopAsync().GetAwaiter().GetResult();
+        }
+    }
+
+    [CollectionDefinition("App")]
+    public class AppCollection : ICollectionFixture<AppFixture>
+    {
+    }
+
+    /// <summary>
+    /// Base of every job test: fresh server data, an empty phone, and helpers to start the app as
+    /// the host does and to wait for what it shows.
+    /// </summary>
+    [Collection("App")]
+    public abstract class AppTest
+    {
+        protected readonly AppFixture Fixture;
+
+        protected AppTest(AppFixture fixture)
+        {
+            Fixture = fixture;
+            fixture.Server.Data = CloudData.Load(AppFixture.Seed);
+            var data = System.Environment.GetEnvironmentVariable("BRIVONEX_DATA");
+            foreach (var entry in new DirectoryInfo(data).EnumerateFileSystemInfos())
+            {
+                if (entry is DirectoryInfo folder)
+                {
+                    folder.Delete(true);
+                }
+                else
+                {
+                    entry.Delete();
+                }
+            }
+            Android.App.Application.ResetProcess();
+            lock (Acr.UserDialogs.UserDialogs.Shown)
+            {
+                Acr.UserDialogs.UserDialogs.Shown.Clear();
+            }
+            lock (Acr.UserDialogs.UserDialogs.Answers)
+            {
+                Acr.UserDialogs.UserDialogs.Answers.Clear();
+            }
+            Xamarin.Forms.Forms.RuntimePlatform = "Android";
+            Xamarin.Essentials.Connectivity.NetworkAccess = Xamarin.Essentials.NetworkAccess.Internet;
+        }
+
+        protected CloudData Data => Fixture.Server.Data;
+
+        protected static ISessionService Session => FreshIOC.Container.Resolve<ISessionService>();
+
+        /// <summary>
+        /// Starts the app as the host does: MainActivity created, started and resumed.
+        /// </summary>
+        protected static MainActivity Start()
+        {
+            return Host.Start();
+        }
+
+        /// <summary>
+        /// Starts the app with a signed-in household in Manage mode, its PIN set and locking off,
+        /// so the Manage tabs open on the Dashboard.
+        /// </summary>
+        protected static MainActivity StartSignedIn()
+        {
+            App.SetupIOC(false);
+            Session.SetStringValueByKey("UserAPIKey", AppFixture.UserKey);
+            Session.SetStringValueByKey("UserChosenAppMode", "Manage");
+            Session.SetStringValueByKey("UserManagementPIN", "1234");
+            Session.SetStringValueByKey("AppLockingDisabled", "true");
+            Session.SaveSession();
+            return Start();
+        }
+
+        protected static Page Shown => Host.ShownPage();
+
+        /// <summary>
+        /// Waits until the condition holds (the app works on other threads), failing after ten seconds.
+        /// </summary>
+        protected static void WaitFor(Func<bool> condition, string what)
+        {
+            var end = DateTime.UtcNow.AddSeconds(10);
+            while (!Safe(condition))
+            {
+                Assert.True(DateTime.UtcNow < end, "timed out waiting for " + what + "; shown: " + Host.Describe(Shown));
+                Thread.Sleep(50);
+            }
+        }
+
+        /// <summary>
+        /// Waits until the shown page is of type T and returns it with its page model.
+        /// </summary>
+        protected static (T Page, TModel Model) WaitForPage<T, TModel>() where T : Page where TModel : FreshBasePageModel
+        {
+            WaitFor(() => Shown is T, typeof(T).Name);
+            var page = (T)Shown;
+            return (page, (TModel)page.BindingContext);
+        }
+
+        /// <summary>
+        /// The dialogs shown so far, as "Kind: title: message" lines.
+        /// </summary>
+        protected static string[] Dialogs
+        {
+            get
+            {
+                lock (Acr.UserDialogs.UserDialogs.Shown)
+                {
+                    return Acr.UserDialogs.UserDialogs.Shown.Select(d => d.Kind + ": " + d.Title + ": " + d.Message).ToArray();
+                }
+            }
+        }
+
+        static bool Safe(Func<bool> condition)
+        {
+            try
+            {
+                return condition();
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+        }
+    }
+}
