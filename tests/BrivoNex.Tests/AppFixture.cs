@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using BrivoNex.AndroidHost;
@@ -29,9 +30,14 @@ namespace BrivoNex.Tests
 
         public CloudApiServer Server { get; }
 
+        /// <summary>
+        /// Holds one data folder (BRIVONEX_DATA) per test.
+        /// </summary>
+        public string DataRoot { get; }
+
         public AppFixture()
         {
-            System.Environment.SetEnvironmentVariable("BRIVONEX_DATA", Directory.CreateTempSubdirectory("brivonex-").FullName);
+            DataRoot = Directory.CreateTempSubdirectory("brivonex-").FullName;
             Server = CloudApiServer.Build(Seed, "http://127.0.0.1:0");
             Server.StartAsync().GetAwaiter().GetResult();
             foreach (var name in new[] { "OverrideAPIBaseURL", "StaticURL", "PortalURL" })
@@ -43,6 +49,13 @@ namespace BrivoNex.Tests
         public void Dispose()
         {
             Server.StopAsync().GetAwaiter().GetResult();
+            try
+            {
+                Directory.Delete(DataRoot, true);
+            }
+            catch (IOException)
+            {
+            }
         }
     }
 
@@ -64,19 +77,11 @@ namespace BrivoNex.Tests
         {
             Fixture = fixture;
             fixture.Server.Data = CloudData.Load(AppFixture.Seed);
-            var data = System.Environment.GetEnvironmentVariable("BRIVONEX_DATA");
-            foreach (var entry in new DirectoryInfo(data).EnumerateFileSystemInfos())
-            {
-                if (entry is DirectoryInfo folder)
-                {
-                    folder.Delete(true);
-                }
-                else
-                {
-                    entry.Delete();
-                }
-            }
+            // An empty phone: a data folder of its own (what earlier apps still write lands elsewhere),
+            // and none of the connectivity handlers that earlier apps left (a new process has none).
+            System.Environment.SetEnvironmentVariable("BRIVONEX_DATA", Directory.CreateDirectory(Path.Combine(fixture.DataRoot, Guid.NewGuid().ToString("N"))).FullName);
             Android.App.Application.ResetProcess();
+            typeof(Xamarin.Essentials.Connectivity).GetField(nameof(Xamarin.Essentials.Connectivity.ConnectivityChanged), BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             lock (Acr.UserDialogs.UserDialogs.Shown)
             {
                 Acr.UserDialogs.UserDialogs.Shown.Clear();
