@@ -35,6 +35,8 @@ namespace BrivoNex.AndroidHost
                 }
             }
             Start();
+            // Lets the first page load what it shows, as the phone's main thread would.
+            Forms.RunUntil(() => false, TimeSpan.FromSeconds(2));
             Console.WriteLine(Describe(ShownPage()));
         }
 
@@ -47,6 +49,7 @@ namespace BrivoNex.AndroidHost
             activity.PerformCreate(new Android.OS.Bundle());
             activity.PerformStart();
             activity.PerformResume();
+            Forms.RunPending();
             return activity;
         }
 

@@ -56,8 +56,27 @@ namespace Xamarin.Forms
         /// </summary>
         public static bool QuitRequested { get; internal set; }
 
+        /// <summary>
+        /// For the host, on the main thread: runs the work handed to the main thread (from other
+        /// threads, timers and the continuations of awaits begun on it) until none is left.
+        /// </summary>
+        public static void RunPending()
+        {
+            MainThread.RunPending();
+        }
+
+        /// <summary>
+        /// For the host, on the main thread: runs the main thread's work until the condition holds
+        /// or the time is up; returns whether it holds.
+        /// </summary>
+        public static bool RunUntil(Func<bool> condition, TimeSpan timeout)
+        {
+            return MainThread.RunUntil(condition, timeout);
+        }
+
         public static void Init(global::Android.Content.Context activity, global::Android.OS.Bundle bundle)
         {
+            MainThread.Bind();
             Device.PlatformServices = new AndroidPlatformServices();
             Device.Info = new PhoneDeviceInfo();
             Device.SetIdiom(TargetIdiom.Phone);
@@ -158,7 +177,7 @@ namespace Xamarin.Forms
 
             public bool IsInvokeRequired
             {
-                get { return false; }
+                get { return !MainThread.IsCurrent; }
             }
 
             public OSAppTheme RequestedTheme
@@ -172,11 +191,19 @@ namespace Xamarin.Forms
             }
 
             /// <summary>
-            /// Runs the action at once, on the calling thread.
+            /// On the main thread the action runs at once; from another thread it waits in the
+            /// main thread's queue.
             /// </summary>
             public void BeginInvokeOnMainThread(Action action)
             {
-                action();
+                if (MainThread.IsCurrent)
+                {
+                    action();
+                }
+                else
+                {
+                    MainThread.Post(action);
+                }
             }
 
             public Ticker CreateTicker()
@@ -262,12 +289,12 @@ namespace Xamarin.Forms
             }
 
             /// <summary>
-            /// Calls the callback every interval, on a timer thread, until it returns false.
+            /// Calls the callback every interval, on the main thread, until it returns false.
             /// </summary>
             public void StartTimer(TimeSpan interval, Func<bool> callback)
             {
                 Timer timer = null;
-                timer = new Timer(state =>
+                timer = new Timer(state => MainThread.Post(() =>
                 {
                     bool again;
                     try
@@ -291,7 +318,7 @@ namespace Xamarin.Forms
                             timer.Dispose();
                         }
                     }
-                });
+                }));
                 lock (_timers)
                 {
                     _timers.Add(timer);
@@ -322,7 +349,7 @@ namespace Xamarin.Forms
 
             public TimerTicker()
             {
-                _timer = new Timer(state => SendSignals(16));
+                _timer = new Timer(state => MainThread.Post(() => SendSignals(16)));
             }
 
             protected override void EnableTimer()
@@ -425,6 +452,117 @@ namespace Xamarin.Forms
             {
                 return Task.FromResult<Stream>(new FileStream(Path.Combine(_root, path), mode, access, share));
             }
+        }
+    }
+    /// <summary>
+    /// The phone's main thread: the thread that ran Forms.Init. Work handed to it from other
+    /// threads (BeginInvokeOnMainThread, timers, the continuations of awaits begun on it) waits in
+    /// a queue until the host lets the main thread run it (Forms.RunPending / RunUntil), as
+    /// Android's main looper runs its messages.
+    /// </summary>
+    internal sealed class MainThread : SynchronizationContext
+    {
+        private static readonly MainThread _context = new MainThread();
+        private static readonly Queue<Action> _queue = new Queue<Action>();
+        private static Thread _thread;
+
+        internal static bool IsCurrent
+        {
+            get { return Thread.CurrentThread == _thread; }
+        }
+
+        /// <summary>
+        /// Makes the calling thread the main thread, with this context for its awaits.
+        /// </summary>
+        internal static void Bind()
+        {
+            _thread = Thread.CurrentThread;
+            SetSynchronizationContext(_context);
+        }
+
+        internal static void Post(Action action)
+        {
+            lock (_queue)
+            {
+                _queue.Enqueue(action);
+                Monitor.PulseAll(_queue);
+            }
+        }
+
+        internal static void RunPending()
+        {
+            while (true)
+            {
+                Action action;
+                lock (_queue)
+                {
+                    if (_queue.Count == 0)
+                    {
+                        return;
+                    }
+                    action = _queue.Dequeue();
+                }
+                action();
+            }
+        }
+
+        internal static bool RunUntil(Func<bool> condition, TimeSpan timeout)
+        {
+            var end = DateTime.UtcNow + timeout;
+            while (true)
+            {
+                RunPending();
+                if (condition())
+                {
+                    return true;
+                }
+                var left = end - DateTime.UtcNow;
+                if (left <= TimeSpan.Zero)
+                {
+                    return false;
+                }
+                lock (_queue)
+                {
+                    if (_queue.Count == 0)
+                    {
+                        Monitor.Wait(_queue, left < TimeSpan.FromMilliseconds(20) ? left : TimeSpan.FromMilliseconds(20));
+                    }
+                }
+            }
+        }
+
+        public override void Post(SendOrPostCallback callback, object state)
+        {
+            Post(() => callback(state));
+        }
+
+        public override void Send(SendOrPostCallback callback, object state)
+        {
+            if (IsCurrent)
+            {
+                callback(state);
+                return;
+            }
+            using (var done = new ManualResetEventSlim())
+            {
+                Post(() =>
+                {
+                    try
+                    {
+                        callback(state);
+                    }
+                    finally
+                    {
+                        done.Set();
+                    }
+                });
+                done.Wait();
+            }
+        }
+
+        public override SynchronizationContext CreateCopy()
+        {
+            return this;
         }
     }
 }

@@ -233,33 +233,33 @@ namespace BrivoNex.Tests
         }
 
         [Fact]
-        public async Task Cache_FreshEntryAnswers_ExpiredOrForcedFetches_FailedFetchUsesTheExpiredCopy()
+        public void Cache_FreshEntryAnswers_ExpiredOrForcedFetches_FailedFetchUsesTheExpiredCopy()
         {
             Start();
             var factory = FreshIOC.Container.Resolve<IDataFactory>();
             factory.SetUserAPICredentials(AppFixture.UserKey);
-            var first = await Session.GetCachedAsync("User", factory.GetAuthenticatedUser(CredType.USER), 60, false);
+            var first = Complete(Session.GetCachedAsync("User", factory.GetAuthenticatedUser(CredType.USER), 60, false));
             Assert.Equal(AppFixture.Email, first.Email);
             lock (Data.Gate)
             {
                 Data.UserByKey(AppFixture.UserKey).Email = "alex.new@household.test";
             }
 
-            Assert.Equal(AppFixture.Email, (await GetUser(factory, false)).Email);
-            Assert.Equal("alex.new@household.test", (await GetUser(factory, true)).Email);
+            Assert.Equal(AppFixture.Email, Complete(GetUser(factory, false)).Email);
+            Assert.Equal("alex.new@household.test", Complete(GetUser(factory, true)).Email);
 
             Session.SetCache("User", first, 0);
-            Assert.Equal("alex.new@household.test", (await GetUser(factory, false)).Email);
+            Assert.Equal("alex.new@household.test", Complete(GetUser(factory, false)).Email);
 
             Session.SetCache("User", first, 0);
             lock (Data.Gate)
             {
                 Data.UserByKey(AppFixture.UserKey).ApiKey = "ukey-revoked";
             }
-            Assert.Equal(AppFixture.Email, (await GetUser(factory, false)).Email);
+            Assert.Equal(AppFixture.Email, Complete(GetUser(factory, false)).Email);
 
             Session.RemoveFromCache("User");
-            await Assert.ThrowsAnyAsync<Exception>(() => GetUser(factory, false));
+            Assert.ThrowsAny<Exception>(() => Complete(GetUser(factory, false)));
         }
 
         [Fact]
@@ -268,7 +268,7 @@ namespace BrivoNex.Tests
             Start();
             var factory = FreshIOC.Container.Resolve<IDataFactory>();
             factory.SetUserAPICredentials(AppFixture.UserKey);
-            var user = factory.GetAuthenticatedUser(CredType.USER).Result;
+            var user = Complete(factory.GetAuthenticatedUser(CredType.USER));
             Session.SetCache("User", user, 0);
             Session.SetStringValueByKey("UserAPIKey", AppFixture.UserKey);
             Session.SetStringValueByKey("UserManagementPIN", "1357");

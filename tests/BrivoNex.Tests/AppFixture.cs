@@ -128,12 +128,26 @@ namespace BrivoNex.Tests
         /// </summary>
         protected static void WaitFor(Func<bool> condition, string what)
         {
-            var end = DateTime.UtcNow.AddSeconds(10);
-            while (!Safe(condition))
+            if (!Xamarin.Forms.Forms.RunUntil(() => Safe(condition), TimeSpan.FromSeconds(10)))
             {
-                Assert.True(DateTime.UtcNow < end, "timed out waiting for " + what + "; shown: " + Host.Describe(Shown));
-                Thread.Sleep(50);
+                Assert.Fail("timed out waiting for " + what + "; shown: " + Shown?.GetType().Name);
             }
+        }
+
+        /// <summary>
+        /// The result of an app task, letting the main thread run meanwhile (a blocking wait on it
+        /// would hold up the task's own continuations, as on a phone).
+        /// </summary>
+        protected static T Complete<T>(Task<T> task)
+        {
+            WaitFor(() => task.IsCompleted, "the task");
+            return task.GetAwaiter().GetResult();
+        }
+
+        protected static void Complete(Task task)
+        {
+            WaitFor(() => task.IsCompleted, "the task");
+            task.GetAwaiter().GetResult();
         }
 
         /// <summary>

@@ -16,6 +16,10 @@ namespace IO.Swagger.Model
         OPEN,
 
         [EnumMember(Value = "closed")]
-        CLOSED
+        CLOSED,
+
+        // The names the ticket list's XAML triggers compare Status with.
+        Open = OPEN,
+        Closed = CLOSED
     }
 }
