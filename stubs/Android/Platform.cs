@@ -20,6 +20,7 @@ namespace Xamarin.Forms.Platform.Android
         private bool _started;
         private bool _resumed;
         private bool _asleep;
+        private static VisualElement _focused;
 
         public static int TabLayoutResource { get; set; }
 
@@ -94,6 +95,15 @@ namespace Xamarin.Forms.Platform.Android
 
         private void _OnApplicationPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
+            if (e.PropertyName == nameof(global::Xamarin.Forms.Application.MainPage))
+            {
+                // As on the phone, a new main page takes the whole screen: the modal pages shown
+                // over the old one go with it.
+                var navigation = _application.MainPage.Navigation;
+                while (navigation.ModalStack.Count > 0 && navigation.PopModalAsync(false).IsCompleted)
+                {
+                }
+            }
             if (e.PropertyName == nameof(global::Xamarin.Forms.Application.MainPage) && _resumed)
             {
                 _ShowMainPage();
@@ -125,11 +135,36 @@ namespace Xamarin.Forms.Platform.Android
             if (visualElement != null)
             {
                 visualElement.IsPlatformEnabled = true;
+                visualElement.FocusChangeRequested -= _OnFocusChangeRequested;
+                visualElement.FocusChangeRequested += _OnFocusChangeRequested;
             }
             foreach (var child in ((IElementController)element).LogicalChildren)
             {
                 _EnablePlatform(child);
             }
+        }
+
+        /// <summary>
+        /// What a renderer does for Focus() and Unfocus(): the element takes the phone's one focus
+        /// (IsFocused), which the element that had it loses.
+        /// </summary>
+        private static void _OnFocusChangeRequested(object sender, VisualElement.FocusRequestArgs e)
+        {
+            var element = (VisualElement)sender;
+            if (e.Focus)
+            {
+                if (_focused != null && _focused != element)
+                {
+                    _focused.SetValue(VisualElement.IsFocusedPropertyKey, false);
+                }
+                _focused = element;
+            }
+            else if (_focused == element)
+            {
+                _focused = null;
+            }
+            element.SetValue(VisualElement.IsFocusedPropertyKey, e.Focus);
+            e.Result = true;
         }
 
         private void _ShowMainPage()
