@@ -76,11 +76,24 @@ namespace BrivoNex.Tests
         protected AppTest(AppFixture fixture)
         {
             Fixture = fixture;
+            // The previous test's app goes as a stopped process would: its pages stop (their timers
+            // with them), its tunnel stops, and the work it left for the main thread is done.
+            ((IPageController)Application.Current?.MainPage)?.SendDisappearing();
+            BrivoNex.TunnelManager.Stop();
+            Android.OS.Looper.WaitForIdle();
+            Xamarin.Forms.Forms.RunPending();
             fixture.Server.Data = CloudData.Load(AppFixture.Seed);
-            // An empty phone: a data folder of its own (what earlier apps still write lands elsewhere),
-            // and none of the connectivity handlers that earlier apps left (a new process has none).
+            // An empty phone in a new process: a data folder of its own (what earlier apps still
+            // write lands elsewhere), the app's statics as at a start, no VPN consent, and none of
+            // the connectivity handlers that earlier apps left.
             System.Environment.SetEnvironmentVariable("BRIVONEX_DATA", Directory.CreateDirectory(Path.Combine(fixture.DataRoot, Guid.NewGuid().ToString("N"))).FullName);
             Android.App.Application.ResetProcess();
+            foreach (var flag in new[] { typeof(App).GetField("setupIocCompleted", BindingFlags.NonPublic | BindingFlags.Static), typeof(App).GetField("setupIocUiCompleted", BindingFlags.NonPublic | BindingFlags.Static), typeof(JustSettings).GetField("legacyCheckDone", BindingFlags.NonPublic | BindingFlags.Static) })
+            {
+                flag.SetValue(null, false);
+            }
+            Android.Net.VpnService.ConsentGranted = false;
+            Android.Net.VpnService.UserAcceptsConsent = true;
             typeof(Xamarin.Essentials.Connectivity).GetField(nameof(Xamarin.Essentials.Connectivity.ConnectivityChanged), BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             lock (Acr.UserDialogs.UserDialogs.Shown)
             {
