@@ -360,6 +360,9 @@ namespace BrivoNex.Services
         {
             GroupCreateRequest req = new GroupCreateRequest(ID, name);
             await new GroupApi(GetApiConfig(credType)).GroupsPostAsync(req);
+            // As after a rename or delete, the cached "Groups" entry is replaced with the fresh
+            // list, so readers of the cache see the new group.
+            _session.SetCache<Collection<CommonGroupResponse>>("Groups", await GetGroups(ID, credType), 500);
         }
 
         /// <summary>

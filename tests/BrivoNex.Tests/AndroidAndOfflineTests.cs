@@ -40,15 +40,15 @@ namespace BrivoNex.Tests
 
         public AndroidAndOfflineTests(AppFixture fixture) : base(fixture)
         {
-            // The connectivity handlers of the apps that earlier tests started (a new process has none).
-            typeof(Connectivity).GetField(nameof(Connectivity.ConnectivityChanged), BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-            ResetPhone();
         }
 
+        /// <summary>
+        /// Puts back what these tests change of the phone: no Wi-Fi interface, Android 9.
+        /// </summary>
         public void Dispose()
         {
-            ResetPhone();
-            Settle();
+            System.Environment.SetEnvironmentVariable(Java.Net.NetworkInterface.WifiSetting, null);
+            Android.OS.Build.VERSION.SdkInt = Android.OS.BuildVersionCodes.P;
         }
 
         [Fact]
@@ -285,35 +285,6 @@ namespace BrivoNex.Tests
         }
 
         // --- helpers ---
-
-        /// <summary>
-        /// No tunnel or service left from another test, no consent, no Wi-Fi interface, Android 9.
-        /// </summary>
-        void ResetPhone()
-        {
-            TunnelManager.Stop();
-            Android.OS.Looper.WaitForIdle();
-            VpnService.ConsentGranted = false;
-            VpnService.UserAcceptsConsent = true;
-            System.Environment.SetEnvironmentVariable(Java.Net.NetworkInterface.WifiSetting, null);
-            Android.OS.Build.VERSION.SdkInt = Android.OS.BuildVersionCodes.P;
-        }
-
-        /// <summary>
-        /// Waits (five seconds at most) until the app has written nothing to its data folder for a
-        /// quarter of a second, so that no load it started is still writing when the next test
-        /// empties the folder.
-        /// </summary>
-        static void Settle()
-        {
-            var folder = new System.IO.DirectoryInfo(System.Environment.GetEnvironmentVariable("BRIVONEX_DATA"));
-            var end = DateTime.UtcNow.AddSeconds(5);
-            while (DateTime.UtcNow < end && folder.EnumerateFileSystemInfos("*", System.IO.SearchOption.AllDirectories)
-                .Any(f => f.LastWriteTimeUtc > DateTime.UtcNow.AddMilliseconds(-250)))
-            {
-                Thread.Sleep(50);
-            }
-        }
 
         /// <summary>
         /// A new process of the app: the phone forgets what it held in memory, and the app's

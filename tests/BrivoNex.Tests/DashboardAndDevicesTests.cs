@@ -17,22 +17,13 @@ namespace BrivoNex.Tests
     /// <summary>
     /// Jobs 11-14 (the Home tab) and 17-24 (devices), with their rules and error paths.
     /// </summary>
-    public class DashboardAndDevicesTests : AppTest, IDisposable
+    public class DashboardAndDevicesTests : AppTest
     {
         // The seed's connected devices that are shown (the printer is offline and hidden, the TV offline).
         static readonly string[] Connected = { "Alex's Phone", "Leo's Console", "Mia's Tablet", "Sam's Laptop", "Visitor's Phone" };
 
         public DashboardAndDevicesTests(AppFixture fixture) : base(fixture)
         {
-        }
-
-        /// <summary>
-        /// The app is left as a phone leaves a closed one: its shown page disappears, which stops
-        /// the dashboard's chart timer (else it would go on asking every dashboard for bandwidth).
-        /// </summary>
-        public void Dispose()
-        {
-            ((IPageController)Application.Current?.MainPage)?.SendDisappearing();
         }
 
         [Fact]

@@ -19,30 +19,14 @@ namespace BrivoNex.Tests
     /// Jobs 45-52: the More tab (account, version, attributions, app locking) and Protect (VPN,
     /// tamper prevention, upgrade, leaving protect-only mode), with their rules and error paths.
     /// </summary>
-    public class MoreAndProtectTests : AppTest, IDisposable
+    public class MoreAndProtectTests : AppTest
     {
         const string DeviceKey = "dkey-test-phone";
 
         int _consentBefore;
 
-        /// <summary>
-        /// The VPN consent and a running tunnel outlive a test here; each test starts and ends with
-        /// a phone that has given no consent and runs no tunnel.
-        /// </summary>
         public MoreAndProtectTests(AppFixture fixture) : base(fixture)
         {
-            Dispose();
-        }
-
-        public void Dispose()
-        {
-            if (Complete(TunnelManager.IsRunning()))
-            {
-                TunnelManager.Stop();
-            }
-            Android.OS.Looper.WaitForIdle();
-            Android.Net.VpnService.ConsentGranted = false;
-            Android.Net.VpnService.UserAcceptsConsent = true;
         }
 
         [Fact]
@@ -320,7 +304,7 @@ namespace BrivoNex.Tests
             }
             Session.SaveSession();
             _consentBefore = Android.Net.VpnService.ConsentRequests;
-            return NoSplashLeftOver(Start());
+            return Start();
         }
 
         static (ProtectPage Page, ProtectPageModel Model) WaitForProtectPage()
@@ -332,7 +316,7 @@ namespace BrivoNex.Tests
 
         static MenuPageModel OpenMore()
         {
-            NoSplashLeftOver(StartSignedIn());
+            StartSignedIn();
             // The user taps More once the dashboard has loaded (its loading writes the session).
             var (_, dashboard) = WaitForPage<DashboardPage, DashboardPageModel>();
             WaitFor(() => dashboard.Groups?.Count > 0 && dashboard.PageIsLoaded, "the dashboard loaded");
@@ -363,16 +347,6 @@ namespace BrivoNex.Tests
             {
                 Data.Accounts.Single().Entitlements.Single(e => e.Name == name).Value = value;
             }
-        }
-
-        /// <summary>
-        /// The app's AuthHelper sits in the process-wide IoC and outlives a test (on a phone the
-        /// process would end): a splash that an earlier test left up would stop this one's.
-        /// </summary>
-        static MainActivity NoSplashLeftOver(MainActivity activity)
-        {
-            FreshMvvm.FreshIOC.Container.Resolve<BrivoNex.Helpers.IAuthHelper>().IsSplashScreenShowing = false;
-            return activity;
         }
 
         static void EnterPin(SplashScreenPageModel splash, string pin)

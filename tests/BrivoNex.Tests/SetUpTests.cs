@@ -20,27 +20,12 @@ namespace BrivoNex.Tests
     /// Jobs 3 to 10: pairing, mode choice, PIN, device registration (Android and iOS), unlock,
     /// PIN reset and logout, and the rules and error paths they rest on.
     /// </summary>
-    public class SetUpTests : AppTest, IDisposable
+    public class SetUpTests : AppTest
     {
         const string PairingCode = "482915736041827";
 
         public SetUpTests(AppFixture fixture) : base(fixture)
         {
-            ForgetLockState();
-        }
-
-        /// <summary>
-        /// Registration starts the VPN, which outlives the app: stop it so later tests start without.
-        /// </summary>
-        public void Dispose()
-        {
-            Android.OS.Looper.WaitForIdle();
-            if (Rltun.NativeTunnel.IsRunning)
-            {
-                BrivoNex.TunnelManager.Stop();
-                Android.OS.Looper.WaitForIdle();
-            }
-            ForgetLockState();
         }
 
         [Fact]
@@ -448,26 +433,6 @@ namespace BrivoNex.Tests
             {
                 return Data.Device("dev-phone").Name;
             }
-        }
-
-        /// <summary>
-        /// The auth helper outlives a test (the app's statics stay across ResetProcess), so a lock
-        /// screen left up by one test would keep the next one from showing its own.
-        /// </summary>
-        static void ForgetLockState()
-        {
-            BrivoNex.Helpers.IAuthHelper auth;
-            try
-            {
-                auth = FreshMvvm.FreshIOC.Container.Resolve<BrivoNex.Helpers.IAuthHelper>();
-            }
-            catch (Exception)
-            {
-                // Not registered yet: no app has started in this run.
-                return;
-            }
-            auth.IsSplashScreenShowing = false;
-            auth.CanLockScreen = false;
         }
 
         /// <summary>
