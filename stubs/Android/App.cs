@@ -120,12 +120,14 @@ namespace Android.App
 
         /// <summary>
         /// For the host: ends the app's process as Android may, keeping its data folder. The next
-        /// use makes a new Application and reads the preferences from their files again.
-        /// Running services and the static state of the app's own classes are not touched.
+        /// use makes a new Application and reads the preferences from their files again, and the
+        /// main thread's work that the old process left is dropped. Running services and the
+        /// static state of the app's own classes are not touched.
         /// </summary>
         public static void ResetProcess()
         {
             global::Android.AndroidProcess.Reset();
+            global::Xamarin.Forms.MainThread.NewProcess();
         }
     }
 

@@ -289,12 +289,14 @@ namespace Xamarin.Forms
             }
 
             /// <summary>
-            /// Calls the callback every interval, on the main thread, until it returns false.
+            /// Calls the callback every interval, on the main thread of the process that started
+            /// the timer, until it returns false.
             /// </summary>
             public void StartTimer(TimeSpan interval, Func<bool> callback)
             {
                 Timer timer = null;
-                timer = new Timer(state => MainThread.Post(() =>
+                var process = MainThread.Process;
+                timer = new Timer(state => process.Enqueue(() =>
                 {
                     bool again;
                     try
@@ -455,16 +457,18 @@ namespace Xamarin.Forms
         }
     }
     /// <summary>
-    /// The phone's main thread: the thread that ran Forms.Init. Work handed to it from other
-    /// threads (BeginInvokeOnMainThread, timers, the continuations of awaits begun on it) waits in
-    /// a queue until the host lets the main thread run it (Forms.RunPending / RunUntil), as
-    /// Android's main looper runs its messages.
+    /// The phone's main thread: the thread that ran Forms.Init, or that runs its work. Work handed
+    /// to it from other threads (BeginInvokeOnMainThread, timers, the continuations of awaits begun
+    /// on it) waits in the process's queue until the host lets the main thread run it
+    /// (Forms.RunPending / RunUntil), as Android's main looper runs its messages. A new process
+    /// (Application.ResetProcess) starts with a new queue: what the old one still held, or what
+    /// its work posts later, is never run.
     /// </summary>
     internal sealed class MainThread : SynchronizationContext
     {
-        private static readonly MainThread _context = new MainThread();
-        private static readonly Queue<Action> _queue = new Queue<Action>();
+        private static MainThread _process = new MainThread();
         private static Thread _thread;
+        private readonly Queue<Action> _queue = new Queue<Action>();
 
         internal static bool IsCurrent
         {
@@ -472,35 +476,46 @@ namespace Xamarin.Forms
         }
 
         /// <summary>
-        /// Makes the calling thread the main thread, with this context for its awaits.
+        /// Makes the calling thread the main thread, with the process's context for its awaits.
         /// </summary>
         internal static void Bind()
         {
             _thread = Thread.CurrentThread;
-            SetSynchronizationContext(_context);
+            SetSynchronizationContext(_process);
+        }
+
+        /// <summary>
+        /// The queue of the running process.
+        /// </summary>
+        internal static MainThread Process
+        {
+            get { return _process; }
+        }
+
+        internal static void NewProcess()
+        {
+            _process = new MainThread();
         }
 
         internal static void Post(Action action)
         {
-            lock (_queue)
-            {
-                _queue.Enqueue(action);
-                Monitor.PulseAll(_queue);
-            }
+            _process.Enqueue(action);
         }
 
         internal static void RunPending()
         {
+            Bind();
+            var process = _process;
             while (true)
             {
                 Action action;
-                lock (_queue)
+                lock (process._queue)
                 {
-                    if (_queue.Count == 0)
+                    if (process._queue.Count == 0)
                     {
                         return;
                     }
-                    action = _queue.Dequeue();
+                    action = process._queue.Dequeue();
                 }
                 action();
             }
@@ -521,31 +536,41 @@ namespace Xamarin.Forms
                 {
                     return false;
                 }
-                lock (_queue)
+                var process = _process;
+                lock (process._queue)
                 {
-                    if (_queue.Count == 0)
+                    if (process._queue.Count == 0)
                     {
-                        Monitor.Wait(_queue, left < TimeSpan.FromMilliseconds(20) ? left : TimeSpan.FromMilliseconds(20));
+                        Monitor.Wait(process._queue, left < TimeSpan.FromMilliseconds(20) ? left : TimeSpan.FromMilliseconds(20));
                     }
                 }
             }
         }
 
+        internal void Enqueue(Action action)
+        {
+            lock (_queue)
+            {
+                _queue.Enqueue(action);
+                Monitor.PulseAll(_queue);
+            }
+        }
+
         public override void Post(SendOrPostCallback callback, object state)
         {
-            Post(() => callback(state));
+            Enqueue(() => callback(state));
         }
 
         public override void Send(SendOrPostCallback callback, object state)
         {
-            if (IsCurrent)
+            if (IsCurrent && this == _process)
             {
                 callback(state);
                 return;
             }
             using (var done = new ManualResetEventSlim())
             {
-                Post(() =>
+                Enqueue(() =>
                 {
                     try
                     {

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -77,11 +78,10 @@ namespace BrivoNex.Tests
         {
             Fixture = fixture;
             // The previous test's app goes as a stopped process would: its pages stop (their timers
-            // with them), its tunnel stops, and the work it left for the main thread is done.
+            // with them) and its tunnel stops; the work it left for the main thread is dropped below.
             ((IPageController)Application.Current?.MainPage)?.SendDisappearing();
             BrivoNex.TunnelManager.Stop();
             Android.OS.Looper.WaitForIdle();
-            Xamarin.Forms.Forms.RunPending();
             fixture.Server.Data = CloudData.Load(AppFixture.Seed);
             // An empty phone in a new process: a data folder of its own (what earlier apps still
             // write lands elsewhere), the app's statics as at a start, no VPN consent, and none of
@@ -171,6 +171,21 @@ namespace BrivoNex.Tests
             WaitFor(() => Shown is T, typeof(T).Name);
             var page = (T)Shown;
             return (page, (TModel)page.BindingContext);
+        }
+
+        /// <summary>
+        /// The element and every element below it.
+        /// </summary>
+        protected static IEnumerable<Element> Descendants(Element root)
+        {
+            yield return root;
+            foreach (var child in ((IElementController)root).LogicalChildren)
+            {
+                foreach (var element in Descendants(child))
+                {
+                    yield return element;
+                }
+            }
         }
 
         /// <summary>

@@ -473,18 +473,6 @@ namespace BrivoNex.Tests
             return path;
         }
 
-        static IEnumerable<Element> Descendants(Element root)
-        {
-            yield return root;
-            foreach (var child in ((IElementController)root).LogicalChildren)
-            {
-                foreach (var e in Descendants(child))
-                {
-                    yield return e;
-                }
-            }
-        }
-
         static List<string> Texts(Element root)
         {
             return Descendants(root).OfType<Label>().Where(l => l.Text != null).Select(l => l.Text).ToList();

@@ -369,18 +369,6 @@ namespace BrivoNex.Tests
             return true;
         }
 
-        static IEnumerable<Element> Descendants(Element root)
-        {
-            yield return root;
-            foreach (var child in ((IElementController)root).LogicalChildren)
-            {
-                foreach (var element in Descendants(child))
-                {
-                    yield return element;
-                }
-            }
-        }
-
         static string[] Texts(Element root)
         {
             return root == null ? new string[0] : Descendants(root).OfType<Label>().Select(l => l.Text).ToArray();
