@@ -295,7 +295,11 @@ namespace CloudApi
         [JsonProperty("routerId")]
         public string RouterId { get; set; }
 
-        [JsonProperty("entitlements")]
+        /// <summary>
+        /// What the account has paid for. Never read from a seed and set by no endpoint: it starts
+        /// empty (no paid plan), and only code that holds the server in-process (a test) adds to it.
+        /// </summary>
+        [JsonIgnore]
         public Collection<AccountsListResponseEntitlements> Entitlements { get; set; } = new Collection<AccountsListResponseEntitlements>();
 
         /// <summary>

@@ -109,6 +109,17 @@ namespace BrivoNex.Tests
 
         protected CloudData Data => Fixture.Server.Data;
 
+        /// <summary>
+        /// Grants the household's account a paid-plan entitlement (the cloud stand-in starts with none).
+        /// </summary>
+        protected void Grant(string name, int value = 1)
+        {
+            lock (Data.Gate)
+            {
+                Data.Accounts.Single().Entitlements.Add(new IO.Swagger.Model.AccountsListResponseEntitlements { Name = name, Value = value });
+            }
+        }
+
         protected static ISessionService Session => FreshIOC.Container.Resolve<ISessionService>();
 
         /// <summary>

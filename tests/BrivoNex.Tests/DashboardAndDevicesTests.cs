@@ -29,6 +29,7 @@ namespace BrivoNex.Tests
         [Fact]
         public void Job11_DashboardShowsRouterDevicesGroupsSpeedAndUsage()
         {
+            Grant("BANDWIDTH_SUMMARY_HOURS", 24);
             var (page, model) = OpenDashboard();
 
             var texts = VisibleTexts(page);
@@ -74,6 +75,7 @@ namespace BrivoNex.Tests
         [Fact]
         public void Job13_BandwidthMonitoringTurnsOnFromTheDashboardAndOffInNetworkSettings()
         {
+            Grant("BANDWIDTH_SUMMARY_HOURS", 24);
             Monitoring(false);
             var (page, model) = OpenDashboard();
             Assert.True(model.ShowBandwidthEnableButton);
@@ -131,6 +133,7 @@ namespace BrivoNex.Tests
         [Fact]
         public void Job18_DevicePageAndTechnicalDetailsShowTheDevice()
         {
+            Grant("ALLOW_DO_NOT_TRACK");
             var (page, model) = OpenDevice("Alex's Phone");
             var texts = VisibleTexts(page);
             Assert.Contains("Alex's Phone", texts);
@@ -220,6 +223,7 @@ namespace BrivoNex.Tests
         [Fact]
         public void Job23_TurnHistoryTrackingOffForADevice()
         {
+            Grant("ALLOW_DO_NOT_TRACK");
             var (page, model) = OpenDevice("Sam's Laptop");
             var toggle = Tree(page).OfType<Switch>().Single();
             Assert.True(toggle.IsEnabled);
@@ -254,17 +258,17 @@ namespace BrivoNex.Tests
         [InlineData("router offline")]
         public void Dashboard_BandwidthCardNeedsCapabilityAndEntitlement_StatusFollowsTheRouter(string change)
         {
+            if (change != "summary not entitled")
+            {
+                Grant("BANDWIDTH_SUMMARY_HOURS", 24);
+            }
             lock (Data.Gate)
             {
                 if (change == "no bandwidth capability")
                 {
                     Data.Routers.Single().Capabilities.Remove("bandwidth");
                 }
-                else if (change == "summary not entitled")
-                {
-                    Data.Accounts.Single().Entitlements.Single(e => e.Name == "BANDWIDTH_SUMMARY_HOURS").Value = 0;
-                }
-                else
+                else if (change == "router offline")
                 {
                     Data.Routers.Single().Connected = false;
                 }
@@ -360,10 +364,6 @@ namespace BrivoNex.Tests
         [Fact]
         public void DevicePage_WithoutDoNotTrackEntitlementAlertsAndKeepsTracking()
         {
-            lock (Data.Gate)
-            {
-                Data.Accounts.Single().Entitlements.Single(e => e.Name == "ALLOW_DO_NOT_TRACK").Value = 0;
-            }
             var (page, model) = OpenDevice("Sam's Laptop");
             var toggle = Tree(page).OfType<Switch>().Single();
             Assert.False(model.AllowDoNotTrack);

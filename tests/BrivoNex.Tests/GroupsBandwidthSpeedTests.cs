@@ -177,6 +177,7 @@ namespace BrivoNex.Tests
         [Fact]
         public void Job34_SpeedTestPageShowsTheLatestResultsAndTheHistory()
         {
+            Grant("PERFTEST_HISTORY_DAYS", 30);
             var (page, speed) = OpenSpeedTest();
 
             Assert.Equal((98.4, 19.68, 18), (speed.LatestDownload, speed.LatestUpload, speed.LatestLatency));
@@ -210,6 +211,8 @@ namespace BrivoNex.Tests
         [Fact]
         public void Job36_NetworkSettingsAreSavedWhenLeavingThePage()
         {
+            Grant("BANDWIDTH_SUMMARY_HOURS", 24);
+            Grant("ALLOW_PERFTEST_SCHEDULE");
             StartSignedIn();
             WaitForDashboard();
             var menu = OpenMore();
@@ -255,6 +258,7 @@ namespace BrivoNex.Tests
         [InlineData("bandwidth", "Bandwidth", "SpeedTest")]
         public void MoreTab_SpeedTestAndBandwidthEntriesFollowTheirOwnDashboardFlags(string capability, string shown, string notShown)
         {
+            Grant("BANDWIDTH_SUMMARY_HOURS", 24);
             lock (Data.Gate)
             {
                 var capabilities = Data.Router("rtr-1").Capabilities;
@@ -293,12 +297,7 @@ namespace BrivoNex.Tests
         [Fact]
         public void EntitlementsDenied_BandwidthShowsTheUpgradeNagAndSpeedTestNoChart()
         {
-            lock (Data.Gate)
-            {
-                var entitlements = Data.Account("acct-1001").Entitlements;
-                entitlements.Single(e => e.Name == "BANDWIDTH_DETAIL_HOURS").Value = 0;
-                entitlements.Remove(entitlements.Single(e => e.Name == "PERFTEST_HISTORY_DAYS"));
-            }
+            Grant("BANDWIDTH_SUMMARY_HOURS", 24);
             StartSignedIn();
             var (_, dashboard) = WaitForDashboard();
 
@@ -393,6 +392,8 @@ namespace BrivoNex.Tests
 
         (BandwidthPage Page, BandwidthPageModel Model) OpenBandwidth()
         {
+            Grant("BANDWIDTH_SUMMARY_HOURS", 24);
+            Grant("BANDWIDTH_DETAIL_HOURS", 72);
             StartSignedIn();
             var (_, dashboard) = WaitForDashboard();
             dashboard.OnBandwidthClicked.Execute(null);

@@ -141,7 +141,6 @@ namespace BrivoNex.Tests
         [Fact]
         public void Job51_UpgradeToPlusOpensThePortalSignedIn()
         {
-            SetEntitlement("ALLOW_EVERYWHERE_APP", 0);
             var (page, protect) = OpenProtectFromMore();
             Assert.True(protect.DontAllowProtect);
             var upgrade = Descendants(page).OfType<Button>().Single(b => b.Text == "UPGRADE TO PLUS");
@@ -173,7 +172,7 @@ namespace BrivoNex.Tests
         [InlineData(0)]
         public void EverywhereEntitlementDecidesProtectOrUpgradePanel(int value)
         {
-            SetEntitlement("ALLOW_EVERYWHERE_APP", value);
+            Grant("ALLOW_EVERYWHERE_APP", value);
             var (page, protect) = OpenProtectFromMore();
 
             Assert.Equal(value != 0, protect.AllowProtect);
@@ -339,14 +338,6 @@ namespace BrivoNex.Tests
             var menu = OpenMore();
             menu.AppMenuItems.Single(i => i.Id == "Protect").OnSelected.Execute(null);
             return WaitForProtectPage();
-        }
-
-        void SetEntitlement(string name, int value)
-        {
-            lock (Data.Gate)
-            {
-                Data.Accounts.Single().Entitlements.Single(e => e.Name == name).Value = value;
-            }
         }
 
         static void EnterPin(SplashScreenPageModel splash, string pin)

@@ -49,6 +49,7 @@ namespace BrivoNex.Tests
         [Fact]
         public void Job04_ChoosingManageStoresTheModeAndAsksForAPin()
         {
+            Grant("ALLOW_EVERYWHERE_APP");
             Start();
             var (_, choice) = SignIn<ChoicePage, ChoicePageModel>();
             WaitFor(() => choice.AllowProtect, "the Protect entitlement");
@@ -84,6 +85,7 @@ namespace BrivoNex.Tests
             var wifi = MachineInterfaceWithMac();
             Assert.True(wifi != null, "this machine has no network interface with a MAC");
             var mac = string.Join(":", wifi.GetPhysicalAddress().GetAddressBytes().Select(b => b.ToString("X2")));
+            Grant("ALLOW_EVERYWHERE_APP");
             WithWifiInterface(wifi.Name, () =>
             {
                 Start();
@@ -255,10 +257,6 @@ namespace BrivoNex.Tests
         [Fact]
         public void ChoiceNeedsOneModeAndOffersProtectOnlyWhenEntitled()
         {
-            lock (Data.Gate)
-            {
-                Data.Account("acct-1001").Entitlements.Single(e => e.Name == "ALLOW_EVERYWHERE_APP").Value = 0;
-            }
             Start();
             var (page, choice) = SignIn<ChoicePage, ChoicePageModel>();
             // Init ends with the entitlement check; nothing outside shows when it is done.
@@ -418,6 +416,7 @@ namespace BrivoNex.Tests
         /// </summary>
         iOSDeviceSetupWizardPageModel StartProtectSetUpOnIOS()
         {
+            Grant("ALLOW_EVERYWHERE_APP");
             Start();
             var (_, choice) = SignIn<ChoicePage, ChoicePageModel>();
             WaitFor(() => choice.AllowProtect, "the Protect entitlement");
