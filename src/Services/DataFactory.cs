@@ -245,7 +245,11 @@ namespace BrivoNex.Services
             try
             {
                 DeviceUpdateRequest req = new DeviceUpdateRequest(groupId, name, enabled, isVisible, doNotTrack);
-                return await new DeviceApi(GetApiConfig(credType)).DevicesIdPostAsyncWithHttpInfo(id, req);
+                var response = await new DeviceApi(GetApiConfig(credType)).DevicesIdPostAsyncWithHttpInfo(id, req);
+                // As in UpdateDevice, the cached "Groups" are refreshed, so their readers see the change.
+                var me = await _session.GetCachedAsync<CommonUserReturn>("User", GetAuthenticatedUser(credType), null, false);
+                await _session.GetCachedAsync<Collection<CommonGroupResponse>>("Groups", GetGroups(me.AccountId, credType), 84000, true);
+                return response;
             }
             catch (ApiException)
             {
@@ -315,6 +319,9 @@ namespace BrivoNex.Services
             if (stream != null)
             {
                 await new GroupApi(GetApiConfig(credType)).GroupsIdAvatarPostAsync(groupID, stream);
+                // As after a rename, the cached "Groups" are replaced, so their tiles show the new picture.
+                var me = await _session.GetCachedAsync<CommonUserReturn>("User", GetAuthenticatedUser(credType), null, false);
+                _session.SetCache<Collection<CommonGroupResponse>>("Groups", await GetGroups(me.AccountId, credType), 500);
             }
         }
     

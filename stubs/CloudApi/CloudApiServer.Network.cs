@@ -197,10 +197,10 @@ namespace CloudApi
             _Map("POST", "/devices/event", call =>
             {
                 var device = call.Device();
-                var request = call.Body<DevicesEventRequest>();
-                if (request.EventType == null)
+                var type = (string)call.Body<JObject>()["eventType"];
+                if (string.IsNullOrEmpty(type))
                     throw Fail(400, "The event type is required");
-                Data.DeviceEvents.Add(new DeviceEventRecord { DeviceId = device.Id, EventType = "tamper", Time = Data.Now() });
+                Data.DeviceEvents.Add(new DeviceEventRecord { DeviceId = device.Id, EventType = type, Time = Data.Now() });
                 return Ok();
             });
 

@@ -68,6 +68,28 @@ namespace BrivoNex.Tests
             WaitFor(() => dashboard.PageIsLoaded, "the dashboard reloaded");
         }
 
+        /// <summary>
+        /// Issue 18: a closed no-internet modal stops listening, so the next one pops only itself.
+        /// </summary>
+        [Fact]
+        public void NoInternet_TwoOfflineOnlineCyclesLeaveTheLockScreenUp()
+        {
+            Store(("UserAPIKey", AppFixture.UserKey), ("UserChosenAppMode", "Manage"), ("UserManagementPIN", "1234"));
+            Start();
+            WaitForPage<SplashScreenPage, PageModels.Ingress.SplashScreenPageModel>();
+
+            for (int cycle = 1; cycle <= 2; cycle++)
+            {
+                Connectivity.NetworkAccess = NetworkAccess.None;
+                WaitForPage<NoInternetModalPage, NoInternetModalPageModel>();
+                Connectivity.NetworkAccess = NetworkAccess.Internet;
+                WaitFor(() => Shown is SplashScreenPage, "the lock screen again");
+            }
+            Xamarin.Forms.Forms.RunPending();
+            Assert.IsType<SplashScreenPage>(Shown);
+            Assert.Equal(2, Dialogs.Count(d => d == "Toast: : Internet connection restored"));
+        }
+
         [Fact]
         public void Job54_BootRestartsTheTunnelWhenTheVpnWasOn()
         {

@@ -154,7 +154,7 @@ namespace BrivoNex.Tests
         [Fact]
         public void Job19_RenameADevice()
         {
-            var (page, model) = OpenDevice("Alex's Phone");
+            var (page, model) = OpenDeviceFromDashboard("Alex's Phone");
 
             model.OnNameTapped.Execute(null);
             var (_, rename) = WaitForPage<ChangeNameModalPage, ChangeNameModalPageModel>();
@@ -164,6 +164,8 @@ namespace BrivoNex.Tests
 
             WaitFor(() => Server("dev-phone").Name == "Alex's Work Phone", "the new name on the server");
             WaitFor(() => Shown == page && VisibleTexts(page).Contains("Alex's Work Phone"), "the new name on the device page");
+            // The Devices tab reads the cached groups: they have the new name too.
+            Assert.Contains("Alex's Work Phone", Names(OpenDevicesTab(false).Model));
         }
 
         [Fact]
@@ -220,7 +222,7 @@ namespace BrivoNex.Tests
         [Fact]
         public void Job23_TurnHistoryTrackingOffForADevice()
         {
-            var (page, model) = OpenDevice("Sam's Laptop");
+            var (page, model) = OpenDeviceFromDashboard("Sam's Laptop");
             var toggle = Tree(page).OfType<Switch>().Single();
             Assert.True(toggle.IsEnabled);
             Assert.True(toggle.IsToggled);
@@ -229,6 +231,8 @@ namespace BrivoNex.Tests
 
             WaitFor(() => Server("dev-laptop").DoNotTrack, "do-not-track on the server");
             WaitFor(() => !model.DeviceTracksHistory && !toggle.IsToggled, "the switch off");
+            var (again, _) = OpenListedDevice(OpenDevicesTab(false).Page, "Sam's Laptop");
+            Assert.False(Tree(again).OfType<Switch>().Single().IsToggled);
         }
 
         [Fact]
@@ -473,9 +477,12 @@ namespace BrivoNex.Tests
             return (page, model);
         }
 
-        (AllDevicesPage Page, AllDevicesPageModel Model) OpenDevicesTab()
+        (AllDevicesPage Page, AllDevicesPageModel Model) OpenDevicesTab(bool start = true)
         {
-            OpenDashboard();
+            if (start)
+            {
+                OpenDashboard();
+            }
             var tabs = (RLTabbedNavigationContainer)Application.Current.MainPage;
             tabs.CurrentPage = tabs.Children[1];
             var (page, model) = WaitForPage<AllDevicesPage, AllDevicesPageModel>();
@@ -493,6 +500,22 @@ namespace BrivoNex.Tests
         {
             var list = devices.FindByName<SfListView>("AllDevicesListView");
             Tap(list.ItemViews.Single(v => Tree(v).OfType<Label>().Any(l => l.Text == name)));
+            return WaitForDevicePage();
+        }
+
+        /// <summary>
+        /// Taps the device's row among the Dashboard's connected devices.
+        /// </summary>
+        (DevicePage Page, DevicePageModel Model) OpenDeviceFromDashboard(string name)
+        {
+            var tap = Tree(OpenDashboard().Page).OfType<View>().SelectMany(v => v.GestureRecognizers).OfType<TapGestureRecognizer>()
+                .First(t => (t.CommandParameter as BrivoNex.Models.Manage.Dashboard.DisplayedDevice)?.Device.Data.Name == name);
+            tap.Command.Execute(tap.CommandParameter);
+            return WaitForDevicePage();
+        }
+
+        static (DevicePage Page, DevicePageModel Model) WaitForDevicePage()
+        {
             var (page, model) = WaitForPage<DevicePage, DevicePageModel>();
             // Init ends once the entitlement is known and the sample points are in.
             WaitFor(() => model.BandwidthDeviceData.Count > 0, "the device page's set-up");

@@ -82,7 +82,7 @@ namespace BrivoNex.Tests
         [Fact]
         public void Job29_GroupPhotoIsPickedResizedUploadedAndTheAvatarReloads()
         {
-            var (page, _) = OpenGroup("Parents");
+            var (page, group) = OpenGroup("Parents");
             var avatar = page.FindByName<FFImageLoading.Forms.CachedImage>("AvatarImage");
             try
             {
@@ -109,6 +109,11 @@ namespace BrivoNex.Tests
                 Assert.EndsWith(uploaded.FileName, ((UriImageSource)avatar.Source).Uri.ToString());
                 // The new source, the cache invalidation and GroupPage's "ReloadAvatar" each load it.
                 Assert.Equal(loads + 3, avatar.LoadCount);
+
+                // Back on the Dashboard, the group's tile shows the new picture.
+                group.CoreMethods.PopPageModel();
+                var strip = WaitForDashboard().Page.FindByName<SfListView>("HomeGroupsListView");
+                WaitFor(() => ((UriImageSource)Descendants(strip.ItemViews.First(v => Texts(v).Contains("Parents"))).OfType<FFImageLoading.Forms.CachedImage>().Single().Source).Uri.ToString().EndsWith(uploaded.FileName), "the new picture on the Parents tile");
             }
             finally
             {

@@ -296,6 +296,49 @@ namespace BrivoNex.Tests
         }
 
         /// <summary>
+        /// Issue 18: the reload on coming back starts from the first page, not the next one.
+        /// </summary>
+        [Fact]
+        public void Tickets_BackFromATicketWithMorePagesKeepsTheFirstPage()
+        {
+            lock (Data.Gate)
+            {
+                for (int i = 0; i < 9; i++)
+                {
+                    Data.Tickets.Add(new TicketRecord { Id = "old-" + i, AccountId = "acct-1001", Subject = "Old question " + i, Status = TicketStatus.CLOSED, CreatedAt = Data.StartTime - (300 + i) * 3600 });
+                }
+            }
+            var (ticketing, tickets, list) = OpenSupport();
+            Tap(list.ItemViews[0]);
+            var (_, details) = WaitForPage<TicketDetailsPage, TicketDetailsPageModel>();
+            WaitFor(() => details.Loaded, "the thread");
+
+            Complete(details.CoreMethods.PopPageModel());
+            WaitFor(() => Shown == ticketing && tickets.Loaded && list.ItemViews.Count == 10, "the first page again");
+            Assert.Equal(new[] { "tkt-1", "tkt-2", "old-0" }, tickets.AllTickets.Take(3).Select(t => t.Id));
+        }
+
+        /// <summary>
+        /// Issue 18: the device picker lists the loaded groups' devices.
+        /// </summary>
+        [Fact]
+        public void Filters_DevicePickedFromTheGroupsNarrowsTheHistory()
+        {
+            var (history, model, list) = OpenHistory();
+            var filters = OpenFilters(history);
+
+            ((FiltersModalPageModel)filters.BindingContext).OnSelectDeviceTapped.Execute(null);
+            var (picker, _) = WaitForPage<DeviceSelectionModalPage, DeviceSelectionModalPageModel>();
+            WaitFor(() => Texts(picker).Contains("Leo's Console"), "the devices to pick from");
+            Tap(Find<Label>(picker, l => l.Text == "Leo's Console").Parent);
+            WaitFor(() => Shown == filters, "the filters again");
+            Press(filters, "Apply");
+
+            WaitFor(() => Shown == history && list.ItemViews.Count == 3, "the device's history");
+            Assert.All(model.DisplayedVisits, v => Assert.Equal("Leo's Console", v.Item.DeviceName));
+        }
+
+        /// <summary>
         /// Issue 8: the ticket page models read the user the app caches under "User", and take the
         /// account from it; an account the server refuses gives Error 4985.
         /// </summary>

@@ -227,7 +227,7 @@ namespace BrivoNex.Tests
                 Data.Account("acct-1001").RouterId = null;
             }
             Start();
-            var (_, pair) = SignIn<PairHardwarePage, PairHardwarePageModel>();
+            var (page, pair) = SignIn<PairHardwarePage, PairHardwarePageModel>();
 
             pair.PairingCode = "48291573604";
             pair.OnPCSubmitted.Execute(null);
@@ -246,6 +246,7 @@ namespace BrivoNex.Tests
             pair.OnPCSubmitted.Execute(null);
             WaitFor(() => Dialogs.Any(d => d.Contains("already paired to another account")), "the taken-code alert");
             Assert.Null(Data.Account("acct-1001").RouterId);
+            WaitFor(() => page.FindByName<Button>("pairWithPCButton").IsEnabled, "the Pair button enabled again");
 
             pair.OnCancelPairing.Execute(null);
             WaitFor(() => Shown is IngressEmailPage, "the email page");

@@ -320,11 +320,11 @@ namespace BrivoNex.PageModels.Ingress
             try
             {
                 var hardware = await _dataFactory.GetRouterInfoAsync(PairingCode, CredType.USER);
-                // Status _2 is treated as hardware that already belongs to another account;
-                // SubmittedPC stays true on this path.
+                // Status _2 is treated as hardware that already belongs to another account.
                 if (hardware.Status == IO.Swagger.Model.InlineResponse2005.StatusEnum._2)
                 {
                     _userDialogs.Alert("This hardware is already paired to another account.");
+                    SubmittedPC = false;
                     return;
                 }
             }

@@ -221,8 +221,9 @@ namespace BrivoNex.PageModels.Manage
                 // reloads from the first page.
                 if (HasMoreTickets)
                 {
-                    // The load starts from an empty collection, so the reload replaces the list
-                    // and never appends to tickets from an earlier visit.
+                    // The load starts from an empty collection and the first page, so the reload
+                    // replaces the list and never appends to tickets from an earlier visit.
+                    _lastEvaluatedTicketPage = null;
                     AllTickets = await _LoadNextTicketPage(new Collection<TicketOverview>());
                 }
 

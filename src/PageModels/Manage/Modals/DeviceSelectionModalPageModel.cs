@@ -228,11 +228,9 @@ namespace BrivoNex.PageModels.Manage.Modals
         }
 
         private Collection<CollapsableGroup> _getVisibleDevices(Collection<CommonGroupResponse> origGroups) {
-            // Also assigns Groups as a side effect; callers then assign the same instance again,
-            // and the equality check skips that second change.
-            Groups = new Collection<CollapsableGroup>();
+            var groups = new Collection<CollapsableGroup>();
             if (origGroups == null) {
-                return Groups;
+                return groups;
             }
             for (int i = 0; i < origGroups.Count; i++) {
                 var innerDevices = new Collection<CommonGroupResponseDevices>();
@@ -258,14 +256,14 @@ namespace BrivoNex.PageModels.Manage.Modals
                     }
                 }
                 group.Devices = innerDevices;
-                Groups.Add(
+                groups.Add(
                     new CollapsableGroup() {
                         Data = group,
                         IsCollapsed = !_uncollapsedGroups.Contains(group.Id)
                     }
                 );
             }
-            return Groups;
+            return groups;
         }
         #endregion
         public DeviceSelectionModalPageModel(

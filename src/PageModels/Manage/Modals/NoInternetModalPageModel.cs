@@ -47,15 +47,15 @@ namespace BrivoNex.PageModels.Manage.Modals
             base.Init(initData);
 
             _userDialogs.HideLoading();
-            // The handler is never removed, so it stays subscribed after the modal closes. A later
-            // connectivity change can then toast and pop again.
-            Connectivity.ConnectivityChanged += (sender, args) =>
+            // Removed in ViewIsDisappearing, so a closed modal pops nothing on a later change.
+            _connectivityChanged = (sender, args) =>
             {
                 if (args.NetworkAccess == NetworkAccess.Internet) {
                     _userDialogs.Toast("Internet connection restored");
                     CoreMethods.PopPageModel(modal: true, animate: false);
                 }
             };
+            Connectivity.ConnectivityChanged += _connectivityChanged;
         }
 
         protected override async void ViewIsAppearing(object sender, EventArgs e)
@@ -71,6 +71,7 @@ namespace BrivoNex.PageModels.Manage.Modals
 
         protected override void ViewIsDisappearing(object sender, EventArgs e) {
             base.ViewIsDisappearing(sender, e);
+            Connectivity.ConnectivityChanged -= _connectivityChanged;
             if (Device.RuntimePlatform.Equals("iOS")) {
                 Application.Current.Resources["StatusBarTextColor"] = Application.Current.Resources["TextColor"];
                 Application.Current.Resources["StatusBarBackgroundColor"] = Color.White;
@@ -95,6 +96,7 @@ namespace BrivoNex.PageModels.Manage.Modals
 
         #region Fields
         string _appName;
+        EventHandler<ConnectivityChangedEventArgs> _connectivityChanged;
         IAuthHelper _authHelper;
         IDataFactory _dataFactory;
         IUserDialogs _userDialogs;
