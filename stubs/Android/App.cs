@@ -134,7 +134,7 @@ namespace Android.App
     /// <summary>
     /// An activity. Android calls the lifecycle methods; here the host does, through the Perform
     /// methods (PerformCreate, PerformStart, PerformResume, PerformPause, PerformStop,
-    /// PerformActivityResult).
+    /// PerformActivityResult), and presses the back button with OnBackPressed.
     /// </summary>
     public class Activity : ContextThemeWrapper
     {
@@ -182,6 +182,16 @@ namespace Android.App
 
         protected virtual void OnActivityResult(int requestCode, Result resultCode, Intent data)
         {
+        }
+
+        /// <summary>
+        /// The back button. Unless the activity handles it, the app goes to the background, as
+        /// back on the root activity does: the activity is paused, then stopped.
+        /// </summary>
+        public virtual void OnBackPressed()
+        {
+            OnPause();
+            OnStop();
         }
 
         /// <summary>

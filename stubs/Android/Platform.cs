@@ -2,21 +2,26 @@
 // its lifecycle, and the renderer and effect base classes. Nothing is drawn: a renderer makes its
 // native view and hands on the element's changes, so the app's renderers run as on the phone.
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
+using System.Linq;
 using Xamarin.Forms;
+using Xamarin.Forms.Internals;
 
 namespace Xamarin.Forms.Platform.Android
 {
     /// <summary>
     /// Loads the Forms application (LoadApplication) and, as Android would, sends it Start on the
     /// activity's first start, Sleep on pause and Resume when it comes back; puts the application's
-    /// elements on the platform (IsPlatformEnabled) as they are added, and shows its main page
-    /// (Appearing) once the activity is resumed, and each new main page.
+    /// elements on the platform (IsPlatformEnabled, with the renderer registered for each) as they
+    /// are added; shows the pages on screen (Appearing) once the activity is resumed, and raises
+    /// Disappearing and Appearing as they change; hands the back button to the pages.
     /// </summary>
     public class FormsAppCompatActivity : global::Android.App.Activity
     {
         private global::Xamarin.Forms.Application _application;
-        private Page _shownPage;
+        private List<Page> _shownPages = new List<Page>();
+        private bool _replacingMainPage;
         private bool _started;
         private bool _resumed;
         private bool _asleep;
@@ -42,16 +47,32 @@ namespace Xamarin.Forms.Platform.Android
                 _application.PropertyChanged -= _OnApplicationPropertyChanged;
                 _application.DescendantAdded -= _OnDescendantAdded;
                 _application.ModalPushing -= _OnModalPushing;
+                _application.ModalPushed -= _OnModalChanged;
+                _application.ModalPopped -= _OnModalChanged;
             }
             _application = application;
             global::Xamarin.Forms.Application.Current = application;
             application.PropertyChanged += _OnApplicationPropertyChanged;
             application.DescendantAdded += _OnDescendantAdded;
             application.ModalPushing += _OnModalPushing;
+            application.ModalPushed += _OnModalChanged;
+            application.ModalPopped += _OnModalChanged;
             _EnablePlatform(application);
-            if (_resumed)
+            _ShowPages();
+        }
+
+        /// <summary>
+        /// The phone's back button: the top modal page, else the main page, gets it first
+        /// (SendBackButtonPressed), and one that does not handle it is popped (a modal page closes,
+        /// a navigation page goes back one page); with nothing to go back to, the app goes to the
+        /// background.
+        /// </summary>
+        public override void OnBackPressed()
+        {
+            var page = _TopPage();
+            if (page == null || !page.SendBackButtonPressed())
             {
-                _ShowMainPage();
+                base.OnBackPressed();
             }
         }
 
@@ -74,7 +95,7 @@ namespace Xamarin.Forms.Platform.Android
                 _asleep = false;
                 _application.SendResume();
             }
-            _ShowMainPage();
+            _ShowPages();
         }
 
         protected override void OnPause()
@@ -98,15 +119,27 @@ namespace Xamarin.Forms.Platform.Android
             if (e.PropertyName == nameof(global::Xamarin.Forms.Application.MainPage))
             {
                 // As on the phone, a new main page takes the whole screen: the modal pages shown
-                // over the old one go with it.
+                // over the old one go with it, without showing what lay below them.
                 var navigation = _application.MainPage.Navigation;
+                _replacingMainPage = true;
                 while (navigation.ModalStack.Count > 0 && navigation.PopModalAsync(false).IsCompleted)
                 {
                 }
+                _replacingMainPage = false;
+                _ShowPages();
             }
-            if (e.PropertyName == nameof(global::Xamarin.Forms.Application.MainPage) && _resumed)
+        }
+
+        private void _OnModalChanged(object sender, ModalEventArgs e)
+        {
+            _ShowPages();
+        }
+
+        private void _OnPagePropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == nameof(NavigationPage.CurrentPage))
             {
-                _ShowMainPage();
+                _ShowPages();
             }
         }
 
@@ -126,17 +159,27 @@ namespace Xamarin.Forms.Platform.Android
         }
 
         /// <summary>
-        /// What the phone's renderers do for every element they show: the element is on the
-        /// platform (so, for example, a page's alerts go out at once).
+        /// What the phone's platform does for every element it shows: the element gets its
+        /// renderer, if one is registered for it, and is on the platform (so, for example, a page's
+        /// alerts go out at once); a page's navigation and tab changes reach the screen.
         /// </summary>
-        private static void _EnablePlatform(Element element)
+        private void _EnablePlatform(Element element)
         {
             var visualElement = element as VisualElement;
             if (visualElement != null)
             {
+                if (!visualElement.IsPlatformEnabled)
+                {
+                    (Registrar.Registered.GetHandlerForObject<IRegisterable>(visualElement, this) as IVisualElementRenderer)?.SetElement(visualElement);
+                }
                 visualElement.IsPlatformEnabled = true;
                 visualElement.FocusChangeRequested -= _OnFocusChangeRequested;
                 visualElement.FocusChangeRequested += _OnFocusChangeRequested;
+            }
+            if (element is IPageContainer<Page>)
+            {
+                element.PropertyChanged -= _OnPagePropertyChanged;
+                element.PropertyChanged += _OnPagePropertyChanged;
             }
             foreach (var child in ((IElementController)element).LogicalChildren)
             {
@@ -167,24 +210,53 @@ namespace Xamarin.Forms.Platform.Android
             e.Result = true;
         }
 
-        private void _ShowMainPage()
+        /// <summary>
+        /// The page on top of the screen: the last modal page, else the main page.
+        /// </summary>
+        private Page _TopPage()
         {
-            var page = _application?.MainPage;
-            if (page == _shownPage)
+            var main = _application?.MainPage;
+            return main?.Navigation.ModalStack.LastOrDefault() ?? main;
+        }
+
+        /// <summary>
+        /// What the phone's renderers do as the screen changes (a new main page, a modal page, a
+        /// push or pop, another tab) while the activity is resumed: the pages that leave the screen
+        /// get Disappearing, the innermost first, and the pages that come get Appearing (a
+        /// container's Appearing reaches its current page), once each.
+        /// </summary>
+        private void _ShowPages()
+        {
+            if (!_resumed || _replacingMainPage)
             {
                 return;
             }
-            var previous = _shownPage;
-            _shownPage = page;
-            if (previous != null)
+            var shown = new List<Page>();
+            for (var page = _TopPage(); page != null; page = (page as IPageContainer<Page>)?.CurrentPage)
             {
-                ((IPageController)previous).SendDisappearing();
+                shown.Add(page);
             }
-            if (page != null)
+            var gone = _shownPages.Where(page => !shown.Contains(page)).Reverse().ToList();
+            var come = shown.FirstOrDefault(page => !_shownPages.Contains(page));
+            _shownPages = shown;
+            foreach (var page in gone)
             {
-                ((IPageController)page).SendAppearing();
+                ((IPageController)page).SendDisappearing();
+            }
+            // A page that left may have changed the screen again; that change showed its own pages.
+            if (come != null && _shownPages == shown)
+            {
+                ((IPageController)come).SendAppearing();
             }
         }
+    }
+
+    /// <summary>
+    /// A renderer as the platform makes it for an element (SetElement).
+    /// </summary>
+    public interface IVisualElementRenderer : IRegisterable
+    {
+        void SetElement(VisualElement element);
     }
 
     public class ElementChangedEventArgs<TElement> : EventArgs where TElement : Element
@@ -201,10 +273,10 @@ namespace Xamarin.Forms.Platform.Android
     }
 
     /// <summary>
-    /// Renders one element. SetElement (called by the host here) raises OnElementChanged, and the
-    /// element's property changes reach OnElementPropertyChanged.
+    /// Renders one element. SetElement (called by the platform as it shows the element) raises
+    /// OnElementChanged, and the element's property changes reach OnElementPropertyChanged.
     /// </summary>
-    public class VisualElementRenderer<TElement> : global::Android.Views.ViewGroup, IRegisterable where TElement : VisualElement
+    public class VisualElementRenderer<TElement> : global::Android.Views.ViewGroup, IVisualElementRenderer where TElement : VisualElement
     {
         protected VisualElementRenderer(global::Android.Content.Context context)
             : base(context)
@@ -229,6 +301,11 @@ namespace Xamarin.Forms.Platform.Android
                 element.PropertyChanged += _OnPropertyChanged;
             }
             OnElementChanged(new ElementChangedEventArgs<TElement>(oldElement, element));
+        }
+
+        void IVisualElementRenderer.SetElement(VisualElement element)
+        {
+            SetElement((TElement)element);
         }
 
         protected virtual void OnElementChanged(ElementChangedEventArgs<TElement> e)

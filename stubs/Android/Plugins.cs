@@ -1,10 +1,13 @@
 // Stands in for the Android halves of the app's plug-ins that MainActivity initialises
 // (FormsWebView, ImageCircle, ButtonCircle, CurrentActivity, Fingerprint's dialog, FFImageLoading,
-// XFGloss), and holds the Android-only namespaces of plug-ins that the app names in using lines.
+// XFGloss) and of Syncfusion's segmented control, and holds the Android-only namespaces of
+// plug-ins that the app names in using lines.
 using System;
 using Android.App;
 using Android.Content;
 using Android.OS;
+
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Syncfusion.XForms.Buttons.SfSegmentedControl), typeof(Syncfusion.Buttons.XForms.Droid.SfSegmentedControlRenderer))]
 
 namespace Xam.Plugin.WebView.Droid
 {
@@ -200,9 +203,23 @@ namespace Syncfusion.SfProgressBar.XForms.Droid
 namespace Syncfusion.Buttons.XForms.Droid
 {
     /// <summary>
-    /// Only here so that the namespace exists for a using line of the app.
+    /// Makes the phone's segmented control for an SfSegmentedControl. At its start-up the control
+    /// selects its first segment while none is selected, which raises SelectionChanged.
     /// </summary>
-    public static class NamespaceAnchor
+    public class SfSegmentedControlRenderer : Xamarin.Forms.Platform.Android.VisualElementRenderer<Syncfusion.XForms.Buttons.SfSegmentedControl>
     {
+        public SfSegmentedControlRenderer(Context context)
+            : base(context)
+        {
+        }
+
+        protected override void OnElementChanged(Xamarin.Forms.Platform.Android.ElementChangedEventArgs<Syncfusion.XForms.Buttons.SfSegmentedControl> e)
+        {
+            base.OnElementChanged(e);
+            if (e.NewElement != null && e.NewElement.SelectedIndex < 0)
+            {
+                ((Xamarin.Forms.IElementController)e.NewElement).SetValueFromRenderer(Syncfusion.XForms.Buttons.SfSegmentedControl.SelectedIndexProperty, 0);
+            }
+        }
     }
 }

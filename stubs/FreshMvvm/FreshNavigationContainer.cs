@@ -7,9 +7,8 @@ using Xamarin.Forms;
 
 namespace FreshMvvm
 {
-    public class FreshNavigationContainer : NavigationPage, IFreshNavigationService, IShownPage
+    public class FreshNavigationContainer : NavigationPage, IFreshNavigationService
     {
-        private bool _isShown;
         private bool _isModalContainer;
 
         public FreshNavigationContainer(Page page)
@@ -32,56 +31,19 @@ namespace FreshMvvm
 
         public string NavigationServiceName { get; private set; }
 
-        bool IShownPage.IsShown
+        public virtual Task PushPage(Page page, FreshBasePageModel model, bool modal = false, bool animate = true)
         {
-            get { return _isShown; }
+            return modal ? FreshNavigation.PushModal(this, CreateContainerPage(page), animate) : PushAsync(page, animate);
         }
 
-        public virtual async Task PushPage(Page page, FreshBasePageModel model, bool modal = false, bool animate = true)
+        public virtual Task PopPage(bool modal = false, bool animate = true)
         {
-            if (modal)
-            {
-                await FreshNavigation.PushModal(this, CreateContainerPage(page), animate);
-                return;
-            }
-
-            var below = CurrentPage;
-            await PushAsync(page, animate);
-
-            if (_isShown)
-            {
-                below?.SendDisappearing();
-                page.SendAppearing();
-            }
+            return modal ? FreshNavigation.PopModal(this, animate) : PopAsync(animate);
         }
 
-        public virtual async Task PopPage(bool modal = false, bool animate = true)
+        public virtual Task PopToRoot(bool animate = true)
         {
-            if (modal)
-            {
-                await FreshNavigation.PopModal(this, animate);
-                return;
-            }
-
-            var popped = await PopAsync(animate);
-
-            if (_isShown && popped != null)
-            {
-                popped.SendDisappearing();
-                CurrentPage.SendAppearing();
-            }
-        }
-
-        public virtual async Task PopToRoot(bool animate = true)
-        {
-            var top = CurrentPage;
-            await PopToRootAsync(animate);
-
-            if (_isShown && top != CurrentPage)
-            {
-                top.SendDisappearing();
-                CurrentPage.SendAppearing();
-            }
+            return PopToRootAsync(animate);
         }
 
         /// <summary>
@@ -109,18 +71,6 @@ namespace FreshMvvm
             {
                 FreshIOC.Container.Unregister<IFreshNavigationService>(NavigationServiceName);
             }
-        }
-
-        protected override void OnAppearing()
-        {
-            _isShown = true;
-            base.OnAppearing();
-        }
-
-        protected override void OnDisappearing()
-        {
-            _isShown = false;
-            base.OnDisappearing();
         }
     }
 }

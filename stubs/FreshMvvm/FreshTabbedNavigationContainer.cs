@@ -10,12 +10,10 @@ using Xamarin.Forms;
 
 namespace FreshMvvm
 {
-    public class FreshTabbedNavigationContainer : TabbedPage, IFreshNavigationService, IShownPage
+    public class FreshTabbedNavigationContainer : TabbedPage, IFreshNavigationService
     {
         private readonly List<Page> _tabs = new List<Page>();
         private readonly List<FreshNavigationContainer> _tabContainers = new List<FreshNavigationContainer>();
-        private Page _selectedTab;
-        private bool _isShown;
 
         public FreshTabbedNavigationContainer()
             : this(FreshNavigation.DefaultNavigationServiceName)
@@ -36,11 +34,6 @@ namespace FreshMvvm
         public IEnumerable<Page> TabbedPages
         {
             get { return _tabs; }
-        }
-
-        bool IShownPage.IsShown
-        {
-            get { return _isShown; }
         }
 
         /// <summary>
@@ -97,31 +90,6 @@ namespace FreshMvvm
         public virtual Task PopToRoot(bool animate = true)
         {
             return SelectedTabContainer().PopToRoot(animate);
-        }
-
-        protected override void OnCurrentPageChanged()
-        {
-            base.OnCurrentPageChanged();
-
-            var previous = _selectedTab;
-            _selectedTab = CurrentPage;
-            if (_isShown && previous != CurrentPage)
-            {
-                previous?.SendDisappearing();
-                CurrentPage?.SendAppearing();
-            }
-        }
-
-        protected override void OnAppearing()
-        {
-            _isShown = true;
-            base.OnAppearing();
-        }
-
-        protected override void OnDisappearing()
-        {
-            _isShown = false;
-            base.OnDisappearing();
         }
 
         private FreshNavigationContainer SelectedTabContainer()

@@ -348,8 +348,8 @@ namespace BrivoNex.Tests
             WaitFor(() => Shown == page && model.PageIsLoaded, "the device list again");
             Assert.Contains("Sam's Laptop", Names(model));
 
-            var (_, device) = OpenListedDevice(page, "Mia's Tablet");
-            device.CoreMethods.PopPageModel();
+            OpenListedDevice(page, "Mia's Tablet");
+            BrivoNex.Droid.MainActivity.instance.OnBackPressed();
             WaitFor(() => Shown == page && model.PageIsLoaded && Names(model).Contains("Work Laptop"), "the renamed laptop");
 
             // The status filter still answers after the page was left and shown again.

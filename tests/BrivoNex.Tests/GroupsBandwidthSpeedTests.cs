@@ -58,6 +58,10 @@ namespace BrivoNex.Tests
 
             Assert.Equal(new[] { "Leo's Console", "Mia's Tablet" }, group.Model.Devices.Select(d => d.Data.Name).OrderBy(n => n));
             Assert.Contains("Kids", Texts(group.Page));
+
+            // Back on the Dashboard, which loads again.
+            BrivoNex.Droid.MainActivity.instance.OnBackPressed();
+            WaitForDashboard();
         }
 
         [Fact]
@@ -163,10 +167,7 @@ namespace BrivoNex.Tests
             Assert.Equal(new[] { "Sam's Laptop", "Mia's Tablet", "Alex's Phone", "Visitor's Phone" }, bandwidth.CurrentDisplayList.Select(d => d.Label));
             Assert.Equal(48, bandwidth.CurrentDisplayList[0].RoundPercentage);
 
-            // On Android the page passes over the first selection, taking it for the control's
-            // start-up event; this host raises none at start-up, so the first choice here is it.
             var period = Descendants(page).OfType<Syncfusion.XForms.Buttons.SfSegmentedControl>().Single(c => ((IList<string>)c.ItemsSource).Contains("3 days"));
-            period.SelectedIndex = 2;
             period.SelectedIndex = 3;
             WaitFor(() => bandwidth.PageLoaded && bandwidth.TotalRoundDisplayMetric == "GB", "the three days' total");
             // The seed's devices report for the last eight hours: 95 or 96 reports of 255 MB.
@@ -222,7 +223,7 @@ namespace BrivoNex.Tests
             settings.DownloadSpeed = 200;
             settings.SelectedInterval = "Daily";
             settings.UsagePercentageThreshold = 50;
-            settings.CoreMethods.PopPageModel();
+            BrivoNex.Droid.MainActivity.instance.OnBackPressed();
 
             // Saved, then read back into the cache.
             WaitFor(() => MonkeyCache.FileStore.Barrel.Current.Get<AccountsPerftestSettings>("PerftestSettings").Expectations.Download == 25000000, "the saved settings");

@@ -141,9 +141,13 @@ namespace BrivoNex.Tests
         public void Job08_FirstDashboardLoadUnlocksWithThePin()
         {
             PresetSession(("UserAPIKey", AppFixture.UserKey), ("UserChosenAppMode", "Manage"), ("UserManagementPIN", "1234"));
-            Start();
+            var activity = Start();
             var (_, splash) = WaitForPage<SplashScreenPage, SplashScreenPageModel>();
 
+            // The phone's back button does not leave the lock screen.
+            activity.OnBackPressed();
+            Xamarin.Forms.Forms.RunPending();
+            Assert.IsType<SplashScreenPage>(Shown);
             foreach (var digit in "1234")
             {
                 splash.OnNumberClicked.Execute(digit.ToString());
