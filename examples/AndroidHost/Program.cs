@@ -78,7 +78,7 @@ namespace BrivoNex.AndroidHost
         }
 
         /// <summary>
-        /// The page's type and the texts of its labels, entries and buttons, one a line.
+        /// The page's type and the texts of its visible labels, entries and buttons, one a line.
         /// </summary>
         public static string Describe(Page page)
         {
@@ -92,6 +92,11 @@ namespace BrivoNex.AndroidHost
 
         static void _describe(Element element, StringBuilder text)
         {
+            // The phone shows nothing of a hidden element, its children included.
+            if (element is VisualElement visual && !visual.IsVisible)
+            {
+                return;
+            }
             switch (element)
             {
                 case Label label when !string.IsNullOrEmpty(label.Text):

@@ -126,6 +126,8 @@ namespace Xamarin.Forms.Platform.Android
                 {
                 }
                 _replacingMainPage = false;
+                // The new main page is put on the platform, as LoadApplication does the first one.
+                _EnablePlatform(_application.MainPage);
                 _ShowPages();
             }
         }

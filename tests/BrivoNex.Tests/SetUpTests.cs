@@ -73,10 +73,20 @@ namespace BrivoNex.Tests
             setup.ConfirmPIN = "2468";
 
             // The Manage tabs open, and their first Dashboard load locks with the new PIN.
-            WaitForPage<SplashScreenPage, SplashScreenPageModel>();
-            Assert.IsType<RLTabbedNavigationContainer>(Application.Current.MainPage);
+            var (_, splash) = WaitForPage<SplashScreenPage, SplashScreenPageModel>();
+            var tabs = Assert.IsType<RLTabbedNavigationContainer>(Application.Current.MainPage);
             Assert.Equal("2468", Session.GetValueByKey("UserManagementPIN"));
             Assert.Equal("False", Session.GetValueByKey("AppLockingDisabled"));
+
+            // In the same start, the tabs of this new main page load as they are shown.
+            foreach (var digit in "2468")
+            {
+                splash.OnNumberClicked.Execute(digit.ToString());
+            }
+            WaitForDashboardLoaded();
+            tabs.CurrentPage = tabs.Children[2];
+            var (_, menu) = WaitForPage<MenuPage, MenuPageModel>();
+            WaitFor(() => menu.Loaded && menu.AppMenuItems.Any(item => item.Id == "Settings"), "the More menu");
         }
 
         [Fact]
