@@ -110,6 +110,45 @@ namespace BrivoNex.Tests
         protected CloudData Data => Fixture.Server.Data;
 
         /// <summary>
+        /// The network drops: until the result is disposed, every call of the app to the cloud
+        /// goes to a closed port of this machine and is refused.
+        /// </summary>
+        protected IDisposable CloudUnreachable()
+        {
+            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            var closed = "http://127.0.0.1:" + ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            SetCloudAddress(closed);
+            return new Restore(() => SetCloudAddress(Fixture.Server.Address));
+        }
+
+        static void SetCloudAddress(string address)
+        {
+            BrivoNex.Helpers.Environment.variables["OverrideAPIBaseURL"] = address;
+            var store = typeof(DataFactory).Assembly.GetType("BrivoNex.Services.ApiConfigStore");
+            foreach (var name in new[] { "GetUnauthenticated", "GetUserAuthenticated", "GetDeviceAuthenticated" })
+            {
+                ((IO.Swagger.Client.Configuration)store.GetMethod(name).Invoke(null, null)).BasePath = address;
+            }
+        }
+
+        sealed class Restore : IDisposable
+        {
+            readonly Action _undo;
+
+            public Restore(Action undo)
+            {
+                _undo = undo;
+            }
+
+            public void Dispose()
+            {
+                _undo();
+            }
+        }
+
+        /// <summary>
         /// Grants the household's account a paid-plan entitlement (the cloud stand-in starts with none).
         /// </summary>
         protected void Grant(string name, int value = 1)
