@@ -105,7 +105,9 @@ namespace BrivoNex.Controls
                 // are dropped before new ones are added.
                 devicesGridControl.Children.Clear();
 
-                if (newvalue is Collection<DeviceWithGroup> devices)
+                // The list is read from the control, as IsGrouped and ShowHidden changes pass their
+                // string here as newvalue.
+                if (devicesGridControl.Devices is Collection<DeviceWithGroup> devices)
                 {
                     foreach (var tuple in devices.Select((value, i) => new {Value = value, Index = i}))
                     {

@@ -31,10 +31,10 @@ namespace BrivoNex.Helpers
         public static byte[] ResizeImageAndroid(byte[] imageData, float width, float height)
         {
             // Load the bitmap
-            Bitmap originalImage = BitmapFactory.DecodeByteArray(imageData, 0, imageData.Length);
+            using Bitmap originalImage = BitmapFactory.DecodeByteArray(imageData, 0, imageData.Length);
             // Scales to exactly the given size without keeping the aspect ratio. The int casts
             // truncate fractional sizes, and false turns off filtering.
-            Bitmap resizedImage = Bitmap.CreateScaledBitmap(originalImage, (int)width, (int)height, false);
+            using Bitmap resizedImage = Bitmap.CreateScaledBitmap(originalImage, (int)width, (int)height, false);
 
             using (MemoryStream ms = new MemoryStream())
             {

@@ -49,6 +49,35 @@ namespace BrivoNex.Tests
             Assert.Empty(Dialogs);
         }
 
+
+        [Fact]
+        public void Dashboard_FailedLoadsShowTheirErrorAndTheSpinnerGoes()
+        {
+            var (_, model) = OpenDashboard();
+            using (CloudUnreachable())
+            {
+                // The user and the account come from the cache; the bandwidth request fails.
+                ReshowDashboard(model);
+                Assert.Contains("alert: Failed to get information about your account.: Error 7600", Dialogs);
+
+                // A phone whose cache was cleared: the user cannot be loaded either.
+                MonkeyCache.FileStore.Barrel.Current.EmptyAll();
+                ReshowDashboard(model);
+                Assert.Contains("alert: User Load Failed: Error", Dialogs);
+            }
+        }
+
+        [Fact]
+        public void DeviceList_KeepsItsRowsWhenShowHiddenOrIsGroupedIsSetLater()
+        {
+            var grid = Tree(OpenDashboard().Page).OfType<BrivoNex.Controls.DevicesGridControl>().Single();
+
+            grid.ShowHidden = "true";
+            grid.IsGrouped = "false";
+
+            Assert.Equal(Connected, Tree(grid).OfType<Label>().Select(l => l.Text).Where(Connected.Contains).OrderBy(n => n));
+        }
+
         [Fact]
         public void Job12_UsageBadgeFollowsTheTimedBandwidthRefresh()
         {
@@ -130,6 +159,23 @@ namespace BrivoNex.Tests
             Assert.Equal(Connected, Names(model));
         }
 
+
+        [Fact]
+        public void DevicesTab_UserLoadFailureAlertsAndTheSpinnerGoes()
+        {
+            OpenDashboard();
+            using (CloudUnreachable())
+            {
+                // A phone whose cache was cleared, with the network down.
+                MonkeyCache.FileStore.Barrel.Current.EmptyAll();
+                var tabs = (RLTabbedNavigationContainer)Application.Current.MainPage;
+                tabs.CurrentPage = tabs.Children[1];
+                var (_, model) = WaitForPage<AllDevicesPage, AllDevicesPageModel>();
+                WaitFor(() => model.PageIsLoaded, "the spinner to go");
+                Assert.Contains("alert: Groups were not loaded.: ", Dialogs);
+            }
+        }
+
         [Fact]
         public void Job18_DevicePageAndTechnicalDetailsShowTheDevice()
         {
@@ -171,10 +217,29 @@ namespace BrivoNex.Tests
             Assert.Contains("Alex's Work Phone", Names(OpenDevicesTab(false).Model));
         }
 
+
+        [Fact]
+        public void RenameDevice_ASecondTapBeforeTheModalClosesDoesNothing()
+        {
+            var (page, model) = OpenDevice("Alex's Phone");
+
+            model.OnNameTapped.Execute(null);
+            var (_, rename) = WaitForPage<ChangeNameModalPage, ChangeNameModalPageModel>();
+            rename.NewName = "Alex's Work Phone";
+            rename.OnSubmitButtonPressed.Execute(null);
+            rename.OnSubmitButtonPressed.Execute(null);
+            rename.OnCancelButtonPressed.Execute(null);
+
+            WaitFor(() => Server("dev-phone").Name == "Alex's Work Phone", "the new name on the server");
+            WaitFor(() => Shown == page && VisibleTexts(page).Contains("Alex's Work Phone"), "the new name on the device page");
+        }
+
         [Fact]
         public void Job20_MoveADeviceToAnotherGroup()
         {
             var (page, model) = OpenDevice("Alex's Phone");
+            var threads = new List<int>();
+            model.PropertyChanged += (_, e) => threads.Add(Environment.CurrentManagedThreadId);
 
             model.OnSelectGroupTapped.Execute(null);
             var (picker, _) = WaitForPage<GroupSelectModalPage, GroupSelectModalPageModel>();
@@ -182,8 +247,9 @@ namespace BrivoNex.Tests
             Tap(Tree(picker).OfType<Label>().Single(l => l.Text == "Kids").Parent);
 
             WaitFor(() => Shown == page, "the device page again");
-            Assert.Equal("grp-kids", Server("dev-phone").GroupId);
-            Assert.Contains("Kids", VisibleTexts(page));
+            WaitFor(() => Server("dev-phone").GroupId == "grp-kids" && VisibleTexts(page).Contains("Kids"), "the new group");
+            // The page's bindings hear of the change on the main thread (the test's).
+            Assert.All(threads, id => Assert.Equal(Environment.CurrentManagedThreadId, id));
         }
 
         [Fact]

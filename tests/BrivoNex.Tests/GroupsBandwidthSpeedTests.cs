@@ -64,6 +64,22 @@ namespace BrivoNex.Tests
             WaitForDashboard();
         }
 
+
+        [Fact]
+        public void GroupPage_ShownAgainWithoutUserOrGroupsAlertsAndKeepsItsLists()
+        {
+            var (_, group) = OpenGroup("Kids");
+            group.ChangeNameClicked.Execute(null);
+            var (_, modal) = WaitForPage<ChangeNameModalPage, ChangeNameModalPageModel>();
+            using (CloudUnreachable())
+            {
+                // A phone whose cache was cleared, with the network down; the group page shows again.
+                MonkeyCache.FileStore.Barrel.Current.EmptyAll();
+                modal.OnCancelButtonPressed.Execute(null);
+                WaitFor(() => Dialogs.Contains("Alert: : Could not load Group information."), "the alert");
+            }
+            Assert.Equal(2, group.Devices.Count);
+        }
         [Fact]
         public void Job28_RenameGroupFromItsNameRow()
         {

@@ -209,7 +209,18 @@ namespace BrivoNex.PageModels.Manage
             // Each appearance resets to the all-groups view, so the list shows every group again.
             _selectedGroupId = null;
             // The user is cached for 500 and not forced, so it may be reused across appearances.
-            User = await _session.GetCachedAsync<CommonUserReturn>("User", _dataFactory.GetAuthenticatedUser(CredType.USER), 500, false);
+            try
+            {
+                User = await _session.GetCachedAsync<CommonUserReturn>("User", _dataFactory.GetAuthenticatedUser(CredType.USER), 500, false);
+            }
+            catch (Exception)
+            {
+                // Without the user no groups can be asked for: the same alert as a failed group
+                // load, and the spinner goes.
+                await CoreMethods.DisplayAlert("Groups were not loaded.", "", "OK");
+                _SetIsLoading(false);
+                return;
+            }
             // Groups are loaded with the refresh flag first; the flag is cleared only after that
             // load.
             Groups = await _refreshGroupInfo(NeedToRefreshData);

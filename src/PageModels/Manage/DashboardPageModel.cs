@@ -615,6 +615,7 @@ namespace BrivoNex.PageModels.Manage
             catch(Exception ex)
             {
                 await CoreMethods.DisplayAlert("User Load Failed", "Error", "OK");
+                _SetPageIsLoading(false);
                 return;
             }
             User = userInfo;
@@ -641,30 +642,30 @@ namespace BrivoNex.PageModels.Manage
                 _SetRouterStatus(false);
             }
 
-            // A router without "perftest" skips the speed test and shows the incompatible-hardware
-            // state instead.
-            if (accountInfo.Router.Capabilities.Contains("perftest"))
-            {
-                await _LoadSpeedtest(userInfo);
-            }
-            else
-            {
-                HasIncompatibleHardware = true;
-            }
-
-            // Capability is set before loading so the bandwidth card can appear early. Allowed and
-            // enabled are left unchanged and come from LoadDashboardInParallelAsync.
-            if (accountInfo.Router.Capabilities.Contains("bandwidth"))
-            {
-                // Set permissions for the Bandwidth display immediately.
-                _UpdateBandwidthPermissions(capable:true, allowed:null, enabled:null);
-
-                // Load the bandwdith data and ready it for display.
-                await _LoadBandwidth(userInfo);
-            }
-
             try
             {
+                // A router without "perftest" skips the speed test and shows the incompatible-hardware
+                // state instead.
+                if (accountInfo.Router.Capabilities.Contains("perftest"))
+                {
+                    await _LoadSpeedtest(userInfo);
+                }
+                else
+                {
+                    HasIncompatibleHardware = true;
+                }
+
+                // Capability is set before loading so the bandwidth card can appear early. Allowed and
+                // enabled are left unchanged and come from LoadDashboardInParallelAsync.
+                if (accountInfo.Router.Capabilities.Contains("bandwidth"))
+                {
+                    // Set permissions for the Bandwidth display immediately.
+                    _UpdateBandwidthPermissions(capable:true, allowed:null, enabled:null);
+
+                    // Load the bandwdith data and ready it for display.
+                    await _LoadBandwidth(userInfo);
+                }
+
                 await LoadDashboardInParallelAsync(userInfo, accountInfo);
             }
             catch(Exception ex)

@@ -315,10 +315,10 @@ namespace BrivoNex.PageModels.Manage
 
 
         /// <summary>
-        /// Called back from the group picker. The server call runs on a worker thread and Wait()
-        /// blocks the caller until it finishes, so the group is updated before the picker returns.
+        /// Called back from the group picker. The server call is awaited on the caller's thread,
+        /// so the picker closes at once and the group shows once the server has accepted it.
         /// </summary>
-        private void _ChangeGroup(CommonGroupResponse group)
+        private async void _ChangeGroup(CommonGroupResponse group)
         {
             // One server update at a time across every command on this page; a second request made
             // while one is in flight is dropped without a message.
@@ -327,25 +327,23 @@ namespace BrivoNex.PageModels.Manage
                 return;
             }
 
-            Task.Run(async () => {
-                try
-                {
-                    CommunicatingWithServer = true;
-                    await _dataFactory.UpdateDevice(Device.Data.Id, group.Id, null, null, null, null);
-                    // The local group changes only after the server accepts it, so a failure keeps
-                    // the old group on screen.
-                    Device.Group = group;
-                    RaisePropertyChanged(nameof(Device));
-                }
-                catch (Exception ex)
-                {
-                    _userDialogs.Alert("Device's Group could not be changed.");
-                }
-                finally
-                {
-                    CommunicatingWithServer = false;
-                }
-            }).Wait();
+            try
+            {
+                CommunicatingWithServer = true;
+                await _dataFactory.UpdateDevice(Device.Data.Id, group.Id, null, null, null, null);
+                // The local group changes only after the server accepts it, so a failure keeps
+                // the old group on screen.
+                Device.Group = group;
+                RaisePropertyChanged(nameof(Device));
+            }
+            catch (Exception ex)
+            {
+                _userDialogs.Alert("Device's Group could not be changed.");
+            }
+            finally
+            {
+                CommunicatingWithServer = false;
+            }
         }
 
         public Command OnHideDeviceClicked

@@ -625,6 +625,7 @@ namespace BrivoNex.PageModels.Manage
                 // the no-internet modal. Any other failure gets the generic alert.
                 if (e.InnerException?.Message != null && e.InnerException.Message.Contains("Network is unreachable"))
                 {
+                    _userDialogs.HideLoading();
                     await CoreMethods.PushPageModel<NoInternetModalPageModel>(null, true);
                 }
                 else
@@ -729,11 +730,21 @@ namespace BrivoNex.PageModels.Manage
             
             // The user and group list come from the session cache under the keys "User" and
             // "Groups". The factory calls are passed in for use when the cache is empty.
-            var user = await _session.GetCachedAsync("User", _dataFactory.GetAuthenticatedUser(CredType.USER), null, false);
-            var groups = await _session.GetCachedAsync("Groups",
-                (_dataFactory.GetGroups(user.AccountId, CredType.USER)),
-                null,
-                false);
+            Collection<CommonGroupResponse> groups;
+            try
+            {
+                var user = await _session.GetCachedAsync("User", _dataFactory.GetAuthenticatedUser(CredType.USER), null, false);
+                groups = await _session.GetCachedAsync("Groups",
+                    (_dataFactory.GetGroups(user.AccountId, CredType.USER)),
+                    null,
+                    false);
+            }
+            catch (Exception)
+            {
+                // As a failed group refresh does: an alert, and the lists stay as they were.
+                _userDialogs.Alert("Could not load Group information.");
+                return;
+            }
             // Replace Group with the cached entry that has the same Id. If none matches, the group
             // from Init is kept and its lists are built from that.
             foreach (var g in groups)

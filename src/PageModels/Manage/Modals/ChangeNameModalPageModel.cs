@@ -110,12 +110,14 @@ namespace BrivoNex.PageModels.Manage.Modals
         /// </summary>
         public Command OnCancelButtonPressed => new Command(() =>
         {
+            if (tcs.Task.IsCompleted) return; // a second tap before the modal closed
             CoreMethods.PopPageModel(true, true);
             tcs.SetResult(""); // set blank
         });
 
         public Command OnSubmitButtonPressed => new Command(() =>
         {
+            if (tcs.Task.IsCompleted) return; // a second tap before the modal closed
             CoreMethods.PopPageModel(true, true);
             tcs.SetResult(NewName); // set filled
         });
