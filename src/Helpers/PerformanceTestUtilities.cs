@@ -214,15 +214,16 @@ namespace BrivoNex.Helpers
                 }
                 else
                 { 
-                    // Counts tests whatever their status, so unfinished runs can set the maximum.
+                    // Counts tests whatever their status, so unfinished runs can set the maximum. Runs
+                    // with no result yet count as 0.
                     if (uploadTests.Count > 0)
                     {
-                        maxUpload = uploadTests.Max(x => x.Result).Value / (double)125000;
+                        maxUpload = (uploadTests.Max(x => x.Result) ?? 0) / (double)125000;
                     }
 
                     if (downloadTests.Count > 0) 
                     {
-                        maxDownload = downloadTests.Max(x => x.Result).Value / (double)125000;
+                        maxDownload = (downloadTests.Max(x => x.Result) ?? 0) / (double)125000;
                     }
 
                     returnVal = Math.Max(maxUpload, maxDownload);

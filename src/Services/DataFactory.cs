@@ -463,25 +463,30 @@ namespace BrivoNex.Services
         }
 
         /// <summary>
-        /// Requests latency, upload and download tests in that order. Each failure is swallowed so
-        /// the later requests still go out, so callers never learn whether any of them failed.
+        /// Requests latency, upload and download tests in that order. Each failure is held so the
+        /// later requests still go out; the last one is then thrown, so callers learn of it.
         /// </summary>
         public async Task RequestSpeedTestAsync(string accountId, CredType credType)
         {
             var req = new AccountApi(GetApiConfig(credType));
+            Exception failure = null;
 
             try {
                 await req.AccountsAccountIdPerftestsPostAsync(accountId, new AccountPerftestRequest(PerftestType.LATENCY, 15));
             }
-            catch (Exception) { }
+            catch (Exception e) { failure = e; }
             try {
                 await req.AccountsAccountIdPerftestsPostAsync(accountId, new AccountPerftestRequest(PerftestType.UPLOAD, 15));
             }
-            catch (Exception) { }
+            catch (Exception e) { failure = e; }
             try {
                 await req.AccountsAccountIdPerftestsPostAsync(accountId, new AccountPerftestRequest(PerftestType.DOWNLOAD, null));
             }
-            catch (Exception) { }
+            catch (Exception e) { failure = e; }
+            if (failure != null)
+            {
+                throw failure;
+            }
         }
 
         public async Task<InlineResponse2001> ListBandwidthAsync(

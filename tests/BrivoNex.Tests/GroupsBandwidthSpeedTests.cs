@@ -245,6 +245,119 @@ namespace BrivoNex.Tests
         }
 
         [Fact]
+        public void SpeedTest_TheBestResultCountsARunningTestWithoutAResultAsNone()
+        {
+            var tests = new System.Collections.ObjectModel.Collection<PerftestResponse>
+            {
+                new PerftestResponse { Type = PerftestType.DOWNLOAD, Status = PerftestStatus.DONE, Result = 12500000 },
+                new PerftestResponse { Type = PerftestType.UPLOAD, Status = PerftestStatus.In_progress }
+            };
+            var max = typeof(BrivoNex.Helpers.PerformanceTestUtilities).GetMethod("GetMaxSpeedTestResult", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+            Assert.Equal(100d, max.Invoke(new BrivoNex.Helpers.PerformanceTestUtilities(), new object[] { tests, "all", false }));
+        }
+
+        [Fact]
+        public void SpeedTest_ARunTheCloudCannotTakeEndsTheRunningStateWithAnError()
+        {
+            var (page, speed) = OpenSpeedTest();
+            using (CloudUnreachable())
+            {
+                Press(page, "Run Speed Test");
+                WaitFor(() => Dialogs.Contains("alert: The speed test could not be started. Please try again.: Error"), "the failure");
+            }
+            Assert.True(speed.ShowSTButton && !speed.IsRunningSpeedTest);
+            Assert.DoesNotContain(Dialogs, d => d.Contains("A speed test is being performed"));
+        }
+
+        [Fact]
+        public void SpeedTest_RefreshAfterAFailedLoadShowsTheError()
+        {
+            StartSignedIn();
+            var (dashboard, _) = WaitForDashboard();
+            Session.RemoveFromCache("Account");
+            using (CloudUnreachable())
+            {
+                Tap(Descendants(dashboard).OfType<Label>().First(l => l.Text == "Speed Test"));
+                var (_, speed) = WaitForPage<SpeedTestPage, SpeedTestPageModel>();
+                WaitFor(() => Dialogs.Any(d => d.Contains("Failed to get information about your network.")), "the load failure");
+                speed.OnRefreshClicked.Execute(null);
+                WaitFor(() => Dialogs.Count(d => d.Contains("Failed to get information about your network.")) == 2 && speed.PageIsLoaded, "the refresh failure");
+            }
+        }
+
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void NetworkSettings_OpenWithoutAScheduleOrWithoutAnExpectedDownload(bool schedule)
+        {
+            lock (Data.Gate)
+            {
+                var stored = Data.Account("acct-1001").PerftestSettings;
+                if (schedule)
+                {
+                    stored.Scheduling = null;
+                }
+                else
+                {
+                    stored.Expectations.Download = null;
+                    stored.Scheduling.Download.DelayLoadDown = 6250000;
+                }
+            }
+            var settings = OpenNetworkSettings();
+            WaitFor(() => settings.ShowPage, "the settings");
+            Assert.Equal((schedule ? 100 : 1, schedule ? "Never" : "Weekly", 0), (settings.DownloadSpeed, settings.SelectedInterval, settings.UsagePercentageThreshold));
+        }
+
+        [Fact]
+        public void NetworkSettings_ClosingOfflineOrAfterAFailedLoadSavesNothingAndDoesNotCrash()
+        {
+            var settings = OpenNetworkSettings();
+            WaitFor(() => settings.ShowPage, "the settings");
+            settings.DownloadSpeed = 200;
+            using (CloudUnreachable())
+            {
+                BrivoNex.Droid.MainActivity.instance.OnBackPressed();
+                WaitFor(() => Dialogs.Contains("Alert: Error: Your network settings could not be updated. Please try again."), "the save failure");
+
+                Session.RemoveFromCache("Account");
+                settings = OpenNetworkSettings(false);
+                WaitFor(() => Dialogs.Any(d => d.Contains("Error 3579")), "the load failure");
+                BrivoNex.Droid.MainActivity.instance.OnBackPressed();
+                WaitFor(() => Shown is MenuPage, "the menu");
+            }
+            lock (Data.Gate)
+            {
+                Assert.Equal(12500000, Data.Account("acct-1001").PerftestSettings.Expectations.Download);
+            }
+        }
+
+        [Fact]
+        public void NetworkSettings_ABandwidthSwitchTheRouterDoesNotTakeSnapsBack()
+        {
+            Grant("BANDWIDTH_SUMMARY_HOURS", 24);
+            var settings = OpenNetworkSettings();
+            WaitFor(() => settings.ShowPage && settings.HardwareIsCapable, "the settings");
+            using (CloudUnreachable())
+            {
+                settings.AllowBandwidthMonitoring = false;
+                WaitFor(() => Dialogs.Contains("Alert: Error: Bandwidth monitoring could not be changed. Please try again."), "the failure");
+            }
+            Assert.True(settings.AllowBandwidthMonitoring);
+            Assert.Equal("enabled", settings.BandwidthMonitoringStatusText);
+        }
+
+        SpeedTestSettingsPageModel OpenNetworkSettings(bool start = true)
+        {
+            if (start)
+            {
+                StartSignedIn();
+                WaitForDashboard();
+            }
+            OpenMore().AppMenuItems.Single(i => i.Id == "Network").OnSelected.Execute(null);
+            return WaitForPage<SpeedTestSettingsPage, SpeedTestSettingsPageModel>().Item2;
+        }
+
+        [Fact]
         public void Bandwidth_ADeviceTheAppDoesNotKnowIsListedAsUnknownDevice()
         {
             lock (Data.Gate)

@@ -507,7 +507,14 @@ namespace BrivoNex.PageModels.Manage
                 return new Command(async () =>
                 {
                     _SetPageIsLoading(true);
-                    await _ReloadSpeedTestData();
+                    try
+                    {
+                        await _ReloadSpeedTestData();
+                    }
+                    catch (Exception)
+                    {
+                        await CoreMethods.DisplayAlert("Failed to get information about your network.", "Error", "OK");
+                    }
                     _SetPageIsLoading(false);
                 });
             }
@@ -547,8 +554,18 @@ namespace BrivoNex.PageModels.Manage
                     // long enough to cover the 60 s test plus several reload rounds.
                     _session.SetCache("SpeedTestStartTime", SpeedTestStartTime, 5 * 60);
 
-                    // fire and forget the new speedtest
-                    _dataFactory.RequestSpeedTestAsync(_userInfo.AccountId, Services.CredType.USER);
+                    // ask for the new speedtest; on a failure the page leaves its running state,
+                    // and the timer ends at its next tick
+                    try
+                    {
+                        await _dataFactory.RequestSpeedTestAsync(_userInfo.AccountId, Services.CredType.USER);
+                    }
+                    catch (Exception)
+                    {
+                        _SetIsRunningSpeedTest(false);
+                        await CoreMethods.DisplayAlert("The speed test could not be started. Please try again.", "Error", "OK");
+                        return;
+                    }
                     UserDialogs.Instance.Alert("A speed test is being performed remotely on your network hardware. The results will be available on the Speed Test page after a few minutes.");
                 });
             }
@@ -955,7 +972,7 @@ namespace BrivoNex.PageModels.Manage
                     GuageEndValue = Math.Max(DownloadNeddleValue, Tools.BytesToMegaBits(_accountsPerftestSettings.Expectations.Download.Value));
                     // seperate value so the user can see special values on expected speed, in relation to its own speed
 
-                    StripLineStart = GuageEndValue - 2.5;
+                    StripLineStart = Tools.BytesToMegaBits(_accountsPerftestSettings.Expectations.Download.Value) - 2.5;
 
                     NumericalStripLine sl = new NumericalStripLine()
                     {
@@ -1039,6 +1056,7 @@ namespace BrivoNex.PageModels.Manage
                         // fallback is DateTime.Now, which gives 0.
                         SpeedTestPercentageDone = int.Parse(Math.Round((difference / SPEEDTEST_DURATION_SECONDS) * 100).ToString());
                        _SetSTProgress(SpeedTestPercentageDone, 1);
+                       SpeedTestTimer?.Dispose();
                        SpeedTestTimer = new Timer(TimerTick, null, TimeSpan.Zero, TimeSpan.FromSeconds(5));
                     }
                     else

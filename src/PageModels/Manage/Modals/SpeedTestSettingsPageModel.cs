@@ -326,7 +326,8 @@ namespace BrivoNex.PageModels.Manage.Modals
             {
                 ShowIntervals = true;
             }
-            // Expectations and Scheduling.Download are dereferenced without null checks.
+            // Expectations is dereferenced without a null check. Settings without a download
+            // schedule show as "Never".
             var data = await PerfectData.GetPerfTestSettings(_userInfo.AccountId);
             if (data.Expectations.Upload != null)
             {
@@ -339,16 +340,15 @@ namespace BrivoNex.PageModels.Manage.Modals
                 DownloadSpeed =
                     (int) Math.Ceiling(Tools.BytesToMegaBits((double) data.Expectations.Download));
             }
-            SelectedInterval = IntervalToString(data.Scheduling.Download.Interval);
+            SelectedInterval = IntervalToString(data.Scheduling?.Download?.Interval);
             // Snapshot of the values shown on open. ViewIsDisappearing compares against these so
             // that unchanged fields go out as null.
             _initDownloadSpeed = DownloadSpeed;
             _initUploadSpeed = UploadSpeed;
             _initSelectedInterval = SelectedInterval;
-            // The ratio divides by the raw download expectation, not by the rounded DownloadSpeed.
-            // DownloadSpeed stays at its default of 1 when the expectation is null, so this guard
-            // does not rule out a null divisor.
-            if (data.Scheduling.Download.DelayLoadDown != null && DownloadSpeed > 0)
+            // The ratio divides by the raw download expectation, not by the rounded DownloadSpeed,
+            // so the guard checks that expectation: a null or zero one leaves the threshold at 0.
+            if (data.Scheduling?.Download?.DelayLoadDown != null && data.Expectations.Download > 0)
             {
                 // The delay threshold is stored in the same unit as the download expectation, so
                 // this ratio has no units. For example, a delay of 50 against an expectation of
@@ -404,11 +404,23 @@ namespace BrivoNex.PageModels.Manage.Modals
                 return;
             }
             // The local state is updated before the router call, so the UI reflects the toggle
-            // immediately. If the call throws, the session key and cache below are left unchanged.
+            // immediately. If the call throws, the toggle is undone and the session key and cache
+            // below are left unchanged.
             _isBandwidthMonitoringEnabled = value;
             RaisePropertyChanged("AllowBandwidthMonitoring");
             BandwidthMonitoringStatusText = value ? "enabled" : "disabled";
-            await _dataFactory.UpdateRouterSetting("features", "enableBandwidthMonitoring", value);
+            try
+            {
+                await _dataFactory.UpdateRouterSetting("features", "enableBandwidthMonitoring", value);
+            }
+            catch (Exception)
+            {
+                _isBandwidthMonitoringEnabled = !value;
+                RaisePropertyChanged("AllowBandwidthMonitoring");
+                BandwidthMonitoringStatusText = value ? "disabled" : "enabled";
+                await _userDialogs.AlertAsync("Bandwidth monitoring could not be changed. Please try again.", "Error");
+                return;
+            }
             _session.SetStringValueByKey("BandwidthMonitoringStatus", value.ToString());
             // The cached router settings are dropped so the next read picks up the new feature
             // flag.
@@ -416,11 +428,16 @@ namespace BrivoNex.PageModels.Manage.Modals
         }
 
         /// <summary>
-        /// Saves on close. Only the fields that changed are sent, and the rest go as null.
+        /// Saves on close. Only the fields that changed are sent, and the rest go as null. Nothing
+        /// is saved when Init stopped before showing the page.
         /// </summary>
         protected override async void ViewIsDisappearing(object sender, EventArgs e)
         {
             base.ViewIsDisappearing(sender, e);
+            if (!ShowPage)
+            {
+                return;
+            }
             var totalInterval = GetInterval(SelectedInterval);
             int? usageDown = null, usageUp = null, expectedDown = null, expectedUp = null;
             AccountsPerftestSettingsInterval? interval = null;
@@ -432,8 +449,7 @@ namespace BrivoNex.PageModels.Manage.Modals
             {
                 expectedUp = (int) Math.Ceiling(Tools.MegaBitsToBytes(UploadSpeed));
             }
-            // This requires Init to have reached the snapshot. Otherwise _initSelectedInterval is
-            // null and this throws.
+            // Init has reached the snapshot here (ShowPage), so _initSelectedInterval is set.
             if (!_initSelectedInterval.Equals(SelectedInterval))
             {
                 interval = totalInterval;
@@ -464,14 +480,21 @@ namespace BrivoNex.PageModels.Manage.Modals
 
             // The usage limits are only sent when the interval is also set. The threshold branch
             // above always sets the interval, so a threshold change is never sent on its own.
-            if (expectedDown != null || expectedUp != null || interval != null)
+            try
             {
-                await _dataFactory.SetPerftestSettings(_userInfo.AccountId, expectedDown,
-                    expectedUp, interval, usageUp, usageDown, CredType.USER);
+                if (expectedDown != null || expectedUp != null || interval != null)
+                {
+                    await _dataFactory.SetPerftestSettings(_userInfo.AccountId, expectedDown,
+                        expectedUp, interval, usageUp, usageDown, CredType.USER);
+                }
+                //Prime cache
+                var pst = await _dataFactory.GetPerftestSettingsAsync(_userInfo.AccountId, CredType.USER);
+                _session.SetCache("PerftestSettings", pst, 31536000);
             }
-            //Prime cache
-            var pst = await _dataFactory.GetPerftestSettingsAsync(_userInfo.AccountId, CredType.USER);
-            _session.SetCache("PerftestSettings", pst, 31536000);
+            catch (Exception)
+            {
+                await _userDialogs.AlertAsync("Your network settings could not be updated. Please try again.", "Error");
+            }
         }
     }
 
