@@ -81,8 +81,8 @@ namespace BrivoNex.Helpers
         /// </summary>
         internal void Cancel()
         {
-            // The fetch loop stops before its next request. The flag is cleared when the loop
-            // exits, so the following fetch runs normally.
+            // The fetch loop stops before its next request. The flag is cleared when a fetch
+            // starts and when its loop exits, so the following fetch runs normally.
             this._cancelFetchingVisits = true;
         }
 
@@ -122,6 +122,9 @@ namespace BrivoNex.Helpers
         {
             // Local variables for management
             int timeout = 100;
+            // A cancel made while no fetch ran, or left by a fetch that failed, does not stop
+            // this one.
+            this._cancelFetchingVisits = false;
 
             // The new visits which will be displayed
             ObservableRangeCollection<HistoryVisit> _bufferedVisits = new ObservableRangeCollection<HistoryVisit>();

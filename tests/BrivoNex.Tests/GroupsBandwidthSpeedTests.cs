@@ -180,6 +180,48 @@ namespace BrivoNex.Tests
             Assert.Equal("Sam's Laptop", bandwidth.CurrentDisplayList[0].Label);
         }
 
+        /// <summary>
+        /// Issue 27: a period picked later ends now, and a failed reload leaves the loading state.
+        /// </summary>
+        [Fact]
+        public void Bandwidth_PeriodPickedLaterEndsNowAndAFailedReloadShowsTheError()
+        {
+            var (page, bandwidth) = OpenBandwidth();
+            // The page was opened twenty minutes ago.
+            typeof(BandwidthPageModel).GetField("beforeTime", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(bandwidth, DateTime.Now.AddMinutes(-20));
+            var period = Segments(page, "3 days");
+            period.SelectedIndex = 1;
+            WaitFor(() => bandwidth.PageLoaded && bandwidth.LatestBandwidthReportTime > DateTime.Now.AddMinutes(-10), "the last hour's reports up to now");
+
+            using (CloudUnreachable())
+            {
+                period.SelectedIndex = 3;
+                WaitFor(() => bandwidth.PageLoaded && Dialogs.Any(d => d.Contains("Bandwidth failed to update")), "the error");
+            }
+        }
+
+        /// <summary>
+        /// Issue 27: groups that cannot be loaded give the page's errors, end the loading and leave
+        /// an empty list that switches to upload.
+        /// </summary>
+        [Fact]
+        public void Bandwidth_GroupsNotLoadedShowTheErrorsAndTheSwitchStillWorks()
+        {
+            Grant("BANDWIDTH_SUMMARY_HOURS", 24);
+            Grant("BANDWIDTH_DETAIL_HOURS", 72);
+            StartSignedIn();
+            var (_, dashboard) = WaitForDashboard();
+            Session.RemoveFromCache("Groups");
+            using (CloudUnreachable())
+            {
+                dashboard.OnBandwidthClicked.Execute(null);
+                var (page, bandwidth) = WaitForPage<BandwidthPage, BandwidthPageModel>();
+                WaitFor(() => bandwidth.PageLoaded && Dialogs.Count(d => d.Contains("Error 6336")) == 2, "both errors");
+                Segments(page, "Uploaded").SelectedIndex = 1;
+                Assert.Empty(bandwidth.CurrentDisplayList);
+            }
+        }
+
         [Fact]
         public void Job34_SpeedTestPageShowsTheLatestResultsAndTheHistory()
         {
@@ -257,6 +299,10 @@ namespace BrivoNex.Tests
             Assert.Null(unknown.Device);
             Assert.Equal(4, bandwidth.CurrentDisplayList.Count);
             Assert.DoesNotContain(Dialogs, d => d.Contains("Error 6336"));
+            // Its row opens nothing.
+            bandwidth.OnDeviceSelected.Execute(unknown);
+            Forms.RunPending();
+            Assert.IsType<BandwidthPage>(Shown);
         }
 
         [Theory]
@@ -406,6 +452,11 @@ namespace BrivoNex.Tests
             var bandwidth = WaitForPage<BandwidthPage, BandwidthPageModel>();
             WaitFor(() => bandwidth.Item2.PageLoaded && bandwidth.Item2.HasData, "the bandwidth list");
             return bandwidth;
+        }
+
+        static Syncfusion.XForms.Buttons.SfSegmentedControl Segments(Page page, string segment)
+        {
+            return Descendants(page).OfType<Syncfusion.XForms.Buttons.SfSegmentedControl>().Single(c => ((IList<string>)c.ItemsSource).Contains(segment));
         }
 
         (SpeedTestPage Page, SpeedTestPageModel Model) OpenSpeedTest(bool start = true)

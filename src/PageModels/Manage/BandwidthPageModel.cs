@@ -416,8 +416,9 @@ namespace BrivoNex.PageModels.Manage
         
         /// <summary>
         /// The starting state is loading, no data, download view, no detailed access and a window
-        /// of just under 10 minutes ending now. The display list and device map start empty rather
-        /// than null, so bindings and lookups work before the first load.
+        /// of just under 10 minutes ending now. The display, its list and the device map start empty
+        /// rather than null, so bindings, lookups and the download/upload switch work before the
+        /// first load.
         /// </summary>
         public BandwidthPageModel(IDataFactory dataFactory, ISessionService session)
         {
@@ -442,6 +443,7 @@ namespace BrivoNex.PageModels.Manage
             TotalRoundDisplayMetric = "Bytes";
             // We get the new observable collection to fill up the display
             CurrentDisplayList = new ObservableCollection<BandwidthDisplayDataPoint>();
+            BandwidthDisplay = new BandwidthDataDisplay();
             // This is the stuff we need to hold onto until we get the bandwidth stuff running
             devices = new Dictionary<string, DeviceWithGroup>();
             TopDataDevices = new List<BandwidthDevice>();
@@ -533,9 +535,9 @@ namespace BrivoNex.PageModels.Manage
             {
                 Console.WriteLine(e);
                 await CoreMethods.DisplayAlert("Bandwidth Page Load Failed", "Error 6336", "OK");
-                // Shows the alert and then rethrows, so the device map is not built after a failed
+                // Shows the alert and then returns, so the device map is not built after a failed
                 // load.
-                throw e;
+                return;
             }
 
             // Fills the device-by-Id map that the bandwidth scan uses for names and group lookups.
@@ -575,6 +577,9 @@ namespace BrivoNex.PageModels.Manage
         {
             // This is what we use for navigation when a device is selected then we pass that to the device page model
             BandwidthDisplayDataPoint _device = (BandwidthDisplayDataPoint)obj;
+            // An "Unknown Device" row has no device to show.
+            if (_device.Device == null)
+                return;
             await CoreMethods.PushPageModel<DevicePageModel>(_device.Device);
         });
         // Opens the bandwidth details modal
@@ -863,12 +868,26 @@ namespace BrivoNex.PageModels.Manage
             // periods can only move it forward.
             LatestBandwidthReportTime = new DateTime(1989,7,25);
 
-            userInfo = await _session.GetCachedAsync<CommonUserReturn>("User", _dataFactory.GetAuthenticatedUser(CredType.USER), null, false);
-            /// Puts the data we fetched into the BandwidthDisplay
-            BandwidthDataDisplay _BandwidthDisplay = await _GetAllTheBandwidthDataWeNeed(//Account UserGroup Data 
-                userInfo.AccountId, "detailed",
-                //Before time//After Time/Device/group
-                (double)EpochTools.ToUnixTime(BeforeTime, false).Value, (double)EpochTools.ToUnixTime(AfterTime, false).Value, null, null);
+            BandwidthDataDisplay _BandwidthDisplay;
+            try
+            {
+                userInfo = await _session.GetCachedAsync<CommonUserReturn>("User", _dataFactory.GetAuthenticatedUser(CredType.USER), null, false);
+                /// Puts the data we fetched into the BandwidthDisplay
+                _BandwidthDisplay = await _GetAllTheBandwidthDataWeNeed(//Account UserGroup Data 
+                    userInfo.AccountId, "detailed",
+                    //Before time//After Time/Device/group
+                    (double)EpochTools.ToUnixTime(BeforeTime, false).Value, (double)EpochTools.ToUnixTime(AfterTime, false).Value, null, null);
+            }
+            catch (Exception exception)
+            {
+                // A failed load shows the alert and leaves the loading state, keeping the last
+                // totals.
+                Console.WriteLine(exception);
+                await CoreMethods.DisplayAlert("Bandwidth failed to update", "Error 6336", "OK");
+                IsLoading = false;
+                _updateUI();
+                return;
+            }
             // Sets the display for the chart
             BandwidthDisplay = _BandwidthDisplay;
             // Checks to see wether we need to display the download data or not
@@ -1099,6 +1118,9 @@ namespace BrivoNex.PageModels.Manage
                 {
                     Console.WriteLine(exception);
                     await CoreMethods.DisplayAlert("Bandwidth failed to update", "Error 6336", "OK");
+                    IsLoading = false;
+                    _updateUI();
+                    return;
                 }
                 // Existing map entries are overwritten by device Id, so a device that moved to
                 // another group points at its new group.
@@ -1128,7 +1150,8 @@ namespace BrivoNex.PageModels.Manage
             //Subscribes to the message returned from the modal page causing the chart labels to display correctly (weekly, monthly or yearly)
             MessagingService.Current.Subscribe<int>("BandwidthIntervalUpdated", (x, index) =>
             {
-                // Changes the after time for the chart labels
+                // Changes the after time for the chart labels; the window ends now
+                BeforeTime = DateTime.Now;
                 if (index == 0)
                 {
                     AfterTime = DateTime.Now.AddSeconds(-599);

@@ -278,11 +278,12 @@ namespace BrivoNex.PageModels.Manage
             _serverIsWorking = true;
             try{
                 // The retriever pages backwards; the first call gets the newest page. A failure
-                // shows an empty list, not an error.
+                // shows an empty list and a toast.
                 DisplayedVisits = await _visitRetriever.GetPrevious();
             }
             catch(Exception e)  {
                 DisplayedVisits = new ObservableRangeCollection<CustomClasses.HistoryVisit>();
+                _userDialogs.Toast("History could not be loaded, try again in a few seconds.");
             }
             _serverIsWorking = false;
             _UpdatePosition();
@@ -357,11 +358,12 @@ namespace BrivoNex.PageModels.Manage
             try
             {
                 // Applying filters replaces the whole list with the first filtered page; a failure
-                // shows it as empty history.
+                // shows it as empty history, with a toast.
                 DisplayedVisits = await _visitRetriever.ApplyFilters(filters);
             }
             catch (Exception e) {
                 DisplayedVisits = new ObservableRangeCollection<CustomClasses.HistoryVisit>();
+                _userDialogs.Toast("History could not be loaded, try again in a few seconds.");
             }
             _serverIsWorking = false;
             _UpdatePosition();

@@ -453,9 +453,9 @@ namespace BrivoNex.PageModels.Manage.Modals
         {
             var col = new ObservableCollection<object>();
             col.Add(time.Date.Year.ToString());
-            // Uses the first three letters of the current culture's full month name, which
-            // _GetDateTimeFromPicker parses back with the "MMM" format in the same culture.
-            col.Add(DateTimeFormatInfo.CurrentInfo.GetMonthName(time.Date.Month).Substring(0, 3));
+            // Uses the current culture's abbreviated month name, which _GetDateTimeFromPicker
+            // parses back with the "MMM" format in the same culture.
+            col.Add(DateTimeFormatInfo.CurrentInfo.GetAbbreviatedMonthName(time.Date.Month));
             if (time.Date.Day < 10)
             {
                 col.Add("0" + time.Date.Day.ToString());

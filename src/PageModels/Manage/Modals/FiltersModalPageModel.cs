@@ -220,8 +220,8 @@ namespace BrivoNex.PageModels.Manage.Modals
         }
 
         /// <summary>
-        /// Starts with just "None"; Init adds each category Name to Id. A duplicate category name
-        /// from the server makes Add throw and stops the rest of Init.
+        /// Starts with just "None"; Init adds each category Name to Id. Of categories sharing a
+        /// name, the first one's Id is kept.
         /// </summary>
         Dictionary<string, string> CategoryConverter = new Dictionary<string, string>
             {
@@ -394,9 +394,10 @@ namespace BrivoNex.PageModels.Manage.Modals
         }
 
         /// <summary>
-        /// async void: exceptions from the awaits below are not seen by any caller. ShowFilters
-        /// stays false until categories are loaded, so the form is hidden while category names
-        /// cannot be resolved yet.
+        /// async void: exceptions from the awaits below are not seen by any caller, so a failed
+        /// category load is shown as an alert here. ShowFilters stays false until categories are
+        /// loaded or have failed, so the form is hidden while category names cannot be resolved
+        /// yet.
         /// </summary>
         public override async void Init(object initData)
         {
@@ -416,25 +417,33 @@ namespace BrivoNex.PageModels.Manage.Modals
             After = _filters.After;
 
             if (!string.IsNullOrEmpty(_filters.Type)) {
-                // Category is restored before its converter entries exist, so only "None" resolves
-                // at this point. A non-empty stored category id falls back to "None".
                 SelectedType = _ConvertToType(_filters.Type);
-            }
-
-            if (!string.IsNullOrEmpty(_filters.Category)) {
-                SelectedCategory = _ConvertToCategory(_filters.Category);
             }
 
             AllowHistoryFilters = await Entitlements.AllowHistoryFiltersAsync();
 
             // Categories are cached for 500 minutes under "AvailableCategories". If Init runs
-            // again on this instance, the adds below repeat.
-            Categories = await _session.GetCachedAsync<Collection<CategoriesListResponse>>(key: "AvailableCategories",
-                                                                                            getDataAsync: _dataFactory.GetAvailableCategories(CredType.USER),
-                                                                                            secondsTilExpiration: 500 * 60);
-            foreach (CategoriesListResponse category in Categories) {
-                CategoryConverter.Add(category.Name, category.Id);
-                CategoryStrings.Add(category.Name);
+            // again on this instance, names already listed are skipped.
+            try {
+                Categories = await _session.GetCachedAsync<Collection<CategoriesListResponse>>(key: "AvailableCategories",
+                                                                                                getDataAsync: _dataFactory.GetAvailableCategories(CredType.USER),
+                                                                                                secondsTilExpiration: 500 * 60);
+                foreach (CategoriesListResponse category in Categories) {
+                    // A repeated name keeps the first category's id.
+                    if (CategoryConverter.ContainsKey(category.Name))
+                        continue;
+                    CategoryConverter.Add(category.Name, category.Id);
+                    CategoryStrings.Add(category.Name);
+                }
+            } catch (Exception) {
+                // The form still shows, with the categories listed so far.
+                await CoreMethods.DisplayAlert("Categories were not loaded.", "", "OK");
+            }
+
+            if (!string.IsNullOrEmpty(_filters.Category)) {
+                // Restored once the converter holds the categories; a stored category id that is
+                // not listed falls back to "None".
+                SelectedCategory = _ConvertToCategory(_filters.Category);
             }
 
             ShowFilters = true;
