@@ -58,6 +58,46 @@ namespace BrivoNex.Tests
             Assert.Equal(new[] { "Leo's Console", "Mia's Tablet" }, model.DisplayedVisits.Select(v => v.Item.DeviceName).OrderBy(n => n));
         }
 
+        /// <summary>
+        /// Issue 27: reopened filters show the category applied.
+        /// </summary>
+        [Fact]
+        public void Filters_ReopenedShowTheCategoryApplied()
+        {
+            var (history, _, list) = OpenHistory();
+            var filters = OpenFilters(history);
+            Func<Picker> categories = () => Find<Picker>(filters, p => p.ItemsSource == ((FiltersModalPageModel)filters.BindingContext).CategoryStrings);
+            categories().SelectedItem = "Games";
+            Press(filters, "Apply");
+            WaitFor(() => Shown == history && list.ItemViews.Count == 4, "the games");
+
+            filters = OpenFilters(history);
+            Assert.Equal("Games", categories().SelectedItem);
+        }
+
+        /// <summary>
+        /// Issue 27: categories that cannot be loaded give an alert, and two of the same name are
+        /// listed once; the form shows either way.
+        /// </summary>
+        [Fact]
+        public void Filters_CategoriesNotLoadedOrSharingANameStillShowTheForm()
+        {
+            var (history, _, _) = OpenHistory();
+            using (CloudUnreachable())
+            {
+                var failed = (FiltersModalPageModel)OpenFilters(history).BindingContext;
+                Assert.Contains(Dialogs, d => d.Contains("Categories were not loaded."));
+                Complete(failed.CoreMethods.PopPageModel());
+            }
+            lock (Data.Gate)
+            {
+                Data.Categories.Add(new CategoriesListResponse { Id = "cat-games-2", Name = "Games" });
+            }
+            var filters = (FiltersModalPageModel)OpenFilters(history).BindingContext;
+            Assert.Single(filters.CategoryStrings, "Games");
+            Assert.Single(Dialogs, d => d.Contains("Categories were not loaded."));
+        }
+
         [Fact]
         public void Job39_TappingAVisitShowsTheSiteAndItsVulgarWords()
         {
