@@ -80,6 +80,14 @@ namespace BrivoNex
             }
             catch (Exception)
             {
+                // A failed check counts as not authorized, so ingress is the fallback here too. A
+                // failure before that stack exists leaves nothing to show and no services for the
+                // lifecycle handlers, so it is not hidden.
+                if (_ingressStack == null)
+                {
+                    throw;
+                }
+                MainPage = MainPage ?? _ingressStack;
             }
         }
         #endregion

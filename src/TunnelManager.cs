@@ -170,6 +170,13 @@ namespace BrivoNex
                 public override void OnDestroy()
                 {
                     instance = null;
+                    // Destroyed without a disconnect, the native tunnel is stopped before its
+                    // descriptor is closed.
+                    lock (this)
+                    {
+                        wrapper?.Dispose();
+                        wrapper = null;
+                    }
                     if (fd != null)
                     {
                         fd.Close();
@@ -345,8 +352,9 @@ namespace BrivoNex
                     // an empty string is passed.
                     if ((int)Build.VERSION.SdkInt < (int)BuildVersionCodes.O) return "";
                     var channelName = "brivonexvpn";
-                    // Importance None keeps the ongoing status notice silent.
-                    var importance = NotificationImportance.None;
+                    // Importance Low keeps the ongoing status notice silent; None would block the
+                    // channel, so neither it nor the tamper warning would be shown.
+                    var importance = NotificationImportance.Low;
                     var channel = new NotificationChannel(channelName, "BrivoNex Filter Service", importance);
                     channel.LockscreenVisibility = NotificationVisibility.Public;
 #pragma warning disable CS0618 // Type or member is obsolete

@@ -75,7 +75,7 @@ namespace BrivoNex.Services
         public async Task<AccountsPerftestListResponse> ListAllSpeedTestsAsync(string id, CredType credType)
         {
             var listResponse = await TryApiCallAsync(
-                new AccountApi(GetApiConfig(credType)).AccountsAccountIdPerftestsGetAsync(id, null, null, null), 3, 0);
+                () => new AccountApi(GetApiConfig(credType)).AccountsAccountIdPerftestsGetAsync(id, null, null, null), 3, 0);
             return listResponse;
         }
 
@@ -115,7 +115,7 @@ namespace BrivoNex.Services
         {
             try
             {
-                ApiResponse<Collection<CommonGroupResponse>> response = await TryApiCallAsync(new GroupApi(GetApiConfig(credType)).GroupsGetAsyncWithHttpInfo(id), 3, 0);
+                ApiResponse<Collection<CommonGroupResponse>> response = await TryApiCallAsync(() => new GroupApi(GetApiConfig(credType)).GroupsGetAsyncWithHttpInfo(id), 3, 0);
                 return response.Data;
             }
             catch (Exception e)
@@ -130,13 +130,13 @@ namespace BrivoNex.Services
         }
 
         /// <summary>
-        /// Wraps an API task and awaits it, with retry bookkeeping given by the two counters.
+        /// Makes an API call and awaits it, making it again after a failure as the two counters allow.
         /// </summary>
-        private async Task<T> TryApiCallAsync<T>(Task<T> apiCall, int? retryNumTimes, int? timesRetriedAlready)
+        private async Task<T> TryApiCallAsync<T>(Func<Task<T>> apiCall, int? retryNumTimes, int? timesRetriedAlready)
         {
             try
             {
-                return await apiCall;
+                return await apiCall();
             }
             catch (Exception e)
             {

@@ -128,11 +128,12 @@ namespace BrivoNex.Services
 
         /// <summary>
         /// Unlike GetCachedAsync, this has no stale fallback, so a failed call propagates even when
-        /// an expired copy exists.
+        /// an expired copy exists. A cached account answers only for its own ID.
         /// </summary>
         public async Task<AccountsListResponse> GetAccountAsync(string accountID)
         {
-            if (Barrel.Current.Exists("Account") && !Barrel.Current.IsExpired("Account"))
+            if (Barrel.Current.Exists("Account") && !Barrel.Current.IsExpired("Account")
+                && Barrel.Current.Get<AccountsListResponse>("Account").Id == accountID)
             {
                 return Barrel.Current.Get<AccountsListResponse>("Account");
             }

@@ -1,5 +1,5 @@
 // Stands in for the view side of Mono.Android (Android.Views, Android.Widget, Android.Text,
-// Android.Util, Android.Animation), Android.Webkit's WebStorage, the framework ids of
+// Android.Util, Android.Animation), Android.Webkit's WebStorage and CookieManager, the framework ids of
 // Android.Resource, Android.Runtime, and the Android support library parts the app calls.
 // Views draw nothing: they keep what the app sets on them.
 using System;
@@ -164,6 +164,42 @@ namespace Android.Webkit
             {
                 Origins.Clear();
                 DeleteAllDataCount++;
+            }
+        }
+    }
+
+    public interface IValueCallback
+    {
+        void OnReceiveValue(Java.Lang.Object value);
+    }
+
+    /// <summary>
+    /// The cookies of the app's web views, by URL. A web view, or the host, fills it;
+    /// RemoveAllCookies empties it.
+    /// </summary>
+    public class CookieManager : Java.Lang.Object
+    {
+        private static readonly CookieManager _instance = new CookieManager();
+
+        private CookieManager()
+        {
+        }
+
+        public static CookieManager Instance
+        {
+            get { return _instance; }
+        }
+
+        public IDictionary<string, string> Cookies { get; } = new Dictionary<string, string>();
+
+        /// <summary>
+        /// The app passes no callback, so none is called.
+        /// </summary>
+        public void RemoveAllCookies(IValueCallback callback)
+        {
+            lock (Cookies)
+            {
+                Cookies.Clear();
             }
         }
     }

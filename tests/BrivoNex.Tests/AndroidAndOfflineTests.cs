@@ -90,6 +90,24 @@ namespace BrivoNex.Tests
             Assert.Equal(2, Dialogs.Count(d => d == "Toast: : Internet connection restored"));
         }
 
+        /// <summary>
+        /// Issue 29: a modal that a second one covered listens again once it is back on the screen.
+        /// </summary>
+        [Fact]
+        public void NoInternet_ModalShownAgainClosesWhenTheConnectionIsBack()
+        {
+            StartOnLoadedDashboard();
+            Connectivity.NetworkAccess = NetworkAccess.None;
+            WaitForPage<NoInternetModalPage, NoInternetModalPageModel>();
+            Connectivity.NetworkAccess = NetworkAccess.Local;
+            WaitFor(() => Application.Current.MainPage.Navigation.ModalStack.Count == 2, "a second modal");
+
+            BrivoNex.Droid.MainActivity.instance.OnBackPressed();
+            Assert.IsType<NoInternetModalPage>(Shown);
+            Connectivity.NetworkAccess = NetworkAccess.Internet;
+            WaitFor(() => Shown is DashboardPage, "the dashboard again");
+        }
+
         [Fact]
         public void Job54_BootRestartsTheTunnelWhenTheVpnWasOn()
         {
@@ -136,6 +154,7 @@ namespace BrivoNex.Tests
                 Assert.Contains(Data.DeviceEvents, e => e.DeviceId == "dev-phone" && e.EventType == "tamper");
             }
             Assert.Contains(Notifications().Posted, n => (n.ContentText ?? "").StartsWith("BrivoNex has been disabled."));
+            Assert.NotEqual(NotificationImportance.None, Notifications().Channels["brivonexvpn"].Importance);
             Assert.False(Rltun.NativeTunnel.IsRunning);
             Assert.Equal("", Session.GetValueByKey("DeviceAPIKey"));
             Assert.Equal("", Session.GetValueByKey("TamperProtectionStatus"));
@@ -282,6 +301,43 @@ namespace BrivoNex.Tests
 
             Session.RemoveFromCache("User");
             Assert.ThrowsAny<Exception>(() => Complete(GetUser(factory, false)));
+        }
+
+        /// <summary>
+        /// Issue 29: a call that the retry helper wraps is made again after a dropped network.
+        /// </summary>
+        [Fact]
+        public void GroupsLoadIsMadeAgainOnceTheNetworkIsBack()
+        {
+            Start();
+            var factory = FreshIOC.Container.Resolve<IDataFactory>();
+            factory.SetUserAPICredentials(AppFixture.UserKey);
+            Task<System.Collections.ObjectModel.Collection<CommonGroupResponse>> groups;
+            using (CloudUnreachable())
+            {
+                groups = factory.GetGroups("acct-1001", CredType.USER);
+                Thread.Sleep(500);
+            }
+            Assert.NotEmpty(Complete(groups));
+        }
+
+        /// <summary>
+        /// Issue 29: the cached account answers only for its own ID.
+        /// </summary>
+        [Fact]
+        public void CachedAccountIsNotServedForAnotherAccount()
+        {
+            Start();
+            lock (Data.Gate)
+            {
+                Data.Users.Add(new UserRecord { Email = "sam@other.test", Password = "pw", ApiKey = "ukey-other-sam", AccountId = "acct-2002", OrganizationId = "org-1" });
+                Data.Accounts.Add(new AccountRecord { Id = "acct-2002" });
+            }
+            var factory = FreshIOC.Container.Resolve<IDataFactory>();
+            factory.SetUserAPICredentials(AppFixture.UserKey);
+            Assert.Equal("acct-1001", Complete(Session.GetAccountAsync("acct-1001")).Id);
+            factory.SetUserAPICredentials("ukey-other-sam");
+            Assert.Equal("acct-2002", Complete(Session.GetAccountAsync("acct-2002")).Id);
         }
 
         [Fact]

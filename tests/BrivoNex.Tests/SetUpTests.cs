@@ -205,10 +205,12 @@ namespace BrivoNex.Tests
             var tabs = (RLTabbedNavigationContainer)Application.Current.MainPage;
             tabs.CurrentPage = tabs.Children[2];
             var (_, menu) = WaitForPage<MenuPage, MenuPageModel>();
+            Android.Webkit.CookieManager.Instance.Cookies["http://portal.test/"] = "session=alex";
 
             menu.MenuItemSelectedCommand.Execute("Logout");
 
             WaitFor(() => Shown is IngressEmailPage, "the email page");
+            Assert.Empty(Android.Webkit.CookieManager.Instance.Cookies);
             Assert.True(string.IsNullOrEmpty(Session.GetValueByKey("UserAPIKey")));
             Assert.True(string.IsNullOrEmpty(Session.GetValueByKey("UserChosenAppMode")));
             Assert.True(string.IsNullOrEmpty(Session.GetValueByKey("UserManagementPIN")));
@@ -269,6 +271,29 @@ namespace BrivoNex.Tests
             Assert.True(string.IsNullOrEmpty(Session.GetValueByKey("UserAPIKey")));
         }
 
+        /// <summary>
+        /// Issue 29: a pairing page whose user did not load ends the session on submit, without a crash.
+        /// </summary>
+        [Fact]
+        public void PairingAfterAFailedUserLoadLogsOut()
+        {
+            StartSignedIn();
+            var (_, dashboard) = WaitForPage<DashboardPage, DashboardPageModel>();
+            WaitFor(() => dashboard.PageIsLoaded, "the dashboard loaded");
+            Session.RemoveFromCache("User");
+            using (CloudUnreachable())
+            {
+                dashboard.CoreMethods.PushPageModel<PairHardwarePageModel>();
+                WaitFor(() => Dialogs.Any(d => d.Contains("User Load Failed")), "the user-load alert");
+            }
+            var pair = (PairHardwarePageModel)Shown.BindingContext;
+            pair.PairingCode = PairingCode;
+            pair.OnPCSubmitted.Execute(null);
+
+            WaitFor(() => Shown is IngressEmailPage, "the email page");
+            Assert.Contains(Dialogs, d => d.Contains("We could not pair hardware"));
+        }
+
         [Fact]
         public void ChoiceNeedsOneModeAndOffersProtectOnlyWhenEntitled()
         {
@@ -306,6 +331,26 @@ namespace BrivoNex.Tests
             Assert.Equal("", setup.PIN);
             Assert.True(string.IsNullOrEmpty(Session.GetValueByKey("UserManagementPIN")));
             Assert.IsType<PINSetupPage>(Shown);
+        }
+
+        /// <summary>
+        /// Issue 29: shown again while confirming, the page leaves the focus on the confirm entry.
+        /// </summary>
+        [Fact]
+        public void PinSetupShownAgainWhileConfirmingKeepsTheConfirmEntryFocused()
+        {
+            PresetSession(("UserChosenAppMode", "Manage"));
+            Start();
+            var (page, setup) = SignIn<PINSetupPage, PINSetupPageModel>();
+            setup.PIN = "1234";
+            Assert.True(page.FindByName<Entry>("ConfirmEntry").IsFocused);
+
+            Xamarin.Essentials.Connectivity.NetworkAccess = Xamarin.Essentials.NetworkAccess.None;
+            WaitFor(() => Shown is BrivoNex.Pages.Manage.Modals.NoInternetModalPage, "the no-internet modal");
+            Xamarin.Essentials.Connectivity.NetworkAccess = Xamarin.Essentials.NetworkAccess.Internet;
+            WaitFor(() => Shown == page, "the PIN page again");
+            Xamarin.Forms.Forms.RunPending();
+            Assert.True(page.FindByName<Entry>("ConfirmEntry").IsFocused);
         }
 
         [Fact]

@@ -9,8 +9,9 @@ namespace BrivoNex.Droid.Services
     {
         public void ClearAllCookies()
         {
-            // Deletes WebStorage data for all origins.
+            // Deletes WebStorage data for all origins, and every cookie.
             WebStorage.Instance.DeleteAllData();
+            CookieManager.Instance.RemoveAllCookies(null);
         }
     }
 }

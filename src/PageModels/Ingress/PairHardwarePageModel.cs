@@ -256,7 +256,9 @@ namespace BrivoNex.PageModels.Ingress
             base.Init(initData);
 
             // The pairing code lookup reports back through these messages; each handler ends the
-            // spinner state.
+            // spinner state. The handlers of a pairing page opened before are dropped first.
+            MessagingService.Current.Unsubscribe<string>(MessageKeys.PC_Found);
+            MessagingService.Current.Unsubscribe(MessageKeys.PC_Error);
             MessagingService.Current.Subscribe<string>(MessageKeys.PC_Found, (service, pc) =>
             {
                 PairingCode = pc;
@@ -351,9 +353,10 @@ namespace BrivoNex.PageModels.Ingress
                     new AccountUpdateRequest(PairingCode),
                     CredType.USER);
             }
-            catch (IO.Swagger.Client.ApiException e)
+            catch (Exception e)
             {
-                // If the account update fails, the session is ended and the page closed.
+                // If the account update fails, or the user was never loaded, the session is ended
+                // and the page closed.
                 _userDialogs.Alert("We could not pair hardware with your account at this time.");
                 _authHelper.Logout(true);
                 await CoreMethods.PopPageModel(false, animate: true);

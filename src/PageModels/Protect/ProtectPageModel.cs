@@ -140,9 +140,10 @@ namespace BrivoNex.PageModels.Protect
             var protect = _session.GetValueByKey("VPNStatus");
             bool.TryParse(protect, out _isProtectEnabled);
             RaisePropertyChanged(nameof(ProtectEnabled));
-            // Loaded stays false until ViewIsAppearing completes its refresh.
-            AllowProtect = await Entitlements.AllowProtectAsync();
+            // Loaded stays false until ViewIsAppearing completes its refresh; it is set before the
+            // await, so a refresh that completes first is not undone.
             Loaded = false;
+            AllowProtect = await Entitlements.AllowProtectAsync();
             AppName = "BrivoNex";
         }
 
@@ -239,14 +240,13 @@ namespace BrivoNex.PageModels.Protect
             {
                 _userDialogs.ShowLoading();
 
-                
-                //register this device and acquire a mac if not in protect mode
-                if (!_protectOnlyMode && ! await _authHelper.IsAuthorizedForProtect())
-                    await DeviceSetupHelper.RegisterMAC(CoreMethods, _session, _authHelper, _dataFactory, false);
-
-                _userDialogs.HideLoading();
-
                 try {
+                    //register this device and acquire a mac if not in protect mode
+                    if (!_protectOnlyMode && ! await _authHelper.IsAuthorizedForProtect())
+                        await DeviceSetupHelper.RegisterMAC(CoreMethods, _session, _authHelper, _dataFactory, false);
+
+                    _userDialogs.HideLoading();
+
                     // The status is stored and shown only when the start result arrives, so a
                     // failed start leaves both at false.
                     TunnelManager.Start(new TunnelManager.StartResultReceiver(success => {
@@ -256,6 +256,7 @@ namespace BrivoNex.PageModels.Protect
                     })); // async call, could break out the error from it
                 } catch (Exception e)
                 {
+                    _userDialogs.HideLoading();
                     var toastConfig = new ToastConfig("There was an error starting Protect mode.");
                     toastConfig.BackgroundColor = Tools.ConvertXamarinColorToSystemColor((Color)Application.Current.Resources["ErrorColor"]);
                     _userDialogs.Toast(toastConfig);

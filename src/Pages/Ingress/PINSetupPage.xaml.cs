@@ -25,21 +25,31 @@ namespace BrivoNex.Pages.Ingress
             });
 		}
 
+        bool _shown;
+
         protected override void OnAppearing()
         {
             base.OnAppearing();
+            _shown = true;
             _FocusEntry();
+        }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            _shown = false;
         }
 
         void _FocusEntry()
         {
-            // Stops once the PIN field has focus. Otherwise it retries, waiting up to 1000 ms for
-            // each nested attempt.
-            if (PINEntry.IsFocused) return;
+            // Stops once the PIN field has focus, is hidden (while confirming) or the page has left
+            // the screen. Otherwise the main thread asks again a tenth of a second later.
+            if (PINEntry.IsFocused || !PINEntry.IsVisible || !_shown) return;
             PINEntry.Focus();
-            Task.Run(() => {
+            Device.StartTimer(TimeSpan.FromMilliseconds(100), () => {
                 _FocusEntry();
-            }).Wait(1000);
+                return false;
+            });
         }
     }
 }

@@ -47,7 +47,8 @@ namespace BrivoNex.Pages.Ingress {
 
     		Regex regExErr = new Regex("err=");
 
-            source = urlWebViewSource.Url.ToString();
+            // The view's source is still the page it leaves; the navigation's own URL is checked.
+            source = e.Url;
 
 			if (regExErr.Match(source).Success && !_done) {
                 _done = true;
@@ -63,11 +64,14 @@ namespace BrivoNex.Pages.Ingress {
 
             source = urlWebViewSource.Url.ToString();
 
-			// Unlike Navigating, this path reports an error even when _done is already set, so the
-			// message can be sent more than once.
+			// As in Navigating, the error is reported once, and not after a code or the timeout.
 			if (regExErr.Match(source).Success)
 			{
-				MessagingService.Current.SendMessage("ErrorRetrievingPairingCode");
+				if (!_done)
+				{
+					_done = true;
+					MessagingService.Current.SendMessage("ErrorRetrievingPairingCode");
+				}
                 return;
 			}
 

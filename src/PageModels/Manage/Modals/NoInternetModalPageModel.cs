@@ -47,7 +47,8 @@ namespace BrivoNex.PageModels.Manage.Modals
             base.Init(initData);
 
             _userDialogs.HideLoading();
-            // Removed in ViewIsDisappearing, so a closed modal pops nothing on a later change.
+            // Added in ViewIsAppearing and removed in ViewIsDisappearing, so only the modal on
+            // the screen pops, and a closed modal pops nothing on a later change.
             _connectivityChanged = (sender, args) =>
             {
                 if (args.NetworkAccess == NetworkAccess.Internet) {
@@ -55,12 +56,12 @@ namespace BrivoNex.PageModels.Manage.Modals
                     CoreMethods.PopPageModel(modal: true, animate: false);
                 }
             };
-            Connectivity.ConnectivityChanged += _connectivityChanged;
         }
 
         protected override async void ViewIsAppearing(object sender, EventArgs e)
         {
             base.ViewIsAppearing(sender, e);
+            Connectivity.ConnectivityChanged += _connectivityChanged;
 
             // Status bar resources are changed only on iOS, and ViewIsDisappearing restores them.
             if (Device.RuntimePlatform.Equals("iOS")) {
