@@ -151,6 +151,156 @@ namespace BrivoNex.Tests
         }
 
         /// <summary>
+        /// Issue 28: a new ticket or a reply that the network drops shows an alert and stays on its
+        /// page with its text, to be sent again.
+        /// </summary>
+        [Fact]
+        public void Tickets_ANewTicketOrReplyThatFailsStaysToSendAgain()
+        {
+            var (ticketing, tickets, list) = OpenSupport();
+            Press(list.HeaderView, "New Ticket");
+            var (page, creation) = WaitForPage<TicketCreationPage, TicketCreationPageModel>();
+            WaitFor(() => creation.Loaded, "the new ticket form");
+            creation.Subject = "Printer offline";
+            creation.Body = "The printer dropped off the network today.";
+            using (CloudUnreachable())
+            {
+                Press(page, "Submit");
+                WaitFor(() => creation.Loaded && Dialogs.Any(d => d.Contains("Failed to create your ticket.")), "the failed ticket");
+            }
+            Assert.Same(page, Shown);
+            Press(page, "Submit");
+            WaitFor(() => Shown == ticketing && list.ItemViews.Count == 3, "the new ticket");
+
+            Tap(list.ItemViews[tickets.AllTickets.ToList().FindIndex(t => t.Id == "tkt-1")]);
+            var (detailsPage, _) = WaitForPage<TicketDetailsPage, TicketDetailsPageModel>();
+            Press(detailsPage.FindByName<SfListView>("messagesListView").FooterView, "Reply");
+            var (replyPage, reply) = WaitForPage<TicketReplyPage, TicketReplyPageModel>();
+            reply.NewMessageText = "Still dropping at 8pm.";
+            using (CloudUnreachable())
+            {
+                Press(replyPage, "Send");
+                WaitFor(() => reply.Loaded && Dialogs.Any(d => d.Contains("Failed to send your reply.")), "the failed reply");
+            }
+            Assert.Same(replyPage, Shown);
+            Press(replyPage, "Send");
+            WaitFor(() => Shown == detailsPage, "the thread");
+            lock (Data.Gate)
+            {
+                Assert.Equal("Still dropping at 8pm.", Data.Tickets.Single(t => t.Id == "tkt-1").Messages.Last().Body);
+            }
+        }
+
+        /// <summary>
+        /// Issue 28: a new ticket form opened while the account cannot load shows an alert on submit.
+        /// </summary>
+        [Fact]
+        public void Tickets_SubmitWithoutTheAccountShowsAnAlert()
+        {
+            var (_, _, list) = OpenSupport();
+            Session.RemoveFromCache("Account");
+            using (CloudUnreachable())
+            {
+                Press(list.HeaderView, "New Ticket");
+                var (page, creation) = WaitForPage<TicketCreationPage, TicketCreationPageModel>();
+                WaitFor(() => creation.Loaded && Dialogs.Any(d => d.Contains("Error 4985")), "the account error");
+                creation.Subject = "Printer offline";
+                creation.Body = "The printer dropped off the network today.";
+                Press(page, "Submit");
+                WaitFor(() => Dialogs.Any(d => d.Contains("Failed to create your ticket.")), "the alert");
+                Assert.True(creation.Loaded);
+                Assert.Same(page, Shown);
+            }
+        }
+
+        /// <summary>
+        /// Issue 28: a next page that the network drops is tried once more; a page that the retry
+        /// loads is kept.
+        /// </summary>
+        [Fact]
+        public void Tickets_NextPageAfterADroppedNetworkIsKept()
+        {
+            AddOldTickets(11);
+            var (_, tickets, list) = OpenSupport();
+            using (CloudUnreachable())
+            {
+                Assert.True(list.ScrollToEnd());
+                WaitFor(() => !tickets.LoadingMoreTickets, "the load to give up");
+            }
+            Assert.Equal(10, list.ItemViews.Count);
+            using (CloudUnreachable())
+            {
+                // The first try fails; its retry, once the network is back, gets the page.
+                Assert.True(list.ScrollToEnd());
+            }
+            WaitFor(() => list.ItemViews.Count == 13, "the retried page");
+            Assert.Equal("old-10", tickets.AllTickets.Last().Id);
+        }
+
+        /// <summary>
+        /// Issue 28: a server error on the next page shows the loading error, and a later load that
+        /// works shows the list again.
+        /// </summary>
+        [Fact]
+        public void Tickets_ServerErrorShowsUntilALaterLoadWorks()
+        {
+            AddOldTickets(11);
+            var (ticketing, tickets, list) = OpenSupport();
+            // A record the server cannot read makes it answer 500 to the ticket list.
+            lock (Data.Gate)
+            {
+                Data.Tickets.Add(null);
+            }
+            Assert.True(list.ScrollToEnd());
+            WaitFor(() => tickets.LoadingError, "the loading error");
+            lock (Data.Gate)
+            {
+                Data.Tickets.Remove(null);
+            }
+
+            var tabs = (TabbedPage)Application.Current.MainPage;
+            tabs.CurrentPage = tabs.Children[0];
+            WaitFor(() => Shown is DashboardPage, "the dashboard");
+            tabs.CurrentPage = tabs.Children[2];
+            WaitFor(() => Shown == ticketing && tickets.Loaded && !tickets.LoadingError && list.ItemViews.Count == 10, "the list again");
+        }
+
+        /// <summary>
+        /// Issue 28: a thread that the network drops stops loading after one retry, and a scroll to
+        /// the end keeps the page that a retry loads.
+        /// </summary>
+        [Fact]
+        public void Tickets_ThreadAfterADroppedNetworkLoadsOnScroll()
+        {
+            var (_, _, list) = OpenSupport();
+            TicketDetailsPage page;
+            TicketDetailsPageModel details;
+            using (CloudUnreachable())
+            {
+                Tap(list.ItemViews[0]);
+                (page, details) = WaitForPage<TicketDetailsPage, TicketDetailsPageModel>();
+                WaitFor(() => details.Loaded, "the load to give up");
+            }
+            Assert.Empty(details.Messages);
+            using (CloudUnreachable())
+            {
+                Assert.True(page.FindByName<SfListView>("messagesListView").ScrollToEnd());
+            }
+            WaitFor(() => details.Messages.Count == 3, "the retried page");
+        }
+
+        void AddOldTickets(int count)
+        {
+            lock (Data.Gate)
+            {
+                for (int i = 0; i < count; i++)
+                {
+                    Data.Tickets.Add(new TicketRecord { Id = "old-" + i.ToString("D2"), AccountId = "acct-1001", Subject = "Old question " + i, Status = TicketStatus.CLOSED, CreatedAt = Data.StartTime - (300 + i) * 3600 });
+                }
+            }
+        }
+
+        /// <summary>
         /// Issue 12: a history that fits in one server page used to show as empty.
         /// </summary>
         [Fact]
@@ -388,6 +538,8 @@ namespace BrivoNex.Tests
         {
             StartSignedIn();
             WaitFor(() => Shown is DashboardPage, "the dashboard");
+            // Its load ends first, so that a network drop in a test reaches only the page opened.
+            WaitFor(() => ((DashboardPageModel)Shown.BindingContext).PageIsLoaded, "the dashboard's load");
             var tabs = (TabbedPage)Application.Current.MainPage;
             tabs.CurrentPage = tabs.Children[2];
             var (menu, _) = WaitForPage<MenuPage, MenuPageModel>();

@@ -91,7 +91,7 @@ namespace BrivoNex.PageModels.Manage
 
 		/// <summary>
 		/// Either failure shows an alert and clears the spinner. The account then stays unset, and
-		/// a submit would fail when it reads _accountInfo.Id.
+		/// a submit fails when it reads _accountInfo.Id and shows an alert.
 		/// </summary>
 		async void _InitPage()
 		{
@@ -140,9 +140,19 @@ namespace BrivoNex.PageModels.Manage
 				    if (Subject == null || Subject.Length < 1) return;
 				    Loaded = false;
 				    ShowLoadingSpinner = true;
-				    // Exceptions here are not caught. The fields are cleared and the page is
-				    // popped only after the create call returns.
-				    await _dataFactory.CreateNewTicketAsync(_accountInfo.Id, Subject, Body);
+				    // The fields are cleared and the page is popped only after the create call
+				    // returns; a failure keeps them and shows an alert.
+				    try
+				    {
+					    await _dataFactory.CreateNewTicketAsync(_accountInfo.Id, Subject, Body);
+				    }
+				    catch (Exception e)
+				    {
+					    await this.CoreMethods.DisplayAlert("Failed to create your ticket.", "Error", "OK");
+					    ShowLoadingSpinner = false;
+					    Loaded = true;
+					    return;
+				    }
 				    Subject = "";
 				    Body = "";
 				    // The ticket list has already set its flags to reload, so its ViewIsAppearing

@@ -184,9 +184,9 @@ namespace BrivoNex.PageModels.Manage
         /// <summary>
         /// Loads a single further page and appends it to a copy of Messages. The copy is not
         /// re-sorted. Messages made here use the single-argument constructor, while _GetAllMessages
-        /// passes true.
+        /// passes true. A failed request is tried once more (retried is then true).
         /// </summary>
-        async Task<ObservableCollection<TicketingMessageDetails>> _LoadNextPageOfMessages()
+        async Task<ObservableCollection<TicketingMessageDetails>> _LoadNextPageOfMessages(bool retried = false)
         {
             if (!HasMoreMessages) return Messages;
             LoadingMoreMessages = true;
@@ -228,11 +228,11 @@ namespace BrivoNex.PageModels.Manage
             {
                 case 1:
                     {
-                        if (ex.Message != "Object reference not set to an instance of an object")
+                        if (!retried && !(ex is NullReferenceException))
                         {
-                            // The retry's result is discarded. The copy returned below holds only
-                            // the pages loaded before the failure.
-                            await _LoadNextPageOfMessages();
+                            // The retry's copy holds the messages before the failure and the
+                            // retried page, so it is the one returned below.
+                            copyAllMessages = await _LoadNextPageOfMessages(true);
                         }
 
                         break;
@@ -245,10 +245,11 @@ namespace BrivoNex.PageModels.Manage
 
         /// <summary>
         /// Recurses once per page while HasMore is true, carrying the same collection along, so the
-        /// caller gets every page. The collection passed in is modified in place.
+        /// caller gets every page. The collection passed in is modified in place. A failed page is
+        /// tried once more (retried is then true).
         /// </summary>
         async Task<ObservableCollection<TicketingMessageDetails>> _GetAllMessages(
-            ObservableCollection<TicketingMessageDetails> copyAllMessages, bool orderByTime)
+            ObservableCollection<TicketingMessageDetails> copyAllMessages, bool orderByTime, bool retried = false)
         {
             if (!HasMoreMessages) return copyAllMessages;
             LoadingMoreMessages = true;
@@ -288,11 +289,11 @@ namespace BrivoNex.PageModels.Manage
             {
                 case 1:
                 {
-                    if (ex.Message != "Object reference not set to an instance of an object")
+                    if (!retried && !(ex is NullReferenceException))
                     {
                         // Retries the same cursor into the same collection. Pages it adds remain
                         // even though its return value is dropped.
-                        await _GetAllMessages(copyAllMessages, orderByTime);
+                        await _GetAllMessages(copyAllMessages, orderByTime, true);
                     }
 
                     break;

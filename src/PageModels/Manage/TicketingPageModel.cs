@@ -188,6 +188,7 @@ namespace BrivoNex.PageModels.Manage
         {
             ShowLoadingSpinner = true;
             Loaded = false;
+            LoadingError = false;
             try
             {
                 this._userInfo =
@@ -249,8 +250,15 @@ namespace BrivoNex.PageModels.Manage
                 return new Command(async o =>
                 {
                     // The next page is appended to the current list and the result is re-sorted as
-                    // a whole.
-                    AllTickets = await _LoadNextTicketPage(AllTickets);
+                    // a whole. A failed load shows the loading error, as on appearance.
+                    try
+                    {
+                        AllTickets = await _LoadNextTicketPage(AllTickets);
+                    }
+                    catch (Exception e)
+                    {
+                        LoadingError = true;
+                    }
                 }, (a) =>
                 {
                     return HasMoreTickets;
@@ -292,9 +300,9 @@ namespace BrivoNex.PageModels.Manage
         /// <summary>
         /// Returns a new collection: the tickets in startingCollection plus the next page, sorted.
         /// The input is never changed. When there are no more pages, the input is returned as it
-        /// stands.
+        /// stands. A failed request other than a 500 is tried once more (retried is then true).
         /// </summary>
-        async Task<Collection<TicketOverview>> _LoadNextTicketPage(Collection<TicketOverview> startingCollection)
+        async Task<Collection<TicketOverview>> _LoadNextTicketPage(Collection<TicketOverview> startingCollection, bool retried = false)
         {
             if (!HasMoreTickets) return startingCollection;
 
@@ -327,17 +335,18 @@ namespace BrivoNex.PageModels.Manage
             }
             catch (IO.Swagger.Client.ApiException exception)
             {
-                // A 500 error goes to the caller. _InitPage catches it and sets LoadingError.
+                // A 500 error goes to the caller. _InitPage and LoadMoreItemsCommand catch it and set
+                // LoadingError.
                 if (exception != null && exception.ErrorCode == 500)
                 {
                     throw exception;
                 }
 
-                if (exception.Message != "Object reference not set to an instance of an object")
+                if (!retried && exception.Message != "Object reference not set to an instance of an object")
                 {
-                    // Other API errors retry the same cursor. The retry's result is discarded, so
-                    // only copyAllTickets, without the retried page, is returned.
-                    await _LoadNextTicketPage(copyAllTickets);
+                    // Other API errors retry the same cursor once. The retry's result holds
+                    // copyAllTickets and the retried page, so it is the one returned.
+                    copyAllTickets = await _LoadNextTicketPage(copyAllTickets, true);
                 }
             }
             LoadingMoreTickets = false;
@@ -356,12 +365,12 @@ namespace BrivoNex.PageModels.Manage
 
         /// <summary>
         /// Open tickets come first and newest comes first. For example, an OPEN ticket from
-        /// yesterday sorts before a CLOSED ticket from today. Among non-open statuses, a differing
-        /// status always returns 1.
+        /// yesterday sorts before a CLOSED ticket from today. Tickets of two non-open statuses sort
+        /// by date alone.
         /// </summary>
         int CompareTickets(TicketOverview x, TicketOverview y)
         {
-            if (x.Status != y.Status)
+            if (x.Status != y.Status && (x.Status == TicketStatus.OPEN || y.Status == TicketStatus.OPEN))
             {
                 if (x.Status == TicketStatus.OPEN && y.Status != TicketStatus.OPEN)
                 {

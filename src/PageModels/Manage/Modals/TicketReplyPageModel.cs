@@ -105,7 +105,8 @@ namespace BrivoNex.PageModels.Manage.Modals
 
         /// <summary>
         /// Empty or null text is ignored. The reply needs _accountInfo and _ticket from Init, so a
-        /// failed load leaves this command unable to send.
+        /// failed load leaves this command unable to send; that, or a failed request, shows an alert
+        /// and keeps the text.
         /// </summary>
         public Command SubmitNewMessageCommand => new Command(async (object o) =>
         {
@@ -114,7 +115,16 @@ namespace BrivoNex.PageModels.Manage.Modals
             // Loaded stays false after sending; the page is popped straight away.
             Loaded = false;
 
-            await _dataFactory.ReplyToTicketAsync(_accountInfo.Id, _ticket.Id, NewMessageText, CredType.USER);
+            try
+            {
+                await _dataFactory.ReplyToTicketAsync(_accountInfo.Id, _ticket.Id, NewMessageText, CredType.USER);
+            }
+            catch (Exception ex)
+            {
+                await CoreMethods.DisplayAlert("Failed to send your reply.", "Error", "OK");
+                Loaded = true;
+                return;
+            }
             NewMessageText = "";
 
             await CoreMethods.PopPageModel(null, false, true);
