@@ -132,10 +132,11 @@ namespace BrivoNex.Services
         /// </summary>
         public async Task<AccountsListResponse> GetAccountAsync(string accountID)
         {
-            if (Barrel.Current.Exists("Account") && !Barrel.Current.IsExpired("Account")
-                && Barrel.Current.Get<AccountsListResponse>("Account").Id == accountID)
+            var cached = Barrel.Current.Exists("Account") && !Barrel.Current.IsExpired("Account")
+                ? Barrel.Current.Get<AccountsListResponse>("Account") : null;
+            if (cached != null && cached.Id == accountID)
             {
-                return Barrel.Current.Get<AccountsListResponse>("Account");
+                return cached;
             }
 
             // Force app to resolve a new instance from its dependency injection container

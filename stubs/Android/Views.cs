@@ -174,8 +174,8 @@ namespace Android.Webkit
     }
 
     /// <summary>
-    /// The cookies of the app's web views, by URL. A web view, or the host, fills it;
-    /// RemoveAllCookies empties it.
+    /// The cookies of the app's web views, by URL. The stand-in's web views set none, so only a
+    /// test fills it; RemoveAllCookies empties it.
     /// </summary>
     public class CookieManager : Java.Lang.Object
     {

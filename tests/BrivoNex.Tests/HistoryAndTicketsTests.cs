@@ -457,12 +457,9 @@ namespace BrivoNex.Tests
         [Fact]
         public void Tickets_ListAndThreadPageThroughEveryServerPage()
         {
+            AddOldTickets(11);
             lock (Data.Gate)
             {
-                for (int i = 0; i < 11; i++)
-                {
-                    Data.Tickets.Add(new TicketRecord { Id = "old-" + i.ToString("D2"), AccountId = "acct-1001", Subject = "Old question " + i, Status = TicketStatus.CLOSED, CreatedAt = Data.StartTime - (300 + i) * 3600 });
-                }
                 for (int i = 0; i < 10; i++)
                 {
                     Data.Tickets[0].Messages.Add(new MessageRecord { Id = "note-" + i, Sender = AppFixture.Email, Body = "Note " + i, CreatedAt = Data.StartTime - (20 - i) * 3600 });
