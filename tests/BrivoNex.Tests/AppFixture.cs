@@ -79,6 +79,8 @@ namespace BrivoNex.Tests
             Fixture = fixture;
             // The previous test's app goes as a stopped process would: its pages stop (their timers
             // with them) and its tunnel stops; the work it left for the main thread is dropped below.
+            // They stop on its main thread, so what they await goes to that queue and is dropped too.
+            Xamarin.Forms.Forms.RunPending();
             ((IPageController)Application.Current?.MainPage)?.SendDisappearing();
             BrivoNex.TunnelManager.Stop();
             Android.OS.Looper.WaitForIdle();
