@@ -331,17 +331,17 @@ namespace BrivoNex
 #pragma warning restore CS0618 // Type or member is obsolete
                         mNotificationManager.Notify(TAMPER_NOTIFICATION, notification.Build());
 
-                        var idataFactory = FreshIOC.Container.Resolve<IDataFactory>();
-                        idataFactory.SendTamperNotification(CredType.DEVICE);
+                        var dataFactory = FreshIOC.Container.Resolve<IDataFactory>();
+                        dataFactory.SendTamperNotification(CredType.DEVICE);
 
                         // Now sign out
-                        var sessionaService = FreshIOC.Container.Resolve<ISessionService>();
+                        var sessionService = FreshIOC.Container.Resolve<ISessionService>();
                         // Every stored session and credential is cleared, so the user has to sign
                         // in again to turn protection back on.
-                        sessionaService.ClearAll();
-                        sessionaService.ClearCache();
-                        sessionaService.RemoveOtherCredentials(true);
-                        sessionaService.RemoveUserAPICredentials();
+                        sessionService.ClearAll();
+                        sessionService.ClearCache();
+                        sessionService.RemoveOtherCredentials(true);
+                        sessionService.RemoveUserAPICredentials();
                     }
                 }
 

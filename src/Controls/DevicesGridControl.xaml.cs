@@ -111,11 +111,11 @@ namespace BrivoNex.Controls
                 {
                     foreach (var tuple in devices.Select((value, i) => new {Value = value, Index = i}))
                     {
-                        var boxView = tuple.Value;
-                        var group = boxView.Group;
+                        var device = tuple.Value;
+                        var group = device.Group;
 
                         // Hidden devices are skipped unless ShowHidden parses as true.
-                        if (showHidden || Tools.ParseBool(boxView.Data.Show))
+                        if (showHidden || Tools.ParseBool(device.Data.Show))
                         {
                             var spaceLeft = new BoxView
                             {
@@ -145,7 +145,7 @@ namespace BrivoNex.Controls
                                 FontSize = 16,
                                 FontAttributes = FontAttributes.Bold,
                                 VerticalTextAlignment = TextAlignment.Center,
-                                Text = boxView.Data.Name,
+                                Text = device.Data.Name,
                                 LineBreakMode = LineBreakMode.TailTruncation
                             };
 
@@ -233,7 +233,7 @@ namespace BrivoNex.Controls
 
                                 // In ungrouped mode the device icon carries the online or offline
                                 // color. In grouped mode the status label alone carries it.
-                                if (boxView.Data.Connected.Value)
+                                if (device.Data.Connected.Value)
                                     indicator.IconColor = (Color) Application.Current.Resources["OnlineColor"];
                                 else
                                     indicator.IconColor = (Color) Application.Current.Resources["OfflineColor"];
@@ -264,13 +264,13 @@ namespace BrivoNex.Controls
                             // Connected, ConnectedMobile and Enabled are nullable and read with
                             // .Value, so each must hold a value. A null here throws
                             // InvalidOperationException during the rebuild.
-                            if (boxView.Data.Connected.Value)
+                            if (device.Data.Connected.Value)
                             {
                                 statusLabel.TextColor = (Color) Application.Current.Resources["OnlineColor"];
 
                                 // ConnectedMobile is read only for online devices. An offline
                                 // device keeps the "offline" text set above.
-                                if (boxView.Data.ConnectedMobile.Value)
+                                if (device.Data.ConnectedMobile.Value)
                                     statusLabel.Text = "connected via app";
                                 else
                                     statusLabel.Text = "connected";
@@ -280,7 +280,7 @@ namespace BrivoNex.Controls
                             // alert color whether it is online or offline. For example, Connected
                             // true and Enabled false shows "internet paused manually", not
                             // "connected".
-                            if (!boxView.Data.Enabled.Value)
+                            if (!device.Data.Enabled.Value)
                             {
                                 statusLabel.Text = "internet paused manually";
                                 statusLabel.TextColor = (Color) Application.Current.Resources["DeviceStatusAlertColor"];
@@ -331,7 +331,7 @@ namespace BrivoNex.Controls
                             // The row view goes along with the device so the command handler can
                             // reach the exact row that was tapped.
                             deviceTapGestureRecognizer.CommandParameter =
-                                new DisplayedDevice() {Device = boxView, DeviceView = rowGrid};
+                                new DisplayedDevice() {Device = device, DeviceView = rowGrid};
 
                             rowGrid.GestureRecognizers.Add(deviceTapGestureRecognizer);
 

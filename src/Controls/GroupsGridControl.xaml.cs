@@ -96,7 +96,7 @@ namespace BrivoNex.Controls
 
             foreach (var item in groups.Select((value, i) => new { i, value }))
             {
-                var _val = item.value;
+                var group = item.value;
 
                 #region Dynamic Styles
                 
@@ -110,7 +110,7 @@ namespace BrivoNex.Controls
                 var lbl = new Label
                 {
                     TextColor = label_txt_color,
-                    Text = _val.Name,
+                    Text = group.Name,
                     FontSize = 11,
                     FontAttributes = FontAttributes.Bold,
                     HorizontalOptions = LayoutOptions.Center,
@@ -128,8 +128,8 @@ namespace BrivoNex.Controls
 
                 // Styles must be non-null; a null or empty avatar falls back to the bundled
                 // generic image.
-                if (!string.IsNullOrEmpty(_val.Styles.Avatar))
-                    _path = _val.Styles.Avatar;
+                if (!string.IsNullOrEmpty(group.Styles.Avatar))
+                    _path = group.Styles.Avatar;
                 else
                     _path = "personGeneric.jpg";
 
@@ -187,7 +187,7 @@ namespace BrivoNex.Controls
                 // Resolved by name against the inherited binding context; the tapped group is
                 // passed as the parameter.
                 tapGestureRecognizer1.SetBinding(TapGestureRecognizer.CommandProperty, "GroupSelectedCommand");
-                tapGestureRecognizer1.CommandParameter = _val;
+                tapGestureRecognizer1.CommandParameter = group;
                 innerStack.GestureRecognizers.Add(tapGestureRecognizer1);
 
                 _list.Add(innerStack);

@@ -89,7 +89,7 @@ namespace BrivoNex.Controls
 
                             // Noise visits get a fixed local icon instead of the site's favicon,
                             // so every noise row looks the same (HistoryVisit.FavIcon).
-                            var noiseImage = new HistoryVisit(visit).FavIcon;
+                            var favIcon = new HistoryVisit(visit).FavIcon;
 
                             // The 16x16 icon is kept in the FFImageLoading cache for 30 days. A
                             // failed load is retried once, after 250 ms.
@@ -103,7 +103,7 @@ namespace BrivoNex.Controls
                                 DownsampleToViewSize = true,
                                 RetryCount = 1,
                                 RetryDelay = 250,
-                                Source = noiseImage
+                                Source = favIcon
                             };
 
                             var domainLabel = new Label

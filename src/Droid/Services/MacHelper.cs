@@ -20,9 +20,9 @@ namespace BrivoNex.Droid.Services
             else
             {
                 // Takes the first matching interface in enumeration order.
-                var mugs = getAllMacs("wlan");
-                if (mugs.Count > 0) 
-                    return mugs[0];
+                var macs = getAllMacs("wlan");
+                if (macs.Count > 0) 
+                    return macs[0];
                 return null;
             }            
         }
