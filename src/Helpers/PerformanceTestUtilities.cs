@@ -29,7 +29,7 @@ namespace BrivoNex.Helpers
         public ICollection<PerftestResponse> SortPerfTestsByLatest(ICollection<PerftestResponse> list)
         {
             var tempList = new List<PerftestResponse>(list);
-            tempList.Sort(new PerfTestNewestFirstComparer());
+            tempList.Sort(new PerfTestOldestFirstComparer());
             return tempList;
         }
 
@@ -124,19 +124,19 @@ namespace BrivoNex.Helpers
         public PerftestResponse GetLatestTest(ICollection<PerftestResponse> tests, string type, bool filterIncomplete)
         {
             // select type
-            var tempList = FilterPerfTests(tests, type, filterIncomplete) as List<PerftestResponse>;
+            var filteredTests = FilterPerfTests(tests, type, filterIncomplete) as List<PerftestResponse>;
 
             // sort
-            var tempList2 = SortPerfTestsByLatest(tempList) as List<PerftestResponse>;
+            var sortedTests = SortPerfTestsByLatest(filteredTests) as List<PerftestResponse>;
 
             // check if empty
-            if (tempList2.Count == 0)
+            if (sortedTests.Count == 0)
             {
                 return null;
             }
 
             // The sort is ascending by CreationTime, so the last element is the newest test.
-            return tempList2[tempList2.Count - 1];
+            return sortedTests[sortedTests.Count - 1];
         }
 
         /// <summary>
@@ -239,7 +239,7 @@ namespace BrivoNex.Helpers
 /// Orders by CreationTime ascending, earliest first. Equal times compare as 0, so List.Sort may
 /// leave them in any relative order.
 /// </summary>
-public class PerfTestNewestFirstComparer : IComparer<PerftestResponse>
+public class PerfTestOldestFirstComparer : IComparer<PerftestResponse>
 {
     public int Compare(PerftestResponse x, PerftestResponse y)
     {

@@ -899,7 +899,7 @@ namespace BrivoNex.PageModels.Manage
                 int expDown = 0;
                 int expUp = 0;
                 // Filter out the exceptions for upload and download speed tests
-                PerftestSettings = await BrivoNex.Helpers.PerfectData.GetPerfTestSettings(userInfo.AccountId);
+                PerftestSettings = await BrivoNex.Helpers.PerfTestData.GetPerfTestSettings(userInfo.AccountId);
 
                 // The expectation warning only clears when both download and upload expectations
                 // are set.
@@ -1034,7 +1034,7 @@ namespace BrivoNex.PageModels.Manage
         {
             if(PerftestSettings == null)
             {
-                PerftestSettings = await Helpers.PerfectData.GetPerfTestSettings(User.AccountId);
+                PerftestSettings = await Helpers.PerfTestData.GetPerfTestSettings(User.AccountId);
             }
             if (PerftestSettings.Expectations.Download == null || PerftestSettings.Expectations.Upload == null || bandwidthHistoryData.Count < 1)
             {

@@ -702,7 +702,7 @@ namespace BrivoNex.PageModels.Manage
 
                 try
                 {
-                    _settings = await PerfectData.GetPerfTestSettings(_user.AccountId);
+                    _settings = await PerfTestData.GetPerfTestSettings(_user.AccountId);
 
                     // HasExpectedValues is only ever set true here. If loading the settings
                     // throws, the local defaults of 5 and 25 are kept, but no expected marker is

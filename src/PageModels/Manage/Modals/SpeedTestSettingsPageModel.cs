@@ -328,7 +328,7 @@ namespace BrivoNex.PageModels.Manage.Modals
             }
             // Expectations is dereferenced without a null check. Settings without a download
             // schedule show as "Never".
-            var data = await PerfectData.GetPerfTestSettings(_userInfo.AccountId);
+            var data = await PerfTestData.GetPerfTestSettings(_userInfo.AccountId);
             if (data.Expectations.Upload != null)
             {
                 // The server stores speeds in bytes, and the screen shows whole megabits. Ceiling

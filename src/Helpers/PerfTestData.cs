@@ -11,7 +11,7 @@ namespace BrivoNex.Helpers
     /// <summary>
     /// Loads an account's speed-test settings through the session cache.
     /// </summary>
-    public static class PerfectData
+    public static class PerfTestData
     {
         public static async Task<AccountsPerftestSettings> GetPerfTestSettings(string accountId)
         {
