@@ -199,8 +199,7 @@ namespace BrivoNex
             else if (mainPageType.Name.Equals("FreshNavigationContainer"))
             {
                 var nav = (FreshNavigationContainer)MainPage;
-                var model = nav.CurrentPage.GetModel();
-                return model;
+                return nav.CurrentPage.GetModel();
             }
 
             return null;

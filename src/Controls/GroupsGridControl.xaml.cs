@@ -136,8 +136,6 @@ namespace BrivoNex.Controls
                 // Crops to a circle with a 25-unit light grey border.
                 var _trans = new List<ITransformation> { new CircleTransformation(25, "#EEEEEE") };
 
-                var _imageSource = _path;
-
                 // Cached in memory and on disk for the configured number of seconds.
                 var image = new FFImageLoading.Forms.CachedImage
                 {
@@ -148,7 +146,7 @@ namespace BrivoNex.Controls
                     Aspect = Aspect.AspectFit,
                     HorizontalOptions = LayoutOptions.Center,
                     Transformations = _trans,
-                    Source = _imageSource
+                    Source = _path
                 };
 
                 #endregion

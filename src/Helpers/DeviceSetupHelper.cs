@@ -41,9 +41,8 @@ namespace BrivoNex.Helpers
                     MAC = DependencyService.Get<IDeviceSetup>().GetMac();
                     await FinishRegistration(DeviceSetupHelper.FormatMAC(MAC), _session, _authHelper, _dataFactory, cm, reRoute, false);
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
-                    _ = e;
                     // Error obtaining the MAC address so push to device setup page for more instructions
                     await cm.PushPageModel<DeviceSetupPageModel>(true, modal: true, animate: true);
                 }

@@ -17,10 +17,9 @@ namespace BrivoNex.Helpers
         {
             try
             {
-                DateTime myDate = DT;
                 // A Local or Unspecified DateTime is read as local time when cast to
                 // DateTimeOffset.
-                decimal ts = ((DateTimeOffset)myDate).ToUnixTimeSeconds();
+                decimal ts = ((DateTimeOffset)DT).ToUnixTimeSeconds();
                 if (milliseconds)
                 {
                     // Whole seconds times 1000, so milliseconds are always 000.

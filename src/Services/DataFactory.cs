@@ -74,9 +74,8 @@ namespace BrivoNex.Services
 
         public async Task<AccountsPerftestListResponse> ListAllSpeedTestsAsync(string id, CredType credType)
         {
-            var listResponse = await TryApiCallAsync(
+            return await TryApiCallAsync(
                 () => new AccountApi(GetApiConfig(credType)).AccountsAccountIdPerftestsGetAsync(id, null, null, null), 3, 0);
-            return listResponse;
         }
 
         public async Task UpdateAccountAsync(string id, AccountUpdateRequest req, CredType credType)
@@ -122,7 +121,6 @@ namespace BrivoNex.Services
             {
                 if (e is ApiException)
                 {
-                    e = (ApiException)e;
                     throw new ApiException(500, "Could not get Groups.");
                 }
                 throw e;
@@ -162,8 +160,7 @@ namespace BrivoNex.Services
         {
             try
             {
-                DomainGetResponse response = await new DomainApi(GetApiConfig(credType)).DomainsDomainNameGetAsync(domainName);
-                return response;
+                return await new DomainApi(GetApiConfig(credType)).DomainsDomainNameGetAsync(domainName);
             }
             catch (ApiException e)
             {
@@ -182,8 +179,7 @@ namespace BrivoNex.Services
         {
             try
             {
-                CommonUserReturn response = await new UserApi(GetApiConfig(credType)).UserGetAsync();
-                return response;
+                return await new UserApi(GetApiConfig(credType)).UserGetAsync();
             }
             catch(Exception e)
             {
@@ -216,8 +212,7 @@ namespace BrivoNex.Services
             // Remember is always sent as true, whatever the caller wants.
             user.Remember = true;
 
-            var response = await new AuthApi(GetApiConfig(credType)).AuthenticatePostAsync(user);
-            return response;
+            return await new AuthApi(GetApiConfig(credType)).AuthenticatePostAsync(user);
         }
 
         public async Task UpdateDevice(string id, string groupId, string name, bool? enabled, bool? isVisible, bool? doNotTrack, CredType credType)

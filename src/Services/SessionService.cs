@@ -118,8 +118,7 @@ namespace BrivoNex.Services
                 // Expired entries are still served here, so the app keeps working offline.
                 if (Barrel.Current.Exists(key))
                 {
-                    var response = Barrel.Current.Get<T>(key);
-                    return response;
+                    return Barrel.Current.Get<T>(key);
                 }
                 // Cache cannot be filled and we cannot Call the Apis
                 throw e;
