@@ -146,7 +146,7 @@ namespace BrivoNex.PageModels.Ingress
 			}
 			else
 			{
-				if (string.IsNullOrWhiteSpace(_PIN) || _PIN.Length != 4)
+				if (string.IsNullOrWhiteSpace(_PIN) || _PIN.Length != Max_Length)
 				{
 					_userDialogs.Toast("Please Enter a four digit numerical PIN.", TimeSpan.FromSeconds(3));
 					return;

@@ -12,7 +12,7 @@ namespace BrivoNex.Droid.Services
         {
             // From API 23 on, WifiManager no longer reports the hardware address, so the network
             // interfaces are read instead.
-            if ((int)Build.VERSION.SdkInt < 23)
+            if (Build.VERSION.SdkInt < BuildVersionCodes.M)
             {
                 var manager = (WifiManager)c.GetSystemService(Context.WifiService);
                 return manager.ConnectionInfo.MacAddress;
