@@ -114,7 +114,7 @@ namespace BrivoNex
                 Intent serviceIntent = new Intent(app, TurboVPNServiceClass);
                 // Below Android O a plain StartService is used. From O on, a background start has
                 // to use StartForegroundService.
-                if ((int)Build.VERSION.SdkInt < (int)BuildVersionCodes.O) 
+                if (Build.VERSION.SdkInt < BuildVersionCodes.O) 
                 {
 #pragma warning disable CS0618 // Type or member is obsolete
                     DroidApp.GetInstance().StartService(serviceIntent);
@@ -350,7 +350,7 @@ namespace BrivoNex
                 {
                     // Before Android O notifications have no channels, so the id is not used and
                     // an empty string is passed.
-                    if ((int)Build.VERSION.SdkInt < (int)BuildVersionCodes.O) return "";
+                    if (Build.VERSION.SdkInt < BuildVersionCodes.O) return "";
                     var channelName = "brivonexvpn";
                     // Importance Low keeps the ongoing status notice silent; None would block the
                     // channel, so neither it nor the tamper warning would be shown.

@@ -14,7 +14,7 @@ namespace BrivoNex.Converters
             {
                 return "";
             }
-            var dt = EpochTools.FromUnixTime(long.Parse(((int)value).ToString()));
+            var dt = EpochTools.FromUnixTime((int)value);
             // Rendered in device local time on a 12-hour clock.
             return dt.ToLocalTime().ToString("MM/dd/yyyy hh:mm tt");
         }
