@@ -181,12 +181,12 @@ namespace BrivoNex.Controls
                     innerStack.Padding = new Thickness(5, 5, 15, 5);
                 }
 
-                var tapGestureRecognizer1 = new TapGestureRecognizer();
+                var tapGestureRecognizer = new TapGestureRecognizer();
                 // Resolved by name against the inherited binding context; the tapped group is
                 // passed as the parameter.
-                tapGestureRecognizer1.SetBinding(TapGestureRecognizer.CommandProperty, "GroupSelectedCommand");
-                tapGestureRecognizer1.CommandParameter = group;
-                innerStack.GestureRecognizers.Add(tapGestureRecognizer1);
+                tapGestureRecognizer.SetBinding(TapGestureRecognizer.CommandProperty, "GroupSelectedCommand");
+                tapGestureRecognizer.CommandParameter = group;
+                innerStack.GestureRecognizers.Add(tapGestureRecognizer);
 
                 _list.Add(innerStack);
             }

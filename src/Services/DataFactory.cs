@@ -551,13 +551,13 @@ namespace BrivoNex.Services
                 // A non-success status throws HttpRequestException, which the outer handler logs
                 // and rethrows.
                 response.EnsureSuccessStatusCode();
-                var task = await response.Content.ReadAsStringAsync();
+                var json = await response.Content.ReadAsStringAsync();
 
                 try
                 {
-                    Console.WriteLine(task);
+                    Console.WriteLine(json);
                     // The raw response body is written to the console before it is deserialized.
-                    return JsonConvert.DeserializeObject<T>(task);
+                    return JsonConvert.DeserializeObject<T>(json);
                 }
                 catch (Exception e)
                 {
