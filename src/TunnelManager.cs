@@ -289,7 +289,7 @@ namespace BrivoNex
                 {
                     DisconnectVpnPrivate();
                     var TamperProtectionStatus = false;
-                    var VPNStatus = false;;
+                    var VPNStatus = false;
                     using (var justsetting = new JustSettings()) {
                         // A missing or unparsable setting leaves the flag false, so an absent
                         // value counts as switched off.
@@ -460,7 +460,7 @@ namespace BrivoNex
         {
             public override void OnReceive(Context context, Intent intent)
             {
-                var VPNStatus = false;;
+                var VPNStatus = false;
                 using (var justsetting = new JustSettings()) {
                     bool.TryParse(justsetting.GetValueByKey("VPNStatus"), out VPNStatus);
                 }
