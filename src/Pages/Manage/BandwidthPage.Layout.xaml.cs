@@ -148,7 +148,7 @@ namespace BrivoNex.Pages.Manage
 				root = this
 			}.LoadDataTemplate);
 
-			listView.ItemTemplate = new DataTemplate(new ck
+			listView.ItemTemplate = new DataTemplate(new DeviceItemTemplate
 			{
 				parentValues = new object[] { null, listView, detailLayout, rootLayout, this },
 				root = this

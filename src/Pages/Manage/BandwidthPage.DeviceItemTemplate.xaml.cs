@@ -10,7 +10,7 @@ namespace BrivoNex.Pages.Manage
 {
 	public partial class BandwidthPage : ContentPage
 	{
-		private sealed partial class ck
+		private sealed partial class DeviceItemTemplate
 		{
 			internal object[] parentValues;
 
