@@ -19,9 +19,9 @@ namespace BrivoNex.PageModels.Manage
 {
     public class HistoryPageModel : FreshBasePageModel
     {
-        private IAuthHelper _authHelperr;
-        private IDataFactory _dataFactoryy;
-        private IUserDialogs _userDialogss;
+        private IAuthHelper _authHelperInstance;
+        private IDataFactory _dataFactoryInstance;
+        private IUserDialogs _userDialogsInstance;
 
         /// <summary>
         /// These private properties wrap the fields and raise change events when set; injected
@@ -29,37 +29,37 @@ namespace BrivoNex.PageModels.Manage
         /// </summary>
         private IAuthHelper _authHelper
         {
-            get => _authHelperr;
+            get => _authHelperInstance;
             set {
-                if (Equals(_authHelperr, value))
+                if (Equals(_authHelperInstance, value))
                 {
                     return;
                 }
-                _authHelperr = value;
+                _authHelperInstance = value;
                 RaisePropertyChanged(nameof(_authHelper));
             }
         }
         private IDataFactory _dataFactory
         {
-            get => _dataFactoryy;
+            get => _dataFactoryInstance;
             set {
-                if (Equals(_dataFactoryy, value))
+                if (Equals(_dataFactoryInstance, value))
                 {
                     return;
                 }
-                _dataFactoryy = value;
+                _dataFactoryInstance = value;
                 RaisePropertyChanged(nameof(_dataFactory));
             }
         }
         private IUserDialogs _userDialogs
         {
-            get => _userDialogss;
+            get => _userDialogsInstance;
             set {
-                if (Equals(_userDialogss, value))
+                if (Equals(_userDialogsInstance, value))
                 {
                     return;
                 }
-                _userDialogss = value;
+                _userDialogsInstance = value;
                 RaisePropertyChanged(nameof(_userDialogs));
             }
         }
