@@ -192,7 +192,7 @@ namespace BrivoNex.PageModels.Manage
             // Must come before the collection is assigned; see NoHistory.
             ShowLoadingSpinner = true;
             DisplayedVisits = new ObservableRangeCollection<CustomClasses.HistoryVisit>();
-            VisitSelectedCommand = new Command<CustomClasses.HistoryVisit>((Action<CustomClasses.HistoryVisit>)OnVisitSelected);
+            VisitSelectedCommand = new Command<CustomClasses.HistoryVisit>(OnVisitSelected);
         }
 
         public override void Init(object initData)
@@ -217,7 +217,7 @@ namespace BrivoNex.PageModels.Manage
             {
                 _navigatedAway = false;
                 DisplayedVisits = new ObservableRangeCollection<CustomClasses.HistoryVisit>();
-                VisitSelectedCommand = new Command<CustomClasses.HistoryVisit>((Action<CustomClasses.HistoryVisit>)OnVisitSelected);
+                VisitSelectedCommand = new Command<CustomClasses.HistoryVisit>(OnVisitSelected);
                 _InitVisits();
                 await _LoadStuff();
             }

@@ -374,9 +374,9 @@ namespace BrivoNex.PageModels.Manage
             var ssoEnabled = !String.IsNullOrEmpty(this._userInfo?.ParentOrganization?.SsoUrl);
 
             // Each flag has its own session key, written by the Dashboard. TryParse leaves the flag
-            // false when the key is absent, not a string, or not "true"/"false" (case-insensitive).
-            bool.TryParse((string)this._session.GetValueByKey(StorageKeys.AllowSpeedTestPage), out speedTestsEnabled);
-            bool.TryParse((string)this._session.GetValueByKey(StorageKeys.AllowBandwidthPage), out speedTestsWeb);
+            // false when the key is absent or not "true"/"false" (case-insensitive).
+            bool.TryParse(this._session.GetValueByKey(StorageKeys.AllowSpeedTestPage), out speedTestsEnabled);
+            bool.TryParse(this._session.GetValueByKey(StorageKeys.AllowBandwidthPage), out speedTestsWeb);
 
             if (this._userInfo?.ParentOrganization != null && this._userInfo.ParentOrganization.EnabledPluginTypes != null && this._userInfo.ParentOrganization.EnabledPluginTypes.Contains(PluginType.Support))
             {
