@@ -332,15 +332,15 @@ namespace BrivoNex.PageModels.Manage
                 CurrentName = "",
             };
 
-            var success = await _CreateNewGroup(data);
+            var name = await _CreateNewGroup(data);
 
             // A cancelled or empty name creates nothing.
-            if (string.IsNullOrEmpty(success)) { return; }
+            if (string.IsNullOrEmpty(name)) { return; }
 
             try
             {
                 _userDialogs.ShowLoading();
-                await _dataFactory.CreateGroupAsync(User.AccountId, success);
+                await _dataFactory.CreateGroupAsync(User.AccountId, name);
                 // Forcing the refresh bypasses the cached "Groups" so the new group appears at
                 // once.
                 Groups = await _refreshGroupInfo(true);

@@ -199,7 +199,7 @@ namespace BrivoNex.PageModels.Manage
                     {
                         // This callback is empty, so changing a device's group triggers no
                         // refresh.
-                        Action<CommonGroupResponse> refreshGroupInfo = (g) =>
+                        Action<CommonGroupResponse> changeGroup = (g) =>
                         {
                         };
 
@@ -207,7 +207,7 @@ namespace BrivoNex.PageModels.Manage
                         {
                             Group = group,
                             Data = device,
-                            ChangeGroup = refreshGroupInfo
+                            ChangeGroup = changeGroup
                         });
                     }
                 }

@@ -33,19 +33,19 @@ namespace BrivoNex.PageModels.Manage
         };
 
         // Observables
-        private ObservableCollection<CommonGroupResponse> _Devices;
+        private ObservableCollection<CommonGroupResponse> _Groups;
         public ObservableCollection<CommonGroupResponse> Groups
         {
-            get =>_Devices;
+            get =>_Groups;
             set
             {
                 // Equal values are skipped, so bindings only see real changes. Each setter below
                 // follows the same rule.
-                if (Equals(_Devices, value))
+                if (Equals(_Groups, value))
                 {
                     return;
                 }
-                _Devices = value;
+                _Groups = value;
                 RaisePropertyChanged(nameof(Groups));
             }
         }

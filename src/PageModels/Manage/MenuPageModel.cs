@@ -367,7 +367,7 @@ namespace BrivoNex.PageModels.Manage
 
             // Check menus
             var speedTestsEnabled = false;
-            var speedTestsWeb = false;
+            var bandwidthEnabled = false;
             var supportEnabled = false;
             // A missing organization or an empty SSO URL hides the Manage Account entry; the null
             // checks also cover a failed user load, which leaves _userInfo unset.
@@ -376,7 +376,7 @@ namespace BrivoNex.PageModels.Manage
             // Each flag has its own session key, written by the Dashboard. TryParse leaves the flag
             // false when the key is absent or not "true"/"false" (case-insensitive).
             bool.TryParse(this._session.GetValueByKey(StorageKeys.AllowSpeedTestPage), out speedTestsEnabled);
-            bool.TryParse(this._session.GetValueByKey(StorageKeys.AllowBandwidthPage), out speedTestsWeb);
+            bool.TryParse(this._session.GetValueByKey(StorageKeys.AllowBandwidthPage), out bandwidthEnabled);
 
             if (this._userInfo?.ParentOrganization != null && this._userInfo.ParentOrganization.EnabledPluginTypes != null && this._userInfo.ParentOrganization.EnabledPluginTypes.Contains(PluginType.Support))
             {
@@ -396,7 +396,7 @@ namespace BrivoNex.PageModels.Manage
                 this.AppMenuItems.Add(new AppMenuItem("SpeedTest", "Speed Test", new Command(this._GotoSpeedTest), "more_speedtest.png"));
             }
 
-            if (speedTestsWeb)
+            if (bandwidthEnabled)
             {
                 this.AppMenuItems.Add(new AppMenuItem("Bandwidth", "Bandwidth", new Command(this._GotoBandwidth), "more_bandwidth.png"));
             }

@@ -574,7 +574,7 @@ namespace BrivoNex.PageModels.Manage
         private void TimerTick(object obj)
         {
             // only reload the speedtest data once the waiting period has passed
-            var stopWatch = new System.Threading.Thread(() =>
+            var tickThread = new System.Threading.Thread(() =>
             {
                 // The timer fires at once and then every 5 s, so ticks go 5, 10, 15, 20, 25 during
                 // the first 20 s. Reloading starts at the tick after that, about 25 s in, and
@@ -609,7 +609,7 @@ namespace BrivoNex.PageModels.Manage
             // next tick resets the bar and disposes the timer from inside its own callback.
             if (IsRunningSpeedTest == true)
             {
-                stopWatch.Start();
+                tickThread.Start();
             }
             else
             {

@@ -368,14 +368,14 @@ namespace BrivoNex.PageModels.Manage
                     // state.
                     Loaded = false;
                     LoadingMoreMessages = true;
-                    TicketingMessageDetails ticket = (TicketingMessageDetails) t;
+                    TicketingMessageDetails message = (TicketingMessageDetails) t;
                     ObservableCollection<TicketingMessageDetails> tempMessages = new ObservableCollection<TicketingMessageDetails>();
                     foreach (var eachMessage in Messages)
                     {
                         bool selected = eachMessage.IsSelected;
                         // Matches by message Id, not by reference, because the items are rebuilt
                         // on each toggle.
-                        if (eachMessage.Details.Id == ticket.Details.Id)
+                        if (eachMessage.Details.Id == message.Details.Id)
                         {
                             selected = !eachMessage.IsSelected;
                         }
@@ -398,8 +398,8 @@ namespace BrivoNex.PageModels.Manage
             {
                 return new Command((t) =>
                 {
-                    TicketingMessageDetails ticket = (TicketingMessageDetails) t;
-                    this.CoreMethods.PushPageModel<TicketDetailsWebViewPageModel>(ticket);
+                    TicketingMessageDetails message = (TicketingMessageDetails) t;
+                    this.CoreMethods.PushPageModel<TicketDetailsWebViewPageModel>(message);
                 });
             }
         }
