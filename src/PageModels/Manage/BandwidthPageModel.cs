@@ -566,10 +566,10 @@ namespace BrivoNex.PageModels.Manage
         //This is a helper function to get a new device color every time in a way since this is just mock data
         private Color _getNewColor()
         {
-            int _random2 = _random.Next(0, _colorOptions.Count);
-            Color color = Color.FromHex(_colorOptions[_random2]);
-            _selectedColorOptions.Add(_colorOptions[_random2]);
-            _colorOptions.RemoveAt(_random2);
+            int index = _random.Next(0, _colorOptions.Count);
+            Color color = Color.FromHex(_colorOptions[index]);
+            _selectedColorOptions.Add(_colorOptions[index]);
+            _colorOptions.RemoveAt(index);
             return color;
         }
         // A getter for Device Selected
@@ -613,8 +613,8 @@ namespace BrivoNex.PageModels.Manage
         {
             // Scales the seed by a factor from 0.8 up to just under 2.0; a seed of 10 gives
             // between 8 and 19.99.
-            double _random2 = _random.Next(800, 2000) / 1000.0;
-            return seedAmount * _random2;
+            double factor = _random.Next(800, 2000) / 1000.0;
+            return seedAmount * factor;
         }
     
         //Builds the mock chart segments for the BandwidthData
@@ -868,12 +868,12 @@ namespace BrivoNex.PageModels.Manage
             // periods can only move it forward.
             LatestBandwidthReportTime = new DateTime(1989,7,25);
 
-            BandwidthDataDisplay _BandwidthDisplay;
+            BandwidthDataDisplay display;
             try
             {
                 userInfo = await _session.GetCachedAsync<CommonUserReturn>("User", _dataFactory.GetAuthenticatedUser(CredType.USER), null, false);
                 /// Puts the data we fetched into the BandwidthDisplay
-                _BandwidthDisplay = await _GetAllTheBandwidthDataWeNeed(//Account UserGroup Data 
+                display = await _GetAllTheBandwidthDataWeNeed(//Account UserGroup Data 
                     userInfo.AccountId, "detailed",
                     //Before time//After Time/Device/group
                     (double)EpochTools.ToUnixTime(BeforeTime, false).Value, (double)EpochTools.ToUnixTime(AfterTime, false).Value, null, null);
@@ -889,7 +889,7 @@ namespace BrivoNex.PageModels.Manage
                 return;
             }
             // Sets the display for the chart
-            BandwidthDisplay = _BandwidthDisplay;
+            BandwidthDisplay = display;
             // Checks to see wether we need to display the download data or not
             if (_isShowingDownload)
             {

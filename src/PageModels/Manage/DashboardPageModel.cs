@@ -1152,34 +1152,34 @@ namespace BrivoNex.PageModels.Manage
         private ObservableCollection<CommonGroupResponse> ConvertToObservableGroups(Collection<CommonGroupResponse> groups)
         {
             int onlineDevices = 0;
-            ObservableCollection<CommonGroupResponse> ObservableCollection = new ObservableCollection<CommonGroupResponse>();
-            for (int Group = 0; Group < groups.Count; Group++)
+            ObservableCollection<CommonGroupResponse> observableGroups = new ObservableCollection<CommonGroupResponse>();
+            for (int groupIndex = 0; groupIndex < groups.Count; groupIndex++)
             {
-                if (string.IsNullOrEmpty(groups[Group].Styles.Avatar))
+                if (string.IsNullOrEmpty(groups[groupIndex].Styles.Avatar))
                 {
-                    groups[Group].Styles.Avatar = "personGeneric.jpg";
+                    groups[groupIndex].Styles.Avatar = "personGeneric.jpg";
                 }
-                for (int device = 0; device < groups[Group].Devices.Count; device++)
+                for (int deviceIndex = 0; deviceIndex < groups[groupIndex].Devices.Count; deviceIndex++)
                 {
-                    if (groups[Group].Devices[device].Connected.HasValue)
+                    if (groups[groupIndex].Devices[deviceIndex].Connected.HasValue)
                     {
-                        if (groups[Group].Devices[device].Connected.Value)
+                        if (groups[groupIndex].Devices[deviceIndex].Connected.Value)
                         {
                             // Reached only when Connected has a value, but Show.Value throws if
                             // Show is null.
-                            if (groups[Group].Devices[device].Show.Value)
+                            if (groups[groupIndex].Devices[deviceIndex].Show.Value)
                             {
                                 onlineDevices++;
                             }
                         }
                     }
                 }
-                ObservableCollection.Add(groups[Group]);
+                observableGroups.Add(groups[groupIndex]);
             }
 
             NumberOfConnectedDevices = onlineDevices;
 
-            return ObservableCollection;
+            return observableGroups;
         }
 
         /// <summary>

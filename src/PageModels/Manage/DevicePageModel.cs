@@ -234,20 +234,20 @@ namespace BrivoNex.PageModels.Manage
             AllowDoNotTrack = await Entitlements.AllowDoNotTrackAsync();
 
             // Fixed sample points for the bandwidth chart; each point is built from a timestamp, a
-            // value near val2 or about 50, and a value near val1.
-            double val1 = 50;
-            double val2 = 230;
+            // download near downloadBase or about 50, and an upload near uploadBase.
+            double uploadBase = 50;
+            double downloadBase = 230;
 
-            BandwidthDeviceData.Add(new BandwidthDataPoint(new DateTime(2018, 10, 16, 12, 35, 0), val2 + 0.3, val1));
-            BandwidthDeviceData.Add(new BandwidthDataPoint(new DateTime(2018, 10, 16, 3, 27, 40), val2 + 1.2, val1 + 1));
-            BandwidthDeviceData.Add(new BandwidthDataPoint(new DateTime(2018, 10, 17, 5, 35, 0), val2 - 0.1, val1 - 1));
-            BandwidthDeviceData.Add(new BandwidthDataPoint(new DateTime(2018, 10, 17, 0, 0, 0), 53.3, val1 - 2));
-            BandwidthDeviceData.Add(new BandwidthDataPoint(new DateTime(2018, 10, 17, 0, 0, 0), 50.4, val1 + 3));
-            BandwidthDeviceData.Add(new BandwidthDataPoint(new DateTime(2018, 10, 16, 0, 0, 0), 50.5, val1 + 7));
-            BandwidthDeviceData.Add(new BandwidthDataPoint(new DateTime(2018, 10, 16, 0, 0, 0), 52.0, val1 + 5));
-            BandwidthDeviceData.Add(new BandwidthDataPoint(new DateTime(2018, 10, 16, 0, 0, 0), 48.2, val1 + 5));
-            BandwidthDeviceData.Add(new BandwidthDataPoint(new DateTime(2018, 10, 11, 0, 0, 0), 47.0, val1 - 1));
-            BandwidthDeviceData.Add(new BandwidthDataPoint(new DateTime(2018, 10, 9, 0, 0, 0), 50.6, val1 - 5));
+            BandwidthDeviceData.Add(new BandwidthDataPoint(new DateTime(2018, 10, 16, 12, 35, 0), downloadBase + 0.3, uploadBase));
+            BandwidthDeviceData.Add(new BandwidthDataPoint(new DateTime(2018, 10, 16, 3, 27, 40), downloadBase + 1.2, uploadBase + 1));
+            BandwidthDeviceData.Add(new BandwidthDataPoint(new DateTime(2018, 10, 17, 5, 35, 0), downloadBase - 0.1, uploadBase - 1));
+            BandwidthDeviceData.Add(new BandwidthDataPoint(new DateTime(2018, 10, 17, 0, 0, 0), 53.3, uploadBase - 2));
+            BandwidthDeviceData.Add(new BandwidthDataPoint(new DateTime(2018, 10, 17, 0, 0, 0), 50.4, uploadBase + 3));
+            BandwidthDeviceData.Add(new BandwidthDataPoint(new DateTime(2018, 10, 16, 0, 0, 0), 50.5, uploadBase + 7));
+            BandwidthDeviceData.Add(new BandwidthDataPoint(new DateTime(2018, 10, 16, 0, 0, 0), 52.0, uploadBase + 5));
+            BandwidthDeviceData.Add(new BandwidthDataPoint(new DateTime(2018, 10, 16, 0, 0, 0), 48.2, uploadBase + 5));
+            BandwidthDeviceData.Add(new BandwidthDataPoint(new DateTime(2018, 10, 11, 0, 0, 0), 47.0, uploadBase - 1));
+            BandwidthDeviceData.Add(new BandwidthDataPoint(new DateTime(2018, 10, 9, 0, 0, 0), 50.6, uploadBase - 5));
         }
        
         string _GetUptime(DateTime givenTime)

@@ -838,11 +838,11 @@ namespace BrivoNex.PageModels.Manage
 						if (previousDown.Count > 0 && allDown.Count > 0)
 						{
 							// get the latest element from each list
-							PerftestResponse first_AllDown = perftestUtils.GetLatestTest(previousDown, "download", true);
+							PerftestResponse previousLatestDown = perftestUtils.GetLatestTest(previousDown, "download", true);
 							latestDown = perftestUtils.GetLatestTest(allDown, "download", true);
 
 							// if the two latest are the same, just quit
-							if (first_AllDown.CreationTime.Equals(latestDown.CreationTime)) { return; }
+							if (previousLatestDown.CreationTime.Equals(latestDown.CreationTime)) { return; }
 
 							// stop the running timer
 							_SetIsRunningSpeedTest(false);
@@ -1035,11 +1035,11 @@ namespace BrivoNex.PageModels.Manage
                 {
                     // Any exception here, such as having no manual test, is treated as "no manual
                     // tests" rather than as an error.
-                    var f = perftestUtils.GetLatestTest(allDown, "manual", false);
+                    var latestManual = perftestUtils.GetLatestTest(allDown, "manual", false);
 
                     // A manual test still in progress on the router restarts the progress display
                     // and the polling timer. Any other status clears the running state.
-                    if (f.Status.Equals(PerftestStatus.In_progress))
+                    if (latestManual.Status.Equals(PerftestStatus.In_progress))
                     {
 						// get the variables
 						var startTime = await _session.GetCachedAsync("SpeedTestStartTime", Task.Run(() => { return DateTime.Now; }));

@@ -358,9 +358,9 @@ namespace BrivoNex.PageModels.Manage
         /// </summary>
         private Collection<TicketOverview> _SortTickets(Collection<TicketOverview> copyAllTickets)
         {
-            List<TicketOverview> list1 = new List<TicketOverview>(copyAllTickets);
-            list1.Sort(CompareTickets);
-            return new Collection<TicketOverview>(list1);
+            List<TicketOverview> list = new List<TicketOverview>(copyAllTickets);
+            list.Sort(CompareTickets);
+            return new Collection<TicketOverview>(list);
         }
 
         /// <summary>
