@@ -290,8 +290,7 @@ namespace BrivoNex.PageModels.Manage
                 Action<CommonGroupResponse> ourChangeGroupStep = async (newGroup) =>
                 {
                     await _dataFactory.UpdateDevice(device.Id, newGroup.Id, null, null, null, null);
-                    var newDevices = await _refreshGroupInfo(false);
-                    this.Groups = newDevices;
+                    this.Groups = await _refreshGroupInfo(false);
                 };
 
                 

@@ -1236,8 +1236,7 @@ namespace BrivoNex.PageModels.Manage
         private void _splashCallback()
         {
             // set a lockout period
-            TimeSpan ts = System.TimeSpan.FromDays(1);
-            Barrel.Current.Add(key: "SplashScreenLockout", data: true, expireIn: ts);
+            Barrel.Current.Add(key: "SplashScreenLockout", data: true, expireIn: System.TimeSpan.FromDays(1));
             // Since loadStuff is async, the _isFirstLoad will kick it off in the background.
             loadStuff();
         }

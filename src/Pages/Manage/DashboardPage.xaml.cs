@@ -61,8 +61,6 @@ namespace BrivoNex.Pages.Manage
             Xamarin.Forms.NavigationPage.SetHasNavigationBar(this, false);
             On<iOS>().SetUseSafeArea(true);
 
-            var endColor = Color.White;
-
             ContentPageGloss.SetBackgroundGradient(this, new Gradient
             {
                 Rotation = 0,
@@ -70,7 +68,7 @@ namespace BrivoNex.Pages.Manage
                     new GradientStep(Color.FromHex("#F3F5F8"),0.0),
                     new GradientStep(Color.FromHex("#FAFAFA"),0.9),
                     new GradientStep(Color.White,0.95),
-                    new GradientStep(endColor,1.0)
+                    new GradientStep(Color.White,1.0)
 
                 }
             });
