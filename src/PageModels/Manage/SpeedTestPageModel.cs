@@ -768,14 +768,14 @@ namespace BrivoNex.PageModels.Manage
 				List<PerftestResponse> allDown = null;
 				PerftestResponse latestDown = null;
 
-				int _whichBlockSucceeded;
+				int _blockFailed;
 
 				// When data is already held, new results are compared with it to detect a finished
 				// test. When no data is held (first load), the results are simply loaded and
 				// shown.
 				if (AllSpeedTestData != null)
 				{
-					_whichBlockSucceeded = 0;
+					_blockFailed = 0;
 					AccountsPerftestListResponse _allNewPerfTests = null;
 					try
 					{
@@ -796,12 +796,12 @@ namespace BrivoNex.PageModels.Manage
 					}
 					catch (Exception ex)
 					{
-						_whichBlockSucceeded = 1;
+						_blockFailed = 1;
 					}
 
 					// On a failed refresh, existing results stay on screen with an alert. With
 					// nothing loaded, the gauges are zeroed instead.
-					if (_whichBlockSucceeded == 1)
+					if (_blockFailed == 1)
 					{
 						// it errored out
 						if (AllSpeedTestData.Data.Count > 0)
@@ -832,7 +832,7 @@ namespace BrivoNex.PageModels.Manage
 					allDown = perftestUtils.FilterPerfTests(_allNewPerfTests.Data, "download", false).ToList();
 
 					// continue using a try statement to continue to not freeze the UI
-					_whichBlockSucceeded = 0;
+					_blockFailed = 0;
 					try
 					{
 						if (previousDown.Count > 0 && allDown.Count > 0)
@@ -860,10 +860,10 @@ namespace BrivoNex.PageModels.Manage
 					}
 					catch (Exception ex)
 					{
-						_whichBlockSucceeded = 1;
+						_blockFailed = 1;
 					}
 
-					if (_whichBlockSucceeded == 1)
+					if (_blockFailed == 1)
 					{
 						// it failed - quit
 						ShowSpeedTestPage = false;
@@ -874,7 +874,7 @@ namespace BrivoNex.PageModels.Manage
 				else
 				{
 					// if the OC is null, get the new data first
-					_whichBlockSucceeded = 0;
+					_blockFailed = 0;
 					try
 					{
 						AllSpeedTestData = await _dataFactory.ListAllSpeedTestsAsync(_userInfo.AccountId, Services.CredType.USER);
@@ -899,10 +899,10 @@ namespace BrivoNex.PageModels.Manage
 					}
 					catch (Exception ex)
 					{
-						_whichBlockSucceeded = 1;
+						_blockFailed = 1;
 					}
 
-					if (_whichBlockSucceeded == 1)
+					if (_blockFailed == 1)
 					{
 						// nothing we can do - quit
 						await CoreMethods.DisplayAlert("Speed Test Data Failed to Load: Try reloading the page.", "Error 5648", "OK");
@@ -911,7 +911,7 @@ namespace BrivoNex.PageModels.Manage
 					}
 				}
 
-                _whichBlockSucceeded = 0;
+                _blockFailed = 0;
                 // setup the latest upload and ping
                 PerftestResponse latestUp = null;
                 PerftestResponse latestPing = null;
@@ -922,10 +922,10 @@ namespace BrivoNex.PageModels.Manage
                 }
                 catch (Exception ex)
                 {
-                   _whichBlockSucceeded = 1;
+                   _blockFailed = 1;
                 }
 
-                if (_whichBlockSucceeded == 1)
+                if (_blockFailed == 1)
                 {
                     // not a lot we can do if we get here - quit
                     ShowSpeedTestPage = false;
