@@ -290,8 +290,7 @@ namespace BrivoNex.PageModels.Manage
                 Action<CommonGroupResponse> ourChangeGroupStep = async (newGroup) =>
                 {
                     await _dataFactory.UpdateDevice(device.Id, newGroup.Id, null, null, null, null);
-                    var newDevices = await _refreshGroupInfo(false);
-                    this.Groups = newDevices;
+                    this.Groups = await _refreshGroupInfo(false);
                 };
 
                 
@@ -332,15 +331,15 @@ namespace BrivoNex.PageModels.Manage
                 CurrentName = "",
             };
 
-            var success = await _CreateNewGroup(data);
+            var name = await _CreateNewGroup(data);
 
             // A cancelled or empty name creates nothing.
-            if (string.IsNullOrEmpty(success)) { return; }
+            if (string.IsNullOrEmpty(name)) { return; }
 
             try
             {
                 _userDialogs.ShowLoading();
-                await _dataFactory.CreateGroupAsync(User.AccountId, success);
+                await _dataFactory.CreateGroupAsync(User.AccountId, name);
                 // Forcing the refresh bypasses the cached "Groups" so the new group appears at
                 // once.
                 Groups = await _refreshGroupInfo(true);

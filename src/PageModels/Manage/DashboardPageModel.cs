@@ -33,19 +33,19 @@ namespace BrivoNex.PageModels.Manage
         };
 
         // Observables
-        private ObservableCollection<CommonGroupResponse> _Devices;
+        private ObservableCollection<CommonGroupResponse> _Groups;
         public ObservableCollection<CommonGroupResponse> Groups
         {
-            get =>_Devices;
+            get =>_Groups;
             set
             {
                 // Equal values are skipped, so bindings only see real changes. Each setter below
                 // follows the same rule.
-                if (Equals(_Devices, value))
+                if (Equals(_Groups, value))
                 {
                     return;
                 }
-                _Devices = value;
+                _Groups = value;
                 RaisePropertyChanged(nameof(Groups));
             }
         }
@@ -1152,34 +1152,34 @@ namespace BrivoNex.PageModels.Manage
         private ObservableCollection<CommonGroupResponse> ConvertToObservableGroups(Collection<CommonGroupResponse> groups)
         {
             int onlineDevices = 0;
-            ObservableCollection<CommonGroupResponse> ObservableCollection = new ObservableCollection<CommonGroupResponse>();
-            for (int Group = 0; Group < groups.Count; Group++)
+            ObservableCollection<CommonGroupResponse> observableGroups = new ObservableCollection<CommonGroupResponse>();
+            for (int groupIndex = 0; groupIndex < groups.Count; groupIndex++)
             {
-                if (string.IsNullOrEmpty(groups[Group].Styles.Avatar))
+                if (string.IsNullOrEmpty(groups[groupIndex].Styles.Avatar))
                 {
-                    groups[Group].Styles.Avatar = "personGeneric.jpg";
+                    groups[groupIndex].Styles.Avatar = "personGeneric.jpg";
                 }
-                for (int device = 0; device < groups[Group].Devices.Count; device++)
+                for (int deviceIndex = 0; deviceIndex < groups[groupIndex].Devices.Count; deviceIndex++)
                 {
-                    if (groups[Group].Devices[device].Connected.HasValue)
+                    if (groups[groupIndex].Devices[deviceIndex].Connected.HasValue)
                     {
-                        if (groups[Group].Devices[device].Connected.Value)
+                        if (groups[groupIndex].Devices[deviceIndex].Connected.Value)
                         {
                             // Reached only when Connected has a value, but Show.Value throws if
                             // Show is null.
-                            if (groups[Group].Devices[device].Show.Value)
+                            if (groups[groupIndex].Devices[deviceIndex].Show.Value)
                             {
                                 onlineDevices++;
                             }
                         }
                     }
                 }
-                ObservableCollection.Add(groups[Group]);
+                observableGroups.Add(groups[groupIndex]);
             }
 
             NumberOfConnectedDevices = onlineDevices;
 
-            return ObservableCollection;
+            return observableGroups;
         }
 
         /// <summary>
@@ -1236,8 +1236,7 @@ namespace BrivoNex.PageModels.Manage
         private void _splashCallback()
         {
             // set a lockout period
-            TimeSpan ts = System.TimeSpan.FromDays(1);
-            Barrel.Current.Add(key: "SplashScreenLockout", data: true, expireIn: ts);
+            Barrel.Current.Add(key: "SplashScreenLockout", data: true, expireIn: System.TimeSpan.FromDays(1));
             // Since loadStuff is async, the _isFirstLoad will kick it off in the background.
             loadStuff();
         }
