@@ -25,21 +25,21 @@ namespace BrivoNex.PageModels.Manage.Modals
         int _usagePercentageThreshold;
         bool _showPage;
         bool _showIntervals;
-        IDataFactory _dataFactory1;
-        ISessionService _session1;
-        IUserDialogs _userDialogs1;
+        IDataFactory dataFactory;
+        ISessionService session;
+        IUserDialogs userDialogs;
 
-        CommonUserReturn _userInfo1;
-        AccountsListResponse _accountInfo1;
+        CommonUserReturn userInfo;
+        AccountsListResponse accountInfo;
 
-        int _initDownloadSpeed1;
-        int _initUploadSpeed1;
-        string _initSelectedInterval1;
-        int _initUsagePercentage1;
+        int initDownloadSpeed;
+        int initUploadSpeed;
+        string initSelectedInterval;
+        int initUsagePercentage;
         bool _hardwareIsCapable;
         bool _isBandwidthMonitoringEnabled;
         string _bandwidthMonitoringStatusText;
-        string _selectedInterval1;
+        string selectedInterval;
 
         public List<string> IntervalType
         {
@@ -111,94 +111,94 @@ namespace BrivoNex.PageModels.Manage.Modals
 
         IDataFactory _dataFactory
         {
-            get => _dataFactory1;
+            get => dataFactory;
             set
             {
-                if (Equals(_dataFactory1, value)) return;
-                _dataFactory1 = value;
+                if (Equals(dataFactory, value)) return;
+                dataFactory = value;
                 RaisePropertyChanged(nameof(_dataFactory));
             }
         }
 
         ISessionService _session
         {
-            get => _session1;
+            get => session;
             set
             {
-                if (Equals(_session1, value)) return;
-                _session1 = value;
+                if (Equals(session, value)) return;
+                session = value;
                 RaisePropertyChanged(nameof(_session));
             }
         }
 
         IUserDialogs _userDialogs
         {
-            get => _userDialogs1;
+            get => userDialogs;
             set
             {
-                if (Equals(_userDialogs1, value)) return;
-                _userDialogs1 = value;
+                if (Equals(userDialogs, value)) return;
+                userDialogs = value;
                 RaisePropertyChanged(nameof(_userDialogs));
             }
         }
 
         CommonUserReturn _userInfo
         {
-            get => _userInfo1;
+            get => userInfo;
             set
             {
-                if (Equals(_userInfo1, value)) return;
-                _userInfo1 = value;
+                if (Equals(userInfo, value)) return;
+                userInfo = value;
                 RaisePropertyChanged(nameof(_userInfo));
             }
         }
         AccountsListResponse _accountInfo
         {
-            get => _accountInfo1;
+            get => accountInfo;
             set
             {
-                if (Equals(_accountInfo1, value)) return;
-                _accountInfo1 = value;
+                if (Equals(accountInfo, value)) return;
+                accountInfo = value;
                 RaisePropertyChanged(nameof(_accountInfo));
             }
         }
         int _initDownloadSpeed
         {
-            get => _initDownloadSpeed1;
+            get => initDownloadSpeed;
             set
             {
-                if (_initDownloadSpeed1 == value) return;
-                _initDownloadSpeed1 = value;
+                if (initDownloadSpeed == value) return;
+                initDownloadSpeed = value;
                 RaisePropertyChanged(nameof(_initDownloadSpeed));
             }
         }
         int _initUploadSpeed
         {
-            get => _initUploadSpeed1;
+            get => initUploadSpeed;
             set
             {
-                if (_initUploadSpeed1 == value) return;
-                _initUploadSpeed1 = value;
+                if (initUploadSpeed == value) return;
+                initUploadSpeed = value;
                 RaisePropertyChanged(nameof(_initUploadSpeed));
             }
         }
         string _initSelectedInterval
         {
-            get => _initSelectedInterval1;
+            get => initSelectedInterval;
             set
             {
-                if (string.Equals(_initSelectedInterval1, value, StringComparison.Ordinal)) return;
-                _initSelectedInterval1 = value;
+                if (string.Equals(initSelectedInterval, value, StringComparison.Ordinal)) return;
+                initSelectedInterval = value;
                 RaisePropertyChanged(nameof(_initSelectedInterval));
             }
         }
         int _initUsagePercentage
         {
-            get => _initUsagePercentage1;
+            get => initUsagePercentage;
             set
             {
-                if (_initUsagePercentage1 == value) return;
-                _initUsagePercentage1 = value;
+                if (initUsagePercentage == value) return;
+                initUsagePercentage = value;
                 RaisePropertyChanged(nameof(_initUsagePercentage));
             }
         }
@@ -251,11 +251,11 @@ namespace BrivoNex.PageModels.Manage.Modals
         }
         string _selectedInterval
         {
-            get => _selectedInterval1;
+            get => selectedInterval;
             set
             {
-                if (string.Equals(_selectedInterval1, value, StringComparison.Ordinal)) return;
-                _selectedInterval1 = value;
+                if (string.Equals(selectedInterval, value, StringComparison.Ordinal)) return;
+                selectedInterval = value;
                 RaisePropertyChanged(nameof(SelectedInterval));
                 RaisePropertyChanged(nameof(ShowDelaySpeedTest));
                 RaisePropertyChanged(nameof(_selectedInterval));
