@@ -342,28 +342,28 @@ namespace BrivoNex.PageModels.Manage.Modals
         /// Reverse lookup from API value to display name. Unknown or empty values fall back to
         /// "None".
         /// </summary>
-        string _ConvertToType(string niceName)
+        string _ConvertToType(string typeValue)
         {
-            if (string.IsNullOrEmpty(niceName))
+            if (string.IsNullOrEmpty(typeValue))
                 return "None";
 
             foreach (KeyValuePair<string, string> pair in TypeConverter)
             {
-                if (niceName.Equals(pair.Value))
+                if (typeValue.Equals(pair.Value))
                     return pair.Key;
             }
 
             return "None";
         }
 
-        string _ConvertToCategory(string niceName)
+        string _ConvertToCategory(string categoryId)
         {
-            if (string.IsNullOrEmpty(niceName))
+            if (string.IsNullOrEmpty(categoryId))
                 return "None";
 
             foreach (KeyValuePair<string, string> pair in CategoryConverter)
             {
-                if (niceName.Equals(pair.Value))
+                if (categoryId.Equals(pair.Value))
                     return pair.Key;
             }
 
