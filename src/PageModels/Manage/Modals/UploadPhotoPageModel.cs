@@ -253,12 +253,12 @@ namespace BrivoNex.PageModels.Manage.Modals
                 // FFImageLoading reads the stream through _getStream and re-encodes it as PNG
                 // before the resize, so the callback always gets PNG bytes whatever format was
                 // picked.
-                var z = await ImageService.Instance
+                var pngStream = await ImageService.Instance
                     .LoadStream((token) => _getStream(token))
                     .AsPNGStreamAsync();
 
                 // Resize Image to 200x200 pixels
-                var reSizedBytes = await ImageResizer.ResizeImage(z.StreamToByteArray(), 200, 200);
+                var reSizedBytes = await ImageResizer.ResizeImage(pngStream.StreamToByteArray(), 200, 200);
 
                 // Callback and give the resulting image
                 _UploadPhotoCallback.Callback((Stream) new MemoryStream(reSizedBytes));
