@@ -261,7 +261,7 @@ namespace BrivoNex.PageModels.Manage.Modals
                 var reSizedBytes = await ImageResizer.ResizeImage(pngStream.StreamToByteArray(), 200, 200);
 
                 // Callback and give the resulting image
-                _UploadPhotoCallback.Callback((Stream) new MemoryStream(reSizedBytes));
+                _UploadPhotoCallback.Callback(new MemoryStream(reSizedBytes));
                 await CoreMethods.PopPageModel(true, true);
             }
             catch (Exception)
