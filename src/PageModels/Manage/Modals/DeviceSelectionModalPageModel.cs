@@ -383,7 +383,6 @@ namespace BrivoNex.PageModels.Manage.Modals
             // With confirmation, the selection is shown in the detail view and OnDeviceSelected
             // runs later from that view. Without it, the device is returned immediately.
             if (_Callback.AddConfirmation) {
-                var lastSeen = GetLastSeen;
                 DeviceIsSelected = true;
             }
             else {
