@@ -200,7 +200,7 @@ namespace BrivoNex.PageModels.Protect
         });
 
 
-        public Command OnUpgadeButtonPushed => new Command(() => {
+        public Command OnUpgradeButtonPushed => new Command(() => {
             try {
                 var redirectURI = LocalSettings.PortalURL + "/user/plus?hn=true";
                 CoreMethods.PushPageModel<BrowserPageModel>(new WebSettings { Source = LocalSettings.PortalURL+"/auth", InjectionJS = Tools.CreateAutoAuth(), RedirectUrl = redirectURI }, false, true);
