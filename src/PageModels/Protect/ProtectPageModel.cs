@@ -177,8 +177,8 @@ namespace BrivoNex.PageModels.Protect
             }
 
             RaisePropertyChanged(nameof(ProtectEnabled));
-            var protect = _session.GetValueByKey("TamperProtectionStatus");
-            bool.TryParse(protect, out _isTamperPreventionEnabled);
+            var tamperProtection = _session.GetValueByKey("TamperProtectionStatus");
+            bool.TryParse(tamperProtection, out _isTamperPreventionEnabled);
             RaisePropertyChanged(nameof(TamperPreventionEnabled));
             Loaded = true;
         }
@@ -208,15 +208,15 @@ namespace BrivoNex.PageModels.Protect
         });
         #endregion
 
-        void _onTamperPreventionChanged(bool val)
+        void _onTamperPreventionChanged(bool enabled)
         {
             // The tamper setting is saved and applied only after the splash screen authentication
             // succeeds and calls back; fingerprint is not accepted for this change.
             var splashScreenCallbackData = new SplashScreenCallback
             {
                 Callback = new Action(() => {
-                    _session.SetStringValueByKey("TamperProtectionStatus", val.ToString());
-                    _isTamperPreventionEnabled = val;
+                    _session.SetStringValueByKey("TamperProtectionStatus", enabled.ToString());
+                    _isTamperPreventionEnabled = enabled;
                     ShowManageButton = _protectOnlyMode && !_isTamperPreventionEnabled;
                     RaisePropertyChanged(nameof(TamperPreventionEnabled));
                 }),
