@@ -295,7 +295,6 @@ namespace BrivoNex.PageModels.Ingress
             // address when it appears.
             MAC = displayedDevice.Device.Data.Mac;
             SelectedDevice = displayedDevice.Device.Data;
-            var lastSeen = GetLastSeen;
             DeviceIsSelected = true;
         }
 
