@@ -22,27 +22,27 @@ namespace BrivoNex.PageModels.Manage
 {
     public class SpeedTestPageModel : FreshBasePageModel
     {
-        private int _downloadNeddleValue;
+        private int _downloadNeedleValue;
 
-        public int DownloadNeddleValue
+        public int DownloadNeedleValue
         {
-            get { return _downloadNeddleValue; }
+            get { return _downloadNeedleValue; }
             set
             {
-                if (_downloadNeddleValue == value) return;
-                _downloadNeddleValue = value;
+                if (_downloadNeedleValue == value) return;
+                _downloadNeedleValue = value;
                 RaisePropertyChanged();
             }
         }
-        private int _uploadNeddleValue;
+        private int _uploadNeedleValue;
 
-        public int UploadNeddleValue
+        public int UploadNeedleValue
         {
-            get { return _uploadNeddleValue; }
+            get { return _uploadNeedleValue; }
             set
             {
-                if (_uploadNeddleValue == value) return;
-                _uploadNeddleValue = value;
+                if (_uploadNeedleValue == value) return;
+                _uploadNeedleValue = value;
                 RaisePropertyChanged();
             }
         }
@@ -130,7 +130,7 @@ namespace BrivoNex.PageModels.Manage
         }
         private double _guageEndValue;
 
-        public double GuageEndValue
+        public double GaugeEndValue
         {
             get { return _guageEndValue; }
             set
@@ -471,7 +471,7 @@ namespace BrivoNex.PageModels.Manage
 
             // These gauge defaults apply until the first reload replaces them.
             StripLineStart = 20;
-            GuageEndValue = 100;
+            GaugeEndValue = 100;
             // This resets the progress bar to 0 with a 1-unit animation, so the reset appears
             // immediately.
             _SetSTProgress(0, 1);
@@ -638,8 +638,8 @@ namespace BrivoNex.PageModels.Manage
                 _SetSTProgress(0, 1);
 
                 // reset display of data
-                DownloadNeddleValue = 0;
-                UploadNeddleValue = 0;
+                DownloadNeedleValue = 0;
+                UploadNeedleValue = 0;
 
                 LatestDownload = 0;
                 LatestUpload = 0;
@@ -785,8 +785,8 @@ namespace BrivoNex.PageModels.Manage
 						// if we got the tests, check the status of them
 						if (perftestUtils.FilterPerfTests(_allNewPerfTests.Data, "download", true).Count < 1)
 						{
-							DownloadNeddleValue = 0;
-							UploadNeddleValue = 0;
+							DownloadNeedleValue = 0;
+							UploadNeedleValue = 0;
 							LatestDownload = 0;
 							LatestUpload = 0;
 							LatestLatency = 0;
@@ -812,8 +812,8 @@ namespace BrivoNex.PageModels.Manage
 						}
 						else
 						{
-							DownloadNeddleValue = 0;
-							UploadNeddleValue = 0;
+							DownloadNeedleValue = 0;
+							UploadNeedleValue = 0;
 							LatestDownload = 0;
 							LatestUpload = 0;
 							LatestLatency = 0;
@@ -882,8 +882,8 @@ namespace BrivoNex.PageModels.Manage
 						// if we got the tests, check the status of them
 						if (perftestUtils.FilterPerfTests(AllSpeedTestData.Data, "download", true).Count < 1)
 						{
-							DownloadNeddleValue = 0;
-							UploadNeddleValue = 0;
+							DownloadNeedleValue = 0;
+							UploadNeedleValue = 0;
 							LatestDownload = 0;
 							LatestUpload = 0;
 							LatestLatency = 0;
@@ -960,8 +960,8 @@ namespace BrivoNex.PageModels.Manage
                 }
 
                 // always show the latest download and upload values
-                DownloadNeddleValue = (int)Math.Ceiling(LatestDownload);
-                UploadNeddleValue = (int)Math.Ceiling(LatestUpload);
+                DownloadNeedleValue = (int)Math.Ceiling(LatestDownload);
+                UploadNeedleValue = (int)Math.Ceiling(LatestUpload);
                 IsSpeedTestAllowed = true;
 
                 if (HasExpectedValues)
@@ -969,7 +969,7 @@ namespace BrivoNex.PageModels.Manage
                     // The gauge end is the larger of the measured download and the expected
                     // download. For example, a measured 13 with an expected 25 gives 25, so the
                     // expected marker always fits on the gauge.
-                    GuageEndValue = Math.Max(DownloadNeddleValue, Tools.BytesToMegaBits(_accountsPerftestSettings.Expectations.Download.Value));
+                    GaugeEndValue = Math.Max(DownloadNeedleValue, Tools.BytesToMegaBits(_accountsPerftestSettings.Expectations.Download.Value));
                     // seperate value so the user can see special values on expected speed, in relation to its own speed
 
                     StripLineStart = Tools.BytesToMegaBits(_accountsPerftestSettings.Expectations.Download.Value) - 2.5;
@@ -994,7 +994,7 @@ namespace BrivoNex.PageModels.Manage
                 {
                     // Without expectations, the gauge ends at the measured download, so the needle
                     // sits at full scale.
-                    GuageEndValue = DownloadNeddleValue;
+                    GaugeEndValue = DownloadNeedleValue;
                 }
 
                 RaisePropertyChanged("StripLineStart");

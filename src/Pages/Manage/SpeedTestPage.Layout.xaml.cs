@@ -93,17 +93,17 @@ namespace BrivoNex.Pages.Manage
 			};
 			// The gauge's upper bound comes from the view model, so the needle and both bars scale
 			// against the same maximum.
-			speedScale.SetBinding (Gauge.Scale.EndValueProperty, "GuageEndValue");
+			speedScale.SetBinding (Gauge.Scale.EndValueProperty, "GaugeEndValue");
 			var uploadRange = new Gauge.Range { StartValue = 0 };
 			// Upload is drawn as a static range band from 0, while download is drawn twice below,
 			// as a needle and a range pointer bound to the same value.
-			uploadRange.SetBinding (Gauge.Range.EndValueProperty, "UploadNeddleValue");
+			uploadRange.SetBinding (Gauge.Range.EndValueProperty, "UploadNeedleValue");
 			speedScale.Ranges.Add (uploadRange);
 			var downloadNeedle = new Gauge.NeedlePointer ();
-			downloadNeedle.SetBinding (Gauge.Pointer.ValueProperty, "DownloadNeddleValue");
+			downloadNeedle.SetBinding (Gauge.Pointer.ValueProperty, "DownloadNeedleValue");
 			speedScale.Pointers.Add (downloadNeedle);
 			var downloadRangePointer = new Gauge.RangePointer ();
-			downloadRangePointer.SetBinding (Gauge.Pointer.ValueProperty, "DownloadNeddleValue");
+			downloadRangePointer.SetBinding (Gauge.Pointer.ValueProperty, "DownloadNeedleValue");
 			speedScale.Pointers.Add (downloadRangePointer);
 
 			// The negative top margin pulls the gauge up under the settings row to close the gap.
