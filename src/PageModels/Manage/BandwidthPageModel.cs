@@ -625,68 +625,68 @@ namespace BrivoNex.PageModels.Manage
             _bandwidthData = new List<List<BandwidthChartDataPoint>>();
             /// This is the Upload Chart
             //This fills the Upload chart up
-            List<BandwidthChartDataPoint> input = new List<BandwidthChartDataPoint>();
+            List<BandwidthChartDataPoint> uploadPoints = new List<BandwidthChartDataPoint>();
 
             // Upload points use the first chosen color, around a base of 50.6.
             double _block1Len = 50.64525;
             Color _block1Col = Color.FromHex(_selectedColorOptions[0]);
-            input.Add(new BandwidthChartDataPoint
+            uploadPoints.Add(new BandwidthChartDataPoint
             {
                 DataAmount = _getDataAmount(_block1Len),
                 Color = _block1Col,
                 StartTime = new DateTime(2018, 10, 24, 12, 34, 0),
                 EndTime = new DateTime(2018, 10, 25, 12, 34, 0)
             });
-            input.Add(new BandwidthChartDataPoint
+            uploadPoints.Add(new BandwidthChartDataPoint
             {
                 DataAmount = _getDataAmount(_block1Len),
                 Color = _block1Col,
                 StartTime = new DateTime(2018, 10, 27, 15, 34, 0),
                 EndTime = new DateTime(2018, 10, 28, 15, 34, 0)
             });
-            input.Add(new BandwidthChartDataPoint
+            uploadPoints.Add(new BandwidthChartDataPoint
             {
                 DataAmount = _getDataAmount(_block1Len),
                 Color = _block1Col,
                 StartTime = new DateTime(2018, 10, 30, 01, 30, 0),
                 EndTime = new DateTime(2018, 10, 31, 01, 30, 0)
             });
-            input.Add(new BandwidthChartDataPoint
+            uploadPoints.Add(new BandwidthChartDataPoint
             {
                 DataAmount = _getDataAmount(_block1Len),
                 Color = _block1Col,
                 StartTime = new DateTime(2018, 11, 01, 01, 30, 0),
                 EndTime = new DateTime(2018, 11, 02, 01, 30, 0)
             });
-            input.Add(new BandwidthChartDataPoint
+            uploadPoints.Add(new BandwidthChartDataPoint
             {
                 DataAmount = _getDataAmount(_block1Len),
                 Color = _block1Col,
                 StartTime = new DateTime(2018, 11, 06, 01, 30, 0),
                 EndTime = new DateTime(2018, 11, 07, 01, 30, 0)
             });
-            input.Add(new BandwidthChartDataPoint
+            uploadPoints.Add(new BandwidthChartDataPoint
             {
                 DataAmount = _getDataAmount(_block1Len),
                 Color = _block1Col,
                 StartTime = new DateTime(2018, 11, 10, 01, 30, 0),
                 EndTime = new DateTime(2018, 11, 11, 01, 30, 0)
             });
-            input.Add(new BandwidthChartDataPoint
+            uploadPoints.Add(new BandwidthChartDataPoint
             {
                 DataAmount = _getDataAmount(_block1Len),
                 Color = _block1Col,
                 StartTime = new DateTime(2018, 11, 12, 01, 30, 0),
                 EndTime = new DateTime(2018, 11, 13, 01, 30, 0)
             });
-            input.Add(new BandwidthChartDataPoint
+            uploadPoints.Add(new BandwidthChartDataPoint
             {
                 DataAmount = _getDataAmount(_block1Len),
                 Color = _block1Col,
                 StartTime = new DateTime(2018, 11, 20, 01, 30, 0),
                 EndTime = new DateTime(2018, 11, 21, 01, 30, 0)
             });
-            input.Add(new BandwidthChartDataPoint
+            uploadPoints.Add(new BandwidthChartDataPoint
             {
                 DataAmount = _getDataAmount(_block1Len),
                 Color = _block1Col,
@@ -695,34 +695,34 @@ namespace BrivoNex.PageModels.Manage
             });
 
             /// This is the Download Chart
-            List<BandwidthChartDataPoint> input2 = new List<BandwidthChartDataPoint>();
+            List<BandwidthChartDataPoint> downloadPoints = new List<BandwidthChartDataPoint>();
 
             // Download points use the second chosen color, around a base of 10. The zero point
             // below shows an empty period.
             _block1Len = 10.0f;
             _block1Col = Color.FromHex(_selectedColorOptions[1]);
-            input2.Add(new BandwidthChartDataPoint
+            downloadPoints.Add(new BandwidthChartDataPoint
             {
                 DataAmount = _getDataAmount(_block1Len),
                 Color = _block1Col,
                 StartTime = new DateTime(2018, 10, 24, 12, 34, 0),
                 EndTime = new DateTime(2018, 10, 25, 12, 34, 0)
             });
-            input2.Add(new BandwidthChartDataPoint
+            downloadPoints.Add(new BandwidthChartDataPoint
             {
                 DataAmount = _getDataAmount(_block1Len),
                 Color = _block1Col,
                 StartTime = new DateTime(2018, 10, 27, 15, 34, 0),
                 EndTime = new DateTime(2018, 10, 28, 15, 34, 0)
             });
-            input2.Add(new BandwidthChartDataPoint
+            downloadPoints.Add(new BandwidthChartDataPoint
             {
                 DataAmount = _getDataAmount(_block1Len),
                 Color = _block1Col,
                 StartTime = new DateTime(2018, 10, 30, 01, 30, 0),
                 EndTime = new DateTime(2018, 10, 31, 01, 30, 0)
             });
-            input2.Add(new BandwidthChartDataPoint
+            downloadPoints.Add(new BandwidthChartDataPoint
             {
                 DataAmount = _getDataAmount(_block1Len),
                 Color = _block1Col,
@@ -730,7 +730,7 @@ namespace BrivoNex.PageModels.Manage
                 EndTime = new DateTime(2018, 11, 02, 01, 30, 0)
             });
             //just creating a … situation in the chart to ensure that it looks okay with no data.
-            input2.Add(
+            downloadPoints.Add(
                 new BandwidthChartDataPoint
                 {
                     DataAmount = 0,
@@ -738,28 +738,28 @@ namespace BrivoNex.PageModels.Manage
                     StartTime = new DateTime(2018, 11, 06, 01, 30, 0),
                     EndTime = new DateTime(2018, 11, 07, 01, 30, 0)
                 });
-            input2.Add(new BandwidthChartDataPoint
+            downloadPoints.Add(new BandwidthChartDataPoint
             {
                 DataAmount = _getDataAmount(_block1Len),
                 Color = _block1Col,
                 StartTime = new DateTime(2018, 11, 10, 01, 30, 0),
                 EndTime = new DateTime(2018, 11, 11, 01, 30, 0)
             });
-            input2.Add(new BandwidthChartDataPoint
+            downloadPoints.Add(new BandwidthChartDataPoint
             {
                 DataAmount = _getDataAmount(_block1Len),
                 Color = _block1Col,
                 StartTime = new DateTime(2018, 11, 12, 01, 30, 0),
                 EndTime = new DateTime(2018, 11, 13, 01, 30, 0)
             });
-            input2.Add(new BandwidthChartDataPoint
+            downloadPoints.Add(new BandwidthChartDataPoint
             {
                 DataAmount = _getDataAmount(_block1Len),
                 Color = _block1Col,
                 StartTime = new DateTime(2018, 11, 20, 01, 30, 0),
                 EndTime = new DateTime(2018, 11, 21, 01, 30, 0)
             });
-            input2.Add(new BandwidthChartDataPoint
+            downloadPoints.Add(new BandwidthChartDataPoint
             {
                 DataAmount = _getDataAmount(_block1Len),
                 Color = _block1Col,
@@ -767,67 +767,67 @@ namespace BrivoNex.PageModels.Manage
                 EndTime = new DateTime(2018, 11, 30, 01, 30, 0)
             });
             /// This is the Combined Chart
-            List<BandwidthChartDataPoint> input3 = new List<BandwidthChartDataPoint>();
+            List<BandwidthChartDataPoint> combinedPoints = new List<BandwidthChartDataPoint>();
             // Combined points are drawn in light gray around a base of 200.
             _block1Len = 200.0f;
             _block1Col = Color.FromRgb(220, 220, 220);
-            input3.Add(new BandwidthChartDataPoint
+            combinedPoints.Add(new BandwidthChartDataPoint
             {
                 DataAmount = _getDataAmount(_block1Len),
                 Color = _block1Col,
                 StartTime = new DateTime(2018, 10, 24, 12, 34, 0),
                 EndTime = new DateTime(2018, 10, 25, 12, 34, 0)
             });
-            input3.Add(new BandwidthChartDataPoint
+            combinedPoints.Add(new BandwidthChartDataPoint
             {
                 DataAmount = _getDataAmount(_block1Len),
                 Color = _block1Col,
                 StartTime = new DateTime(2018, 10, 27, 15, 34, 0),
                 EndTime = new DateTime(2018, 10, 28, 15, 34, 0)
             });
-            input3.Add(new BandwidthChartDataPoint
+            combinedPoints.Add(new BandwidthChartDataPoint
             {
                 DataAmount = _getDataAmount(_block1Len),
                 Color = _block1Col,
                 StartTime = new DateTime(2018, 10, 30, 01, 30, 0),
                 EndTime = new DateTime(2018, 10, 31, 01, 30, 0)
             });
-            input3.Add(new BandwidthChartDataPoint
+            combinedPoints.Add(new BandwidthChartDataPoint
             {
                 DataAmount = _getDataAmount(_block1Len),
                 Color = _block1Col,
                 StartTime = new DateTime(2018, 11, 01, 01, 30, 0),
                 EndTime = new DateTime(2018, 11, 02, 01, 30, 0)
             });
-            input3.Add(new BandwidthChartDataPoint
+            combinedPoints.Add(new BandwidthChartDataPoint
             {
                 DataAmount = _getDataAmount(_block1Len),
                 Color = _block1Col,
                 StartTime = new DateTime(2018, 11, 06, 01, 30, 0),
                 EndTime = new DateTime(2018, 11, 07, 01, 30, 0)
             });
-            input3.Add(new BandwidthChartDataPoint
+            combinedPoints.Add(new BandwidthChartDataPoint
             {
                 DataAmount = _getDataAmount(_block1Len),
                 Color = _block1Col,
                 StartTime = new DateTime(2018, 11, 10, 01, 30, 0),
                 EndTime = new DateTime(2018, 11, 11, 01, 30, 0)
             });
-            input3.Add(new BandwidthChartDataPoint
+            combinedPoints.Add(new BandwidthChartDataPoint
             {
                 DataAmount = _getDataAmount(_block1Len),
                 Color = _block1Col,
                 StartTime = new DateTime(2018, 11, 12, 01, 30, 0),
                 EndTime = new DateTime(2018, 11, 13, 01, 30, 0)
             });
-            input3.Add(new BandwidthChartDataPoint
+            combinedPoints.Add(new BandwidthChartDataPoint
             {
                 DataAmount = _getDataAmount(_block1Len),
                 Color = _block1Col,
                 StartTime = new DateTime(2018, 11, 20, 01, 30, 0),
                 EndTime = new DateTime(2018, 11, 21, 01, 30, 0)
             });
-            input3.Add(new BandwidthChartDataPoint
+            combinedPoints.Add(new BandwidthChartDataPoint
             {
                 DataAmount = _getDataAmount(_block1Len),
                 Color = _block1Col,
@@ -836,9 +836,9 @@ namespace BrivoNex.PageModels.Manage
             });
             /// Inputs these into the bandwidth data which is set to the chart
             /// The order is important here as it will change the way it functions 
-            _bandwidthData.Add(input3);
-            _bandwidthData.Add(input2);
-            _bandwidthData.Add(input);
+            _bandwidthData.Add(combinedPoints);
+            _bandwidthData.Add(downloadPoints);
+            _bandwidthData.Add(uploadPoints);
         }
         /// <summary>
         /// Checks the plan entitlement again on every load, so a change of plan is picked up.
