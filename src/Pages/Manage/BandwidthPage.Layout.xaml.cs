@@ -17,7 +17,7 @@ namespace BrivoNex.Pages.Manage
 	{
 		BandwidthPage Bandwidth;
 
-		AnimationView AnimationView1;
+		AnimationView UpgradeAnimationView;
 
 		AnimationView AnimationView;
 
@@ -64,7 +64,7 @@ namespace BrivoNex.Pages.Manage
 				TextColor = textColor
 			});
 
-			AnimationView1 = new AnimationView
+			UpgradeAnimationView = new AnimationView
 			{
 				WidthRequest = 300,
 				HeightRequest = 300,
@@ -74,7 +74,7 @@ namespace BrivoNex.Pages.Manage
 				HorizontalOptions = LayoutOptions.Center,
 				VerticalOptions = LayoutOptions.Center
 			};
-			upgradeContent.Children.Add(AnimationView1);
+			upgradeContent.Children.Add(UpgradeAnimationView);
 
 			upgradeContent.Children.Add(new BoxView
 			{
