@@ -37,17 +37,13 @@ namespace BrivoNex.Tests
             modal.NewName = "Study";
             modal.OnSubmitButtonPressed.Execute(null);
 
-            // The reload that the modal's closing starts runs alongside the creation and may put
-            // the older list on screen; the cached list has the new group, and the strip shows it
-            // once the Home tab shows again.
+            // The reload that the modal's closing starts runs alongside the creation; whichever ends
+            // last, once both have, the cached list and the strip on Home have the new group.
             WaitFor(() => dashboard.PageIsLoaded && MonkeyCache.FileStore.Barrel.Current.Get<List<CommonGroupResponse>>("Groups").Any(g => g.Name == "Study"), "the cached groups");
             lock (Data.Gate)
             {
                 Assert.Contains(Data.Groups, g => g.Name == "Study" && g.AccountId == "acct-1001" && !g.Default);
             }
-            var tabs = (TabbedPage)Application.Current.MainPage;
-            tabs.CurrentPage = tabs.Children[1];
-            tabs.CurrentPage = tabs.Children[0];
             WaitFor(() => dashboard.PageIsLoaded && strip.ItemViews.Any(v => Texts(v).Contains("Study")), "the new group's tile");
         }
 

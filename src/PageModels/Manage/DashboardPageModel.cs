@@ -736,7 +736,9 @@ namespace BrivoNex.PageModels.Manage
                 await Task.WhenAll(getGroups, speedTest, bandwidth, getRouterSettings, entitlementCheck);
 
                 // Save the state of Groups. 
-                Groups = await getGroups;
+                // They are taken as the cache holds them now, as a group created during this load
+                // may put the fresh list there after the load read its own.
+                Groups = Barrel.Current.Exists("Groups") ? ConvertToObservableGroups(Barrel.Current.Get<Collection<CommonGroupResponse>>("Groups")) : await getGroups;
                 
                 // Create the list of devices to be shown.
                 DisplayedDevices = _buildDisplayedDevices(Groups);
